@@ -1,0 +1,28 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.Views;
+using EvneTra.UI;
+using EvneTra.UI.Controls;
+using Xamarin.Forms.Platform.Android;
+
+namespace EvneTra.AndroidDevice.UI {
+	public class GRBackRenderer: ViewRenderer {
+		View view = null;
+		protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.View> e) {
+			base.OnElementChanged(e);
+			if (e.NewElement == null && e.OldElement != null) {
+				if (view != null) view.Dispose();
+			} else {
+				if (Control == null) {
+					if (view == null) {
+						view = new View(Context);
+						var g = new GradientDrawable(GradientDrawable.Orientation.BlTr, new int[] { Colors.Gray.ToAndroid().ToArgb(), Colors.Light.ToAndroid().ToArgb() });
+						view.SetBackground(g);
+					}
+					SetNativeControl(view);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,29 @@
+using CyneZo.Framework.Data;
+using CyneZo.Framework.Compress;
+using CyneZo.Framework.Encryption;
+
+namespace CyneZo.Framework.Communication
+{
+    /// <summary>
+    /// Outgoing data is compressed, then encrypted; incoming data is decrypted, then decompressed.
+    /// Both sides must use this order and the same Password and IV mode.
+    /// </summary>
+    public class DefaultNetFilter : IDataFilter
+    {
+        public IVMode DefaultIVMode { get; set; }
+
+        public string Password { get; set; }
+
+        public byte[] ApplyDecode(byte[] coded)
+        {
+            var dec_array = Cryptor.AES.Decrypt(coded, Password, DefaultIVMode);
+            return Compressor.GZip.Decompress(dec_array);
+        }
+
+        public byte[] ApplyEncode(byte[] src)
+        {
+            byte[] co_array = Compressor.GZip.Compress(src);
+            return Cryptor.AES.Encrypt(co_array, Password, DefaultIVMode);
+        }
+    }
+}

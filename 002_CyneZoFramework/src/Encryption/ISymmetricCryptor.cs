@@ -1,0 +1,24 @@
+using System.IO;
+
+namespace CyneZo.Framework.Encryption
+{
+    public enum IVMode
+    {
+        /// <summary>
+        /// The same IVMode must be used for Decrypt as was used for Encrypt.
+        /// </summary>
+        Zero,
+        Auto
+    }
+
+    public interface ISymmetricCryptor
+    {
+        byte[] Encrypt(byte[] data, string password, IVMode ivmode);
+
+        byte[] Decrypt(byte[] data, string password, IVMode ivmode);
+
+        void Decrypt(Stream cryptedData, Stream trgStream, string password, IVMode ivmode);
+
+        void Encrypt(Stream data, Stream trgStream, string password, IVMode ivmode);
+    }
+}

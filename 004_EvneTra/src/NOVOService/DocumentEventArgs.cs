@@ -1,0 +1,9 @@
+using System;
+
+namespace EvneTra.NOVOService
+{
+    public class DocumentEventArgs : EventArgs
+    {
+        public Guid DocId { get; set; }
+    }
+}

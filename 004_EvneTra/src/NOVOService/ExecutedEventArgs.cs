@@ -1,0 +1,9 @@
+using System;
+
+namespace EvneTra.NOVOService
+{
+    public class ExecutedEventArgs : EventArgs
+    {
+        public byte[] Result { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvneTra.UI.Controls
+{
+    internal enum DialogStyle
+    {
+        Message, Dialog
+    }
+}

@@ -1,0 +1,7 @@
+namespace EvneTra.UI
+{
+    public interface ICompletedCallback
+    {
+        void Update(string msg, float progress);
+    }
+}

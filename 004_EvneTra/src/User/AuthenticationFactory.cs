@@ -1,0 +1,14 @@
+namespace EvneTra.User
+{
+    public class AuthenticationFactory
+    {
+        private AuthenticationFactory()
+        {
+        }
+
+        public IAuthenticator GetAuthenticator(AuthenticationMode mode)
+        {
+            return null;
+        }
+    }
+}

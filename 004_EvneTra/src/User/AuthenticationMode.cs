@@ -1,0 +1,7 @@
+namespace EvneTra.User
+{
+    public enum AuthenticationMode
+    {
+        None, Password
+    }
+}

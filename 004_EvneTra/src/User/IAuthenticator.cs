@@ -1,0 +1,9 @@
+namespace EvneTra.User
+{
+    public interface IAuthenticator
+    {
+        AuthenticationMode SupportedMode { get; }
+
+        bool Authenticate();
+    }
+}
