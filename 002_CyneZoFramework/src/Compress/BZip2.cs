@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using SharpCompress.Compressor.BZip2;
+using SharpCompress.Compressors.BZip2;
 
 namespace CyneZo.Framework.Compress
 {
@@ -16,7 +16,7 @@ namespace CyneZo.Framework.Compress
         /// </summary>
         public override void Compress(Stream src, Stream trg)
         {
-            using (var g = new BZip2Stream(trg, SharpCompress.Compressor.CompressionMode.Compress, false, false))
+            using (var g = new BZip2Stream(trg, SharpCompress.Compressors.CompressionMode.Compress, false))
             {
                 src.CopyTo(g);
             }
@@ -27,7 +27,7 @@ namespace CyneZo.Framework.Compress
         /// </summary>
         public override void Decompress(Stream src, Stream trg)
         {
-            using (var g = new BZip2Stream(src, SharpCompress.Compressor.CompressionMode.Decompress, false, false))
+            using (var g = new BZip2Stream(src, SharpCompress.Compressors.CompressionMode.Decompress, false))
             {
                 g.CopyTo(trg);
             }

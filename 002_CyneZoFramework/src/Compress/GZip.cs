@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using SharpCompress.Compressor.Deflate;
+using SharpCompress.Compressors.Deflate;
 
 namespace CyneZo.Framework.Compress
 {
@@ -17,7 +17,7 @@ namespace CyneZo.Framework.Compress
         /// </summary>
         public override void Compress(Stream src, Stream trg)
         {
-            using (var g = new GZipStream(trg, SharpCompress.Compressor.CompressionMode.Compress))
+            using (var g = new GZipStream(trg, SharpCompress.Compressors.CompressionMode.Compress))
             {
                 src.CopyTo(g);
             }
@@ -29,7 +29,7 @@ namespace CyneZo.Framework.Compress
         /// </summary>
         public override void Decompress(Stream src, Stream trg)
         {
-            using (var g = new GZipStream(src, SharpCompress.Compressor.CompressionMode.Decompress))
+            using (var g = new GZipStream(src, SharpCompress.Compressors.CompressionMode.Decompress))
             {
                 g.CopyTo(trg);
             }

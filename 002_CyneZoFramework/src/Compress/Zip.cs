@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-using SharpCompress.Compressor.Deflate;
+using SharpCompress.Compressors.Deflate;
 
 namespace CyneZo.Framework.Compress
 {
@@ -17,7 +17,7 @@ namespace CyneZo.Framework.Compress
         public override void Compress(Stream src, Stream trg)
         {
             // Level6 sets the compression strength; the level does not affect decoding.
-            using (var g = new DeflateStream(trg, SharpCompress.Compressor.CompressionMode.Compress, CompressionLevel.Level6, false))
+            using (var g = new DeflateStream(trg, SharpCompress.Compressors.CompressionMode.Compress, CompressionLevel.Level6))
             {
                 src.CopyTo(g);
             }
@@ -28,7 +28,7 @@ namespace CyneZo.Framework.Compress
         /// </summary>
         public override void Decompress(Stream src, Stream trg)
         {
-            using (var g = new DeflateStream(src, SharpCompress.Compressor.CompressionMode.Decompress, CompressionLevel.Level6, false))
+            using (var g = new DeflateStream(src, SharpCompress.Compressors.CompressionMode.Decompress, CompressionLevel.Level6))
             {
                 g.CopyTo(trg);
             }

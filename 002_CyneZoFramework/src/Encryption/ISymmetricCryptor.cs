@@ -8,7 +8,15 @@ namespace CyneZo.Framework.Encryption
         /// The same IVMode must be used for Decrypt as was used for Encrypt.
         /// </summary>
         Zero,
-        Auto
+        Auto,
+        /// <summary>
+        /// A random IV is written at the start of the cipher text.
+        /// </summary>
+        Begin,
+        /// <summary>
+        /// The IV is derived from the password.
+        /// </summary>
+        FromKey
     }
 
     public interface ISymmetricCryptor

@@ -8,6 +8,7 @@ namespace CyneZo.Framework.Logging
         Info = 1,
         Warning = 2,
         Error = 4,
+        Monitor = 8,
         Debug = 16,
         /// <summary>
         /// Verbose covers Info, Warning and Error but not Debug (16).

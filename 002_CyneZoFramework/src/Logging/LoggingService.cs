@@ -49,17 +49,17 @@ namespace CyneZo.Framework.Logging
         }
 
         /// <summary>
-        /// Logs the full exception text, including the stack trace, as the message with no format
-        /// arguments.
+        /// Logs the full exception text, including the stack trace, as the only format argument,
+        /// so braces in it are not read as a format.
         /// </summary>
         public void E(string category, Exception ex)
         {
-            this.L(category, LogLevel.Error, ex.ToString());
+            this.L(category, LogLevel.Error, "{0}", ex.ToString());
         }
 
         public void Error(string category, Exception ex)
         {
-            this.L(category, LogLevel.Error, ex.ToString());
+            this.L(category, LogLevel.Error, "{0}", ex.ToString());
         }
 
         public void E(string category, string format, params object[] args)
@@ -106,12 +106,12 @@ namespace CyneZo.Framework.Logging
 
         public void W(string category, Exception ex)
         {
-            this.L(category, LogLevel.Warning, ex.ToString());
+            this.L(category, LogLevel.Warning, "{0}", ex.ToString());
         }
 
         public void Warning(string category, Exception ex)
         {
-            this.L(category, LogLevel.Warning, ex.ToString());
+            this.L(category, LogLevel.Warning, "{0}", ex.ToString());
         }
 
         public void W(string category, string format, params object[] args)

@@ -48,7 +48,7 @@ namespace CyneZo.Framework.Net
             map[".png"] = "image/png";
             map[".potx"] = "application/vnd.openxmlformats-officedocument.presentationml.template";
             map[".ppsx"] = "application/vnd.openxmlformats-officedocument.presentationml.slideshow";
-            map[".ppt"] = "application/vnd.ms-powerpointtd";
+            map[".ppt"] = "application/vnd.ms-powerpoint";
             map[".pptx"] = "application/vnd.openxmlformats-officedocument.presentationml.presentation";
             map[".ps"] = "application/postscript";
             map[".qt"] = "video/quicktime";

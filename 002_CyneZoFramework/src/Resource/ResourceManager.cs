@@ -71,6 +71,7 @@ namespace CyneZo.Framework.Resource
         public void Init(NDataTable langTable)
         {
             languages = new List<LanguageString>();
+            language = null;
 
             for (int i = 2; i < langTable.Columns.Count; i++)
             {

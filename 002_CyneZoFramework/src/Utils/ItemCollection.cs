@@ -41,9 +41,10 @@ namespace CyneZo.Framework.Utils
 
         public void Remove(T item)
         {
-            // Nothing is raised when the item was not present.
-            if (list.Remove(item))
-                FireEvent(NotifyCollectionChangedAction.Remove, item);
+            // Nothing is raised when the item was not present; the index is taken before removing.
+            int idx = list.IndexOf(item);
+            if (list.Remove(item) && CollectionChanged != null)
+                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, idx));
         }
 
         void FireEvent(NotifyCollectionChangedAction action)

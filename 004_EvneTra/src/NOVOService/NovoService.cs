@@ -148,9 +148,9 @@ namespace EvneTra.NOVOService
                 table.Columns.Add(new NColumnDefinition { Name = "Name", Type = NType.String });
                 table.Columns.Add(new NColumnDefinition { Name = "Handynummer", Type = NType.String });
                 table.Columns.Add(new NColumnDefinition { Name = "Email", Type = NType.String });
-                table.Columns.Add(new NColumnDefinition { Name = "IsVIP", Type = NType.Bool });
+                table.Columns.Add(new NColumnDefinition { Name = "IsVIP", Type = NType.Boolean });
                 table.Columns.Add(new NColumnDefinition { Name = "Info", Type = NType.String });
-                table.Columns.Add(new NColumnDefinition { Name = "Image", Type = NType.Data });
+                table.Columns.Add(new NColumnDefinition { Name = "Image", Type = NType.Binary });
                 var row = table.NewRow();
                 userService.CurrentUser.CheckOptionFields();
                 row.Items = new object[] { userService.CurrentUser.KVNr, Capture.DocCode.GetCode(doc.DocType),
