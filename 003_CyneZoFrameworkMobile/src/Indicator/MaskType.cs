@@ -1,5 +1,4 @@
 using Xamarin.Forms;
-using CyneZo.Framework.Mobile.MobileForms;
 namespace Indicator
 {
     public enum MaskType

@@ -1,7 +1,6 @@
 using CyneZo.Framework.Communication;
 using CyneZo.Framework.Data;
 using CyneZo.Framework.Logging;
-using CyneZo.Framework.Services.Service;
 using CyneZo.Framework.Mobile.Services;
 using SQLite;
 using System;
