@@ -49,6 +49,9 @@ namespace EvneTra.Tests.Mobile
         {
             BehindLicence.Enter();
             CyneZo.Framework.Mobile.ServiceMonitor.Init();
+            var dsType = typeof(ISettingService).Assembly.GetType("CyneZo.Framework.Mobile.Service.DataService");
+            typeof(ServiceRepository).GetMethods().First(m => m.Name == "Register" && m.IsGenericMethod)
+                .MakeGenericMethod(typeof(IDataService), dsType).Invoke(null, null);
             var file = Path.GetTempFileName();
             var settings = ServiceRepository.GetService<ISettingService>();
             lock (typeof(ObjectStoreTests))
