@@ -12,7 +12,7 @@ using CyneZo.Framework.Encryption;
 using CyneZo.Framework.Mobile.Service;
 using CyneZo.Framework.Logging;
 using SharpCompress.Common;
-using SharpCompress.Writer;
+using SharpCompress.Writers;
 using Environment = System.Environment;
 using CyneZo.Framework.Mobile.Droid.UI;
 using CyneZo.Framework.Mobile.Devices;
@@ -81,13 +81,13 @@ namespace CyneZo.Framework.Mobile.Droid
         #region ImageUtils.EncryptFile
         public void EncryptFile(string file, byte[] buffer, string key = "")
         {
-            File.WriteAllBytes(file, Cryptor.AES.Encrypt(buffer, string.IsNullOrWhiteSpace(key) ? _key : key, IVMode.ZeroIV));
+            File.WriteAllBytes(file, Cryptor.AES.Encrypt(buffer, string.IsNullOrWhiteSpace(key) ? _key : key, IVMode.Zero));
         }
 
         public byte[] DecryptFile(string path, string key = "")
         {
             var encryptedbuffer = File.ReadAllBytes(path);
-            var buffer = Cryptor.AES.Decrypt(encryptedbuffer, string.IsNullOrWhiteSpace(key) ? _key : key, IVMode.ZeroIV);
+            var buffer = Cryptor.AES.Decrypt(encryptedbuffer, string.IsNullOrWhiteSpace(key) ? _key : key, IVMode.Zero);
             encryptedbuffer = null;
             GC.Collect();
             return buffer;

@@ -8,6 +8,7 @@ using CyneZo.Framework.Mobile.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.Controls.BorderContainer), typeof(CyneZo.Framework.Mobile.UI.Controls.BorderContainerRenderer))]
 namespace CyneZo.Framework.Mobile.UI.Controls
 {
     /// <summary>

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bitmap = Android.Graphics.Bitmap;
+using OpencvUtils = Org.Opencv.Android.Utils;
 
 namespace CyneZo.Framework.Mobile.Droid.Services.Image
 {
@@ -38,7 +39,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             int srcHeight = src.Height;
             Mat matSrc = new Mat(new Size(srcHeight, srcWidth), CvType.Cv8uc4);
             //将原图转成matsrc
-            Utils.BitmapToMat(src, matSrc);
+            OpencvUtils.BitmapToMat(src, matSrc);
             //取图片宽高的1/16，用于后面样本图用
             int sampleWidth = srcWidth >> 4;
             // ScaleFactor is set only on the first call, from that image's width, and later images
@@ -124,12 +125,12 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             Mat Five = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
             // The copy receives the result, so src's pixels are not written.
             Android.Graphics.Bitmap inSrc = Android.Graphics.Bitmap.CreateBitmap(src);
-            Utils.BitmapToMat(src, Five);
+            OpencvUtils.BitmapToMat(src, Five);
             Mat gaussFive = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
             Imgproc.GaussianBlur(Five, gaussFive, new Size(0, 0), 3);
             Core.AddWeighted(Five, 1.5, gaussFive, -0.5, 0, gaussFive);
             gaussFive.ConvertTo(Five, -1, 1.2, 5);
-            Utils.MatToBitmap(Five, inSrc);
+            OpencvUtils.MatToBitmap(Five, inSrc);
             Five.Release();
             gaussFive.Release();
 

@@ -423,7 +423,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             if (bmp != null)
             {
                 // Recycle runs only when the bitmap is already recycled.
-                if (bmp.Handle!=IntPtr.Zero && bmp.IsRecycled)
+                if (bmp.Handle!=IntPtr.Zero && !bmp.IsRecycled)
                     bmp.Recycle();
                 bmp.Dispose();
                 bmp = null;
@@ -604,13 +604,13 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             return Gray(buffer, inline);
         }
         /// <summary>
-        /// Applies the same greyscale matrix as Gray; no contrast change is made.
+        /// Raises the contrast by half, without a brightness offset.
         /// </summary>
         public Task<object> Contrast(object buffer, bool inline)
         {
             return Task.Run<object>(()=> {
                 Bitmap bmp = ObjectToBitmap(buffer);
-                ColorMatrix cm1 = CreateCMGray();
+                ColorMatrix cm1 = CreateCMContrastBrightness(1.5f, 0);
                 var ret = ApplyColorMatrix(bmp, cm1);
                 var buffer1 = BitmapToBuffer(ret, CompressFormat.Jpeg, 100);
                 DisposeImage(bmp);

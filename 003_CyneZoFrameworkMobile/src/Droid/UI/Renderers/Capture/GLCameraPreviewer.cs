@@ -18,7 +18,6 @@ using CyneZo.Framework.Logging;
 
 using CyneZo.Framework.Mobile.Devices;
 using CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.Listener;
-using CyneZo.Framework.Mobile.Droid.UI.Services;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
 using CyneZo.Framework.Mobile.Services;
 

@@ -6,6 +6,7 @@ using CyneZo.Framework.Mobile.UI.ImageProcessing;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.ImageProcessing.ImageDocumentCameraView), typeof(CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.ImageDocumentCameraRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 {
     /// <summary>

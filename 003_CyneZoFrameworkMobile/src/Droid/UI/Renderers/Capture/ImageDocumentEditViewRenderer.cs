@@ -5,10 +5,9 @@ using Xamarin.Forms.Platform.Android;
 
 using CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
-using FenriRen.Core.Android.Services;
 using Xamarin.Forms;
 
-using UIUtils = FenriRen.Core.Android.Services.UIUtils;
+using UIUtils = CyneZo.Framework.Mobile.Droid.UI.UIUtils;
 
 [assembly: ExportRenderer( typeof(ImageDocumentEditView), typeof( ImageDocumentEditViewRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture

@@ -9,6 +9,7 @@ using Android.Views;
 using Android.Widget;
 using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile.Devices;
+using CyneZo.Framework.Mobile.Droid.UI.Extensions;
 using CyneZo.Framework.Mobile.Droid.Services.Image;
 using CyneZo.Framework.Mobile.Services;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
@@ -38,7 +39,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
         private bool isGone = false;            //如果容器不可见了，则恢复时需要重新start camera
         public UIImageDocumentCamera(Context context, ImageDocumentCameraView dcView) : base(context)
         {
-            CyneZo.Framework.NApplication.CheckLicense(new Guid("970956ce-f497-43ee-9531-147cfcc88289"));
+            CyneZo.Framework.Initer.CheckService(new Guid("970956ce-f497-43ee-9531-147cfcc88289"));
             pLayout = new FrameLayout(context);
 
             deviceUtils = ServiceRepository.GetService<IDeviceUtils>();
@@ -57,7 +58,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
             return Task.Run(() =>
             {
                 OnCancel();
-                onCanceld?.BeginInvoke(null, null);
+                if (onCanceld != null) Task.Run(onCanceld);
             });
         }
 
@@ -278,7 +279,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
             catch (System.Exception) { }
             // The capture callback runs before the indicator closes, with a short delay between
             // them.
-            capturedAction?.BeginInvoke(null, null);
+            if (capturedAction != null) Task.Run(capturedAction);
             await Task.Delay(100);
             deviceUtils.CloseIndicator();
         }

@@ -214,7 +214,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                         editor.Document.DetectedPoints.Select(x => x.ToPointF()).ToArray(), editor.Document.CustomResultWidth);
                 });
                 if (CroptedImage == null)
-                    faild?.BeginInvoke(null, null);
+                    if (faild != null) Task.Run(faild);
                 else
                     UIUtils.MainActivity.RunOnUiThread(() =>
                     { try
@@ -227,7 +227,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                             // back.
                             pLayout.RemoveView(editView);
                             if (succsess != null)
-                                succsess.BeginInvoke(null, null);
+                                Task.Run(succsess);
                         }
                         catch (System.Exception ex) { }
                     });

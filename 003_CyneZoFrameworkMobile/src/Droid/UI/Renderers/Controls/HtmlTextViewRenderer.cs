@@ -12,6 +12,7 @@ using CyneZo.Framework.Mobile.UI.Controls;
 using Android.Text.Style;
 using Android.Text;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.Controls.HtmlTextView), typeof(CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls.HtmlTextViewRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
 {
     public class HtmlTextViewRenderer : ViewRenderer<HtmlTextView, WebView>

@@ -9,6 +9,7 @@ using Android.OS;
 using Java.IO;
 using Android.Graphics;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.Controls.PDFView), typeof(CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls.PDFViewRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
 {
     using CyneZo.Framework.Mobile.UI.Controls;
@@ -69,7 +70,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            if (e.PropertyName.Equals("PDF")) { 
+            if (e.PropertyName.Equals(PDFView.PDFFileProperty.PropertyName)) { 
                 UpdatePath();
             }   
         }

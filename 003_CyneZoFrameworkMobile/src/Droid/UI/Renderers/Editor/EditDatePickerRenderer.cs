@@ -13,6 +13,7 @@ using View = Android.Views.View;
 using Android.Views;
 using System.ComponentModel;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.Controls.Editors.EditDatePicker), typeof(CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor.EditDatePickerRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
 {
     /// <summary>

@@ -12,7 +12,9 @@ using View = Android.Views.View;
 using Android.Views;
 using AResource = Android.Resource;
 using Orientation = Android.Widget.Orientation;
+using Rect = Android.Graphics.Rect;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.Controls.Editors.EditEntry), typeof(CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor.EditEntryRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
 {
 	using CyneZo.Framework.Mobile.UI.Controls.Editors;

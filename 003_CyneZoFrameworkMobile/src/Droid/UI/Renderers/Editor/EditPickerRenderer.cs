@@ -13,6 +13,7 @@ using Xamarin.Forms.Platform.Android;
 using CyneZo.Framework.Mobile.UI.Controls.Editors;
 using CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CyneZo.Framework.Mobile.UI.Controls.Editors.EditPicker), typeof(CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor.EditPickerRenderer))]
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
 {
     /// <summary>
@@ -153,6 +154,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
         private void Control_Click(object sender, EventArgs e)
         {
             picker.BeginEdit();
+            oldIndex = picker.SelectedIndex;
 
             // The dialog, wheel and item list are built once, so items added to the picker after
             // the first open do not show in the wheel.

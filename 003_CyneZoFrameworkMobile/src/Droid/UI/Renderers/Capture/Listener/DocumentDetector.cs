@@ -5,7 +5,6 @@ using Android.Graphics;
 using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
 using CyneZo.Framework.Mobile.Services.Message;
-using OpenCVForum.Android.ZBarDemo;
 using System.Threading.Tasks;
 using System.Threading;
 using CyneZo.Framework.Mobile;

@@ -3,7 +3,6 @@ using Android.Hardware;
 using Android.Media;
 using CyneZo.Framework.Mobile.Devices;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
-using OpenCVForum.Android.ZBarDemo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
