@@ -1,17 +1,11 @@
 using CyneZo.Framework;
 using CyneZo.Framework.Data;
-using CyneZo.Framework.Extension.Communication;
 using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile;
-using CyneZo.Framework.Mobile.Data;
 using CyneZo.Framework.Mobile.Services;
 using CyneZo.Framework.Resource;
 using EvneTra.Archive;
 using EvneTra.NOVOService;
-using EvneTra.DRAVATRODocument;
-using EvneTra.SignIn;
-using EvneTra.SignIn.Data;
-using EvneTra.SignIn.Services;
 using EvneTra.SystemBase;
 using EvneTra.UI;
 using EvneTra.UI.Controls;

@@ -3,6 +3,6 @@ namespace EvneTra
     //should be readonly in runtime.
     public enum SystemState
     {
-        Normal, Fault, Reactivate, Suspend, Resume
+        Normal, Fault, Reactivate, Suspend, Resume, AppStart
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
-using CyneZo.Framework.Mobile.Util;
 using System.IO;
 using CyneZo.Framework.Mobile.Services.Net;
 using CyneZo.Framework.Encryption;

@@ -8,9 +8,7 @@ using CyneZo.Framework.Mobile.Services;
 using CyneZo.Framework.Mobile.Services.Net;
 using CyneZo.Framework.Mobile.Services.PDF;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
-using CyneZo.Framework.Mobile.Util;
 using CyneZo.Framework.Mobile.UI;
-using CyneZo.Framework.Util;
 
 namespace CyneZo.Framework.Mobile.Droid
 {

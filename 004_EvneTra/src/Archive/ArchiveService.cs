@@ -120,7 +120,7 @@ namespace EvneTra.Archive
                 outboxList.Remove(doc);
                 docList.Add(doc);
             }
-            else
+            else if (!outboxList.Contains(doc))
                 outboxList.Add(doc);
             if (doc.Image != null && doc.Image.ImageData != null)
             {

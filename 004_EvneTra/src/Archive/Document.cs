@@ -22,7 +22,7 @@ namespace EvneTra.Archive
 
         public string Name { get; set; }
 
-        public DocumentStatus Status { get; internal set; }
+        public DocumentStatus Status { get; set; }
 
         public DateTime StatusChangedAt { get; set; }
 

@@ -649,7 +649,7 @@ namespace  EvneTra.UI
 
                 // The cast assumes a file-based image source. The source is only reassigned when
                 // the file name differs, ignoring case.
-                if (homeIcon.Source == null || (homeIcon.Source as FileImageSource).File.Equals(homeImg, StringComparison.CurrentCultureIgnoreCase) == false)
+                if (homeIcon.Source == null || homeIcon.Source.Equals(homeImg, StringComparison.CurrentCultureIgnoreCase) == false)
                 {
                     homeIcon.Source = homeImg;
                 }

@@ -4,7 +4,6 @@ using System.IO;
 using Xamarin.Forms;
 using CyneZo.Framework;
 using EvneTra.SystemBase;
-using EvneTra.Resx;
 
 
 //http://stackoverflow.com/questions/32260268/flat-button-in-xamarin-forms

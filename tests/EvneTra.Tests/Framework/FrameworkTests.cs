@@ -185,6 +185,7 @@ namespace EvneTra.Tests.Framework
         }
     }
 
+    [Collection("ResourceManager")]
     public class ResourceTests
     {
         static NDataTable Table(string de, string en)

@@ -35,11 +35,11 @@ namespace CyneZo.Framework.Mobile.UI.Controls
     /// </summary>
     public class BorderContainer : Frame
     {
-        public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(float), typeof(BorderContainer), 1f);
+        public static readonly BindableProperty BorderWidthProperty = BindableProperty.Create(nameof(BorderWidth), typeof(int), typeof(BorderContainer), 1);
 
-        public float BorderWidth
+        public int BorderWidth
         {
-            get { return (float)GetValue(BorderWidthProperty); }
+            get { return (int)GetValue(BorderWidthProperty); }
             set { SetValue(BorderWidthProperty, value); }
         }
     }

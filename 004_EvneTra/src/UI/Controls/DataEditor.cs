@@ -3,15 +3,6 @@ using Xamarin.Forms;
 
 namespace EvneTra.UI.Controls
 {
-    /// <summary>
-    ///  Form vialidation
-    /// </summary>
-    public enum InputType
-    {
-       NotEmpty,
-       Numeric
-    }
-
 	/// <summary>
 	/// A  editor  showing one line of editable text or data.
 	/// </summary>

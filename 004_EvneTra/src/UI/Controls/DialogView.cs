@@ -206,7 +206,7 @@ namespace EvneTra.UI.Controls
 
 		#region Properties
 		private string imgSource = null;
-		private DialogStyle dialogStyle = DialogStyle.BigMessage;
+		private DialogStyle dialogStyle = DialogStyle.Message;
 		private System.Action callback;
 		#endregion
 
@@ -362,7 +362,7 @@ namespace EvneTra.UI.Controls
 		{
 			switch (dialogStyle)
 			{
-				case DialogStyle.BigMessage:
+				case DialogStyle.Message:
 				// Any unknown style falls back to the closable message layout.
 				default:
 					if (!grid.Children.Contains(btClose))
@@ -377,7 +377,7 @@ namespace EvneTra.UI.Controls
 						txtContainer.Padding = paddingZero;
 					}
 					break;
-				case DialogStyle.Question:
+				case DialogStyle.Dialog:
 					if (grid.Children.Contains(btClose))
 						grid.Children.Remove(btClose);
 					// Without the close column the message spans both columns to use the full card

@@ -12,7 +12,6 @@ using EvneTra.UI.Controls;
 using EvneTra.UI.Services;
 
 using CyneZo.Framework.Logging;	
-using CyneZo.Framework.Mobile.Utils;
 using CyneZo.Framework.Mobile.UI;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
 using CyneZo.Framework.Mobile.UI.ImageProcessing.DocumentValidators;

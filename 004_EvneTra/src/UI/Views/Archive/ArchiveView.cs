@@ -1,16 +1,13 @@
 using CyneZo.Framework;
 using CyneZo.Framework.Mobile.Extensions;
 using CyneZo.Framework.Utils;
+using System.Collections.Generic;
 using System.Linq;
 using EvneTra.Archive;
-using EvneTra.Bcr;
 using EvneTra.Capture;
 using EvneTra.SystemBase;
-using EvneTra.UI._Base;
 using EvneTra.UI.Controls;
 using Xamarin.Forms;
-using CyneZo.Framework.Mobile.Utils;
-using CyneZo.Framework.Mobile.UI;
 using EvneTra.UI.Services;
 
 namespace EvneTra.UI.Views.Archive
@@ -138,7 +135,7 @@ namespace EvneTra.UI.Views.Archive
 			}
 		}
 
-		private async void PickerStateChange(object sender, System.EventArgs e)
+		private async void PickerStateChange(object sender, global::System.EventArgs e)
 		{
 			// The drop-down sends its open state as the sender, boxed as a bool.
 			var isOpen = (bool)sender;

@@ -4,14 +4,12 @@ using CyneZo.Framework.Mobile.Extensions;
 using CyneZo.Framework.Mobile.iOS.UI.Controls;
 using CyneZo.Framework.Utils;
 using EvneTra.Archive;
-using EvneTra.Bcr;
 using EvneTra.Capture;
 using EvneTra.SystemBase;
 using EvneTra.UI.Controls;
 using EvneTra.UI.Services;
 using Xamarin.Forms;
 using XFExtensions.Controls.Abstractions;
-using CyneZo.Framework.Mobile.Utils;
 using CyneZo.Framework.Mobile.UI;
 using Aspect = Xamarin.Forms.Aspect;
 
@@ -69,7 +67,7 @@ namespace EvneTra.UI.Views.Archive
 				VerticalOptions = LayoutOptions.Center,
 				Children =
 				{
-					new Button
+					{ new Button
 					{
 						Style = Styles.ButtonGreen,
 						Text = LanguageDefinitions.ButtonRemove.ToUpper(),
@@ -79,8 +77,8 @@ namespace EvneTra.UI.Views.Archive
                         HeightRequest = LayoutService.DOCVIEW_BTBACK_HEIGHT,
                         WidthRequest = LayoutService.DOCVIEW_BTBACK_WIDTH
 					},
-					new Rectangle(1, 0.5, LayoutService.DOCVIEW_BTBACK_WIDTH, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional,
-					new Button
+					new Rectangle(1, 0.5, LayoutService.DOCVIEW_BTBACK_WIDTH, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.PositionProportional },
+					{ new Button
 					{
 						Style = Styles.ButtonGreen,
 						Text = LanguageDefinitions.ButtonBack.ToUpper(),
@@ -89,7 +87,7 @@ namespace EvneTra.UI.Views.Archive
                         HeightRequest = LayoutService.DOCVIEW_BTBACK_HEIGHT,
                         WidthRequest = LayoutService.DOCVIEW_BTBACK_WIDTH
 					},
-					new Rectangle(0, 0.5, LayoutService.DOCVIEW_BTBACK_WIDTH, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.None
+					new Rectangle(0, 0.5, LayoutService.DOCVIEW_BTBACK_WIDTH, AbsoluteLayout.AutoSize), AbsoluteLayoutFlags.None }
 				}
 			};
 			mainGrid.AddControl(buttons, 1, 0, 1, 1);

@@ -31,7 +31,7 @@ namespace EvneTra.UI.Views.Archive
 			{
 				currentType = obj;
 				var type = DocTypeMap.GetKey(obj.ToString());
-                var list = type == Capture.DocumentType.Alle ? ars.OutboxList : ars.OutboxList.Where(x => x.DocType == type);
+                var list = type == EvneTra.Capture.DocumentType.Alle ? ars.OutboxList : ars.OutboxList.Where(x => x.DocType == type);
 				this.list.ItemsSource = null;
 				// Outbox items are sorted by CapturedAt, not SentAt, newest first.
 				this.list.ItemsSource = list.OrderByDescending(x => x.CapturedAt);

@@ -1,9 +1,9 @@
 using CyneZo.Framework;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
+using CyneZo.Framework.Mobile.Devices;
 using EvneTra.Capture;
 using EvneTra.SystemBase;
 using EvneTra.UI.Controls;
-using EvneTra.UI.Models;
 using EvneTra.UI.Services;
 using System;
 using System.Linq;
@@ -274,7 +274,7 @@ public class ImageCaptureResultView : SAContentViewBase
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            zv.Source = ImageSource.FromStream(() => new System.IO.MemoryStream((byte[])doc.CroptedImage));
+                            zv.Source = ImageSource.FromStream(() => new global::System.IO.MemoryStream((byte[])doc.CroptedImage));
 
                             // Only on iOS is ct a ScrollView, so the cast holds on that platform
                             // alone.
@@ -289,7 +289,7 @@ public class ImageCaptureResultView : SAContentViewBase
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            zv.Source = ImageSource.FromStream(() => new System.IO.MemoryStream((byte[])doc.ResultImage));
+                            zv.Source = ImageSource.FromStream(() => new global::System.IO.MemoryStream((byte[])doc.ResultImage));
                         });
                     });
                 }
@@ -308,7 +308,7 @@ public class ImageCaptureResultView : SAContentViewBase
         /// </summary>
         private void OnApply()
         {
-            data = doc.CroptedImage as byte[];
+            data = (doc.CroptedImage ?? doc.ResultImage) as byte[];
             completeAction = (obj) => { process.Document.SetImage(obj); process.Document.Thumbnail = sys.CreateThumbnail(obj); process.OnEditFinished(); };
             completeAction(data);
         }

@@ -1,21 +1,15 @@
 using CyneZo.Framework;
-using CyneZo.Framework.ExternUser;
 using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile.Devices;
-using CyneZo.Framework.Mobile.Enums;
 using CyneZo.Framework.Mobile.Extensions;
-using CyneZo.Framework.ExternUser.Enums;
-using EvneTra.BusinessClasses;
 using EvneTra.UI.Controls;
 using EvneTra.SystemBase;
 using EvneTra.UI.Services;
 using EvneTra.User;
-using EvneTra.UI.Enums;
 using EvneTra.UI.Views.System;
-using EvneTra.UI.Views.TaskBar;
 using System;
-using EvneTra.BusinessServices;
 using Xamarin.Forms;
+using ReturnType = EvneTra.UI.Controls.ReturnType;
 
 
 namespace EvneTra.UI.Views.Login

@@ -4,6 +4,7 @@ namespace EvneTra.UI.Views.Login
     using global::System;
     using global::System.Diagnostics;
     using Xamarin.Forms;
+    using ReturnType = EvneTra.UI.Controls.ReturnType;
     using UI;
     using SystemBase;
     using Controls;

@@ -5,7 +5,6 @@ using CyneZo.Framework;
 
 using EvneTra.SystemBase;
 using EvneTra.UI.Services;
-using EvneTra.SystemBase.Network;
 
 namespace EvneTra.UI.Views.Login
 {

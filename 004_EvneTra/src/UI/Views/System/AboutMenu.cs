@@ -181,7 +181,7 @@ namespace EvneTra.UI.Views.System
                             ServiceRepository.GetService<CyneZo.Framework.Mobile.Services.ISettingService>().SaveSetting("Language", newCul.Name);
                             SAContentPage.Instance.ShowMessage(
                                 LanguageDefinitions.RestartAfterSetup,
-                                action: () =>
+                                callback: () =>
                                 {
                                     // Exits once the message is confirmed, so the saved "Language"
                                     // setting takes effect on the next start.

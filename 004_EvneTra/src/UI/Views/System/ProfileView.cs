@@ -1,16 +1,16 @@
 using System;
+using System.Collections.Generic;
 using CyneZo.Framework;
 using CyneZo.Framework.Mobile.Services;
 using EvneTra.User;
 using EvneTra.UI.Controls;
 using EvneTra.SystemBase;
-using EvneTra.UI.ViewModels;
 using EvneTra.UI.Services;
-using EvneTra.UI.Services.Design;
 using EvneTra.NOVOService;
 using CyneZo.Framework.Mobile.Devices;
 using CyneZo.Framework.Mobile.Extensions;
 using Xamarin.Forms;
+using ReturnType = EvneTra.UI.Controls.ReturnType;
 
 namespace EvneTra.UI.Views.System
 {

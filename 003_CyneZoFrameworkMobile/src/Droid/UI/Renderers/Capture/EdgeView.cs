@@ -11,7 +11,6 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
     using System.Collections.Generic;
     using System.Linq;
     using CyneZo.Framework.Mobile.UI.ImageProcessing;
-    using CyneZo.Framework.PCL.Extensions;
 
     using Xamarin.Forms.Platform.Android;
 

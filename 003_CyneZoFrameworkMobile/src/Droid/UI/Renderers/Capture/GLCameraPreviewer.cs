@@ -24,7 +24,6 @@ using CyneZo.Framework.Mobile.Services;
 using CyneZo.Framework.Mobile.Droid.Services.Image;
 using CyneZo.Framework.Mobile;
 using SharpCompress;
-using CyneZo.Framework.CollectionEx;
 
 namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 {

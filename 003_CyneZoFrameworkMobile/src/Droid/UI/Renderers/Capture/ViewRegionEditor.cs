@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using ImageJar;
 using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile.Droid.Services.Image;
 using CyneZo.Framework.Mobile.UI.ImageProcessing;
