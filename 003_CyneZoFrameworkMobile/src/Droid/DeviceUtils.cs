@@ -151,7 +151,7 @@ namespace CyneZo.Framework.Mobile.Droid
         public bool SetLongClick(View view, Action action)
         {
             bool set = false;
-            var render = Platform.CreateRenderer(view);
+            var render = Platform.GetRenderer(view);
 
             if (render != null)
             {

@@ -8,25 +8,36 @@ namespace Android.Graphics.Pdf
 {
     public class PdfDocument : Java.Lang.Object
     {
-        readonly MemoryStream drawn = new MemoryStream();
-        readonly SKDocument doc;
+        // Pages are recorded and only written on WriteTo: a document left unclosed (an error) leaves no Skia writer behind.
+        readonly System.Collections.Generic.List<(SKPicture Picture, PageInfo Info)> pages = new System.Collections.Generic.List<(SKPicture, PageInfo)>();
+        SKPictureRecorder recorder;
+        PageInfo current;
 
-        public PdfDocument() { doc = SKDocument.CreatePdf(drawn); }
+        public Page StartPage(PageInfo pageInfo)
+        {
+            recorder = new SKPictureRecorder();
+            current = pageInfo;
+            return new Page(new Canvas(recorder.BeginRecording(new SKRect(0, 0, pageInfo.Width, pageInfo.Height))));
+        }
 
-        public Page StartPage(PageInfo pageInfo) { return new Page(new Canvas(doc.BeginPage(pageInfo.Width, pageInfo.Height))); }
-        public void FinishPage(Page page) { doc.EndPage(); }
+        public void FinishPage(Page page) { pages.Add((recorder.EndRecording(), current)); recorder.Dispose(); }
 
         public void WriteTo(Stream output)
         {
-            doc.Close();
+            var drawn = new MemoryStream();
+            using (var doc = SKDocument.CreatePdf(drawn))
+            {
+                foreach (var p in pages) { doc.BeginPage(p.Info.Width, p.Info.Height).DrawPicture(p.Picture); doc.EndPage(); }
+                doc.Close();
+            }
             drawn.Position = 0;
-            var pages = PdfReader.Open(drawn, PdfDocumentOpenMode.Import);
+            var read = PdfReader.Open(drawn, PdfDocumentOpenMode.Import);
             var pdf = new PdfSharp.Pdf.PdfDocument();
-            foreach (var p in pages.Pages) pdf.AddPage(p);
+            foreach (var p in read.Pages) pdf.AddPage(p);
             pdf.Save(output, false);
         }
 
-        public void Close() { doc.Dispose(); }
+        public void Close() { pages.ForEach(p => p.Picture.Dispose()); pages.Clear(); }
 
         public class Page : Java.Lang.Object
         {

@@ -12,6 +12,7 @@ namespace EvneTra.Tests.Mobile
     public class Note : IDataObject { public Guid Id { get; set; } public string Text { get; set; } }
     public class Photo : IDataObject { public Guid Id { get; set; } public byte[] Data { get; set; } }
 
+    [Collection("Platform")]
     public class ObjectStoreTests
     {
         static IDataService NewStore(string file)
@@ -48,10 +49,7 @@ namespace EvneTra.Tests.Mobile
         public void SettingsSurviveANewServiceOnTheSameFile()
         {
             BehindLicence.Enter();
-            CyneZo.Framework.Mobile.ServiceMonitor.Init();
-            var dsType = typeof(ISettingService).Assembly.GetType("CyneZo.Framework.Mobile.Service.DataService");
-            typeof(ServiceRepository).GetMethods().First(m => m.Name == "Register" && m.IsGenericMethod)
-                .MakeGenericMethod(typeof(IDataService), dsType).Invoke(null, null);
+            CyneZo.Framework.Mobile.Droid.ServiceMonitor.Init();
             var file = Path.GetTempFileName();
             var settings = ServiceRepository.GetService<ISettingService>();
             lock (typeof(ObjectStoreTests))

@@ -454,12 +454,11 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             }
         }
         /// <summary>
-        /// The width is always maxwidth. The ratio is capped at 1, so for narrower images the
-        /// height stays unchanged and the aspect ratio is not kept.
+        /// The width is always maxwidth and the height keeps the aspect ratio.
         /// </summary>
         public static Bitmap Scale(Bitmap bmp, int maxwidth)
         {
-            float ratio = Math.Min((float)1, (float)maxwidth / (float)bmp.Width);
+            float ratio = (float)maxwidth / (float)bmp.Width;
             return Bitmap.CreateScaledBitmap(bmp, maxwidth, (int)(ratio * bmp.Height), true);
         }
 

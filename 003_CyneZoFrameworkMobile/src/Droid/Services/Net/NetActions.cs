@@ -36,7 +36,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Net
                         {
                             requestUrl = url + version + ".zip";
 
-                            data = new ResourceData() { ResourceVersion = version };
+                            data = new ResourceData() { ResourceVersion = version, ResourceDigest = digest };
                             var file = wc.DownloadData(requestUrl);
                             await Task.Delay(5);
                             data.Resource = file;

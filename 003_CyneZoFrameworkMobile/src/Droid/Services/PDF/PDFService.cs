@@ -81,13 +81,13 @@ namespace CyneZo.Framework.Mobile.Droid.Services.PDF
             }
 
             var meta = sb.ToString();
+            data.FileSize = new FileInfo(pdffile).Length;
             if (!string.IsNullOrWhiteSpace(meta))
             {
                 data.Author = FindMeta(meta, "Author");
                 data.Creator = FindMeta(meta, "CreatorTool");
                 data.Subject = FindMeta(meta, "Subject");
                 data.Title = FindMeta(meta, "Title");
-                data.FileSize = new FileInfo(pdffile).Length;
                 var date = FindMeta(meta, "CreateDate");
                 if (!string.IsNullOrWhiteSpace(date))
                 {
