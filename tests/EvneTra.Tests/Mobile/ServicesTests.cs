@@ -82,6 +82,15 @@ namespace EvneTra.Tests.Mobile
             return act;
         }
 
+        [Fact]
+        public void OnPlatformRunsTheAndroidBranch()
+        {
+            Start();
+            string ran = null;
+            CyneZo.Framework.Mobile.Devices.DeviceHardware.OnPlatform(() => ran = "iOS", () => ran = "Android", () => ran = "UWP", () => ran = "other");
+            Assert.Equal("Android", ran);
+        }
+
         // A picture whose left half is red and right half blue.
         static byte[] Jpeg(int w, int h)
         {
