@@ -1,6 +1,8 @@
 using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms;
 
+[assembly: ExportRenderer(typeof(EvneTra.AWebView), typeof(EvneTra.AndroidDevice.AWebViewRenderer))]
+
 namespace EvneTra.AndroidDevice
 {
     /// <summary>

@@ -6,7 +6,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using CyneZo.Framework.Logging;
-using NOVOFramework.Core.Android;
 using EvneTra.UI;
 using EvneTra.UI.Services;
 

@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using CyneZo.Framework.Logging;
-using NOVOFramework.Core.Android;
 using EvneTra.UI;
 using EvneTra.UI.Services;
 
@@ -24,8 +23,8 @@ namespace EvneTra.AndroidDevice {
 
         internal static void InitDevice(Android.Util.DisplayMetrics metrics) {
             // The reference divisors come from std_width and std_height. Both factors are computed
-            // from ScreenHeight.
-            LayoutService.ScaleFactorX = LayoutService.ScreenHeight / std_width;
+            // from the screen width and height.
+            LayoutService.ScaleFactorX = LayoutService.ScreenWidth / std_width;
             LayoutService.ScaleFactorY = LayoutService.ScreenHeight / std_height;
 
 

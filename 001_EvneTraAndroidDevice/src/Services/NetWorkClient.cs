@@ -3,15 +3,17 @@ using System.Threading.Tasks;
 
 using CyneZo.Framework;
 using CyneZo.Framework.Logging;
+using CyneZo.Framework.Mobile.Services;
 
 using EvneTra;
-using EvneTra.JALDETIAService;
+using EvneTra.NOVOService;
 using EvneTra.DRAVATROWeb;
 using EvneTra.SystemBase;
 
 namespace EvneTra.AndroidDevice.Services {
     public class NetWorkClient : INetworkClient {
         const string LOG_CATEGORY = "NetWorkClient";
+        public const string HOST_SETTING = "ServerHost";
         DRAVATROWeb.JALDETIAService webservice;
         const string host_sim = "192.168.13.107";
         const string host_device = "203.0.113.24";
@@ -27,7 +29,7 @@ namespace EvneTra.AndroidDevice.Services {
             {
                 port = PRODUCT_PORT;
             }
-            host = host_device;
+            host = ServiceRepository.GetService<ISettingService>().GetSetting(HOST_SETTING, host_device);
 			webservice = new DRAVATROWeb.JALDETIAService() {
 				Url = string.Format("http://{0}:{1}/AUApp/JALDETIAServiceExt.asmx", host,port),
 				Timeout=60000,

@@ -4,7 +4,7 @@ using Android.Net;
 
 using CyneZo.Framework;
 
-using DRAVATROApp.AndroidDevice.UI;
+using CyneZo.Framework.Logging;
 
 namespace EvneTra.AndroidDevice.Services
 {
@@ -48,7 +48,7 @@ namespace EvneTra.AndroidDevice.Services
 						break;
 					}
 				} catch (Exception ex) {
-					DRAVATRODroidUIUtils.Logger.E("Reachability", ex);
+					LoggingService.Instance.E("Reachability", ex);
 				}
 			}
 			return status;

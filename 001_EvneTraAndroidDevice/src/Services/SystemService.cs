@@ -21,8 +21,6 @@ using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile.Devices;
 using CyneZo.Framework.Mobile.Droid.Services.Image;
 using CyneZo.Framework.Mobile.Droid.UI;
-using CyneZo.Framework.Ports;
-using CyneZo.Framework.UI;
 
 using DRAVATROApp.AndroidDevice.UI;
 
@@ -35,6 +33,7 @@ using Xamarin.Forms.Platform.Android;
 using AIO = Android.OS.Build;
 using Enum = System.Enum;
 using ABitmap = Android.Graphics.Bitmap;
+using Rect = Android.Graphics.Rect;
 
 namespace EvneTra.AndroidDevice.Services
 {
@@ -70,7 +69,7 @@ namespace EvneTra.AndroidDevice.Services
         internal static void DisposeImage(Android.Graphics.Bitmap bmp) {
             if (bmp != null) {
                 if (bmp.Handle!=IntPtr.Zero)
-                    if (bmp.IsRecycled)
+                    if (!bmp.IsRecycled)
                         bmp.Recycle();
                 bmp.Dispose();
                 bmp = null;
@@ -103,7 +102,7 @@ namespace EvneTra.AndroidDevice.Services
         }
         public override Task<byte[]> CreateOutboxIcon(int count) {
             return Task.Run(() => {
-                var icon = BitmapFactory.DecodeResource(DRAVATRODroidUIUtils.Main.Resources, Resource.Drawable.iconToolInbox);
+                var icon = BitmapFactory.DecodeResource(UIUtils.MainActivity.Resources, Resource.Drawable.iconToolInbox);
                 var icon1 = ABitmap.CreateBitmap(icon.Width, icon.Height, icon.GetConfig());
                 var can = new Canvas(icon1);
                 can.DrawColor(EvneTra.UI.Colors.Blue.ToAndroid());
@@ -120,7 +119,7 @@ namespace EvneTra.AndroidDevice.Services
                     paint);
 
                 paint.Color = EvneTra.UI.Colors.Light.ToAndroid();
-                var fs = count > 10 ? LayoutService.OUTBOXICON_FONTSIZE_99 : LayoutService.OUTBOXICON_FONTSIZE_9;
+                var fs = count >= 10 ? LayoutService.OUTBOXICON_FONTSIZE_99 : LayoutService.OUTBOXICON_FONTSIZE_9;
                 paint.TextSize = DeviceLayout.ConvertDpToPixel(fs);
                 var txt = count.ToString();
                 Rect rect = new Rect();
@@ -156,10 +155,10 @@ namespace EvneTra.AndroidDevice.Services
             {
                 intent = new Intent(Intent.ActionView, uri);
             }
-            if (intent!=null)DRAVATRODroidUIUtils.Main.StartActivity(intent);
+            if (intent!=null)UIUtils.MainActivity.StartActivity(intent);
 		}
         public override void Exit() {
-            var main = (MainActivity)DRAVATRODroidUIUtils.Main;
+            var main = (MainActivity)UIUtils.MainActivity;
             try
             {
                 if (main != null)

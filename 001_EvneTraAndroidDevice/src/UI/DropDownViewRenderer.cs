@@ -17,6 +17,8 @@ using Android.Content;
 using Android.OS;
 using CyneZo.Framework.Logging;
 
+[assembly: ExportRenderer(typeof(DropDownView), typeof(DropDownViewRenderer))]
+
 namespace EvneTra.AndroidDevice.UI
 {
     /// <summary>

@@ -14,6 +14,8 @@ using ReturnType = EvneTra.UI.Controls.ReturnType;
 using AImeAction = Android.Views.InputMethods.ImeAction;
 using AGravityFlags = Android.Views.GravityFlags;
 
+[assembly: ExportRenderer(typeof(DataEditor), typeof(EvneTra.AndroidDevice.UI.EditEntryRenderer))]
+
 namespace EvneTra.AndroidDevice.UI
 {
     public class EditEntryRenderer : ViewRenderer<DataEditor, UIEditEntryView>
@@ -88,7 +90,7 @@ namespace EvneTra.AndroidDevice.UI
                     case EvneTra.UI.Controls.InputType.Phone:
                         this.InputType = Android.Text.InputTypes.ClassPhone;
                         break;
-                    case EvneTra.UI.Controls.InputType.Number:
+                    case EvneTra.UI.Controls.InputType.TextNum:
                         this.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPhonetic;
                         break;
                     default:
@@ -96,7 +98,7 @@ namespace EvneTra.AndroidDevice.UI
                 }
                 switch (editor.ReturnType)
                 {
-                    case ReturnType.Go:
+                    case ReturnType.Join: case ReturnType.Continue:
                         this.ImeOptions = AImeAction.Go;
                         break;
                     case ReturnType.Search:

@@ -6,6 +6,8 @@ using EvneTra.UI;
 using EvneTra.UI.Controls;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(GRBack), typeof(EvneTra.AndroidDevice.UI.GRBackRenderer))]
+
 namespace EvneTra.AndroidDevice.UI {
 	public class GRBackRenderer: ViewRenderer {
 		View view = null;

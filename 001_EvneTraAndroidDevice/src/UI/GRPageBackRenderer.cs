@@ -5,6 +5,8 @@ using Android.Views;
 using EvneTra.UI;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(EvneTra.UI.Controls.GRPageBack), typeof(EvneTra.AndroidDevice.UI.GRPageBackRenderer))]
+
 namespace EvneTra.AndroidDevice.UI {
 	public class GRPageBackRenderer: ViewRenderer {
 		View view=null;

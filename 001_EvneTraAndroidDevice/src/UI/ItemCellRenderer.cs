@@ -16,6 +16,8 @@ using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
 using Color = System.Drawing.Color;
 
+[assembly: ExportRenderer(typeof(ArchiveItem), typeof(EvneTra.AndroidDevice.UI.ItemCellRenderer))]
+
 namespace EvneTra.AndroidDevice.UI {
 	public class ItemCellRenderer: ViewRenderer {
 		ArchiveItem entry = null;

@@ -14,6 +14,8 @@ using EvneTra.UI.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(XImage), typeof(EvneTra.AndroidDevice.UI.XImageRenderer))]
+
 namespace EvneTra.AndroidDevice.UI
 {
 	public class XImageRenderer: Xamarin.Forms.Platform.Android.ViewRenderer {

@@ -4,17 +4,18 @@ using System.ComponentModel;
 using Android.Graphics;
 using Android.Views;
 
-using DRAVATROApp.AndroidDevice.UI;
+using CyneZo.Framework.Logging;
 
 using EvneTra.UI.Controls;
 
 using CyneZo.Framework;
-using CyneZo.Framework.UI;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 using P = Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+
+[assembly: ExportRenderer(typeof(XLabel), typeof(EvneTra.AndroidDevice.UI.XLabelRenderer))]
 
 namespace EvneTra.AndroidDevice.UI {
     public class XLabelRenderer : LabelRenderer {
@@ -38,7 +39,7 @@ namespace EvneTra.AndroidDevice.UI {
                 }
                 catch (Exception ex)
                 {
-                    DRAVATRODroidUIUtils.Logger.E(GetType().Name, ex);
+                    LoggingService.Instance.E(GetType().Name, ex);
                 }
 
             }

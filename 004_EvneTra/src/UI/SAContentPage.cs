@@ -333,6 +333,7 @@ namespace  EvneTra.UI
             ShowView(typeof(ViewMenu), null);
             Device.StartTimer(TimeSpan.FromMilliseconds(200), () =>
             {
+                if (!(CurrentView is ViewMenu)) return true;
                 Login();
                 return false;
             });

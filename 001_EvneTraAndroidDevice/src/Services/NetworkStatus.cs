@@ -1,0 +1,7 @@
+namespace EvneTra.AndroidDevice.Services
+{
+    public enum NetworkStatus
+    {
+        NotReachable, ReachableViaCarrierDataNetwork, ReachableViaWiFiNetwork
+    }
+}
