@@ -95,7 +95,9 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 throw new System.IO.InvalidDataException("Original Image can not be null.");
             // The edit copy has a fixed width and keeps the aspect ratio; e.g. if the edit width
             // were 800, a 4000 x 3000 original would become 800 x 600.
-            editImage = Bitmap.CreateScaledBitmap(OriginalImage, ImageProcessingService.EditImageWidth, (int)(OriginalImage.Height * (float)ImageProcessingService.EditImageWidth / OriginalImage.Width), true);
+            // Without a detected preview frame (album path) the edit width is still -1: use the screen's.
+            var editWidth = ImageProcessingService.EditImageWidth > 0 ? ImageProcessingService.EditImageWidth : UIUtils.ScreenWidthPX;
+            editImage = Bitmap.CreateScaledBitmap(OriginalImage, editWidth, (int)(OriginalImage.Height * (float)editWidth / OriginalImage.Width), true);
             logger.I(LogCate, "Create edit image {0} X {1}.", editImage.Width, editImage.Height);
             // These factors map edit coordinates back to the original; in the example above both
             // are 5.

@@ -227,13 +227,12 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 var height = b - t;
 
                 // With no points set, the handles start 100 px in from each corner of the view, in
-                // tl, tr, bl, br order. That order differs from the handle tags, which run tl, tr,
-                // br, bl.
+                // the order of the handle tags: tl, tr, br, bl.
                 if (this.Points.Count == 0)
                 {
                     for (int i = 0; i < 4; i++)
                     {
-                        this.Points.Add(new PointF(i % 2 == 0 ? 100 : width - 100, (i < 2 ? 100 : height - 100)));
+                        this.Points.Add(new PointF(i == 0 || i == 3 ? 100 : width - 100, (i < 2 ? 100 : height - 100)));
                     }
                 }
 
