@@ -80,6 +80,9 @@ namespace EvneTra.AndroidDevice
             CyneZo.Framework.Mobile.Droid.ServiceMonitor.Init();
             ServiceRepository.GetService<IDataService>().DataFilePath = DataFile;
             ServiceRepository.Register<ISBKSystemService, SystemService>();
+            var sys = ServiceRepository.GetService<ISBKSystemService>();
+            sys.AppTitle = ApplicationInfo.LoadLabel(PackageManager);
+            sys.AppVersion = PackageManager.GetPackageInfo(PackageName, 0).VersionName;
             ServiceRepository.Register<INetworkClient, NetWorkClient>();
             Reachability.connectivityManager = (ConnectivityManager)GetSystemService(ConnectivityService);
 

@@ -148,11 +148,7 @@ namespace CyneZo.Framework
             lock (typeMaps)
             {
                 to = null;
-                if (typeMaps.TryGetValue(serviceInterface, out to))
-                {
-                    obj = Unique.GetInstance(to);
-                }
-                else
+                if (!typeMaps.TryGetValue(serviceInterface, out to))
                 {
                     // Only interfaces may use the naming fallback; concrete types must be mapped
                     // explicitly.
@@ -184,7 +180,9 @@ namespace CyneZo.Framework
                     throw new Exceptions.NTypeMapKeyNotFoundException(serviceInterface);
                 }
             }
-            return obj;
+            // Created after the lock is left: a constructor running under Unique's lock may ask for a service
+            // while another thread waits here for Unique's lock.
+            return Unique.GetInstance(to);
         }
 
         #endregion

@@ -600,6 +600,8 @@ namespace  EvneTra.UI
                 else
                 {
                     await Task.Delay(10);
+                    // Delays that end together resume newest first: a view asked for later has won already.
+                    if (CurrentView != view) return;
 
                     if (oldView == null)
                     {

@@ -1,7 +1,9 @@
-// Stands in for Android.Content: Context (system services, resources, assets, permissions), Intent, ContentResolver.
+// Stands in for Android.Content: Context (system services, resources, assets, permissions, the package's manifest),
+// Intent, ContentResolver, and Android.Content.PM's package information.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml.Linq;
 using Android.Content.PM;
 using Android.Content.Res;
 
@@ -22,6 +24,12 @@ namespace Android.Content
         public Resources Resources { get; } = new Resources();
         public AssetManager Assets { get { return new AssetManager(GetType().Assembly); } }
         public ContentResolver ContentResolver { get; } = new ContentResolver();
+
+        // The app's AndroidManifest.xml, which its part embeds under that name.
+        internal XElement Manifest { get { using (var s = GetType().Assembly.GetManifestResourceStream("AndroidManifest.xml")) return XDocument.Load(s).Root; } }
+        public string PackageName { get { return (string)Manifest.Attribute("package"); } }
+        public PackageManager PackageManager { get { return new PackageManager(this); } }
+        public ApplicationInfo ApplicationInfo { get { return new ApplicationInfo((string)Manifest.Element("application").Attribute(PackageManager.Android + "label")); } }
 
         public Java.Lang.Object GetSystemService(string name)
         {
@@ -110,6 +118,32 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
+    public enum PackageInfoFlags { }
+
+    public class PackageInfo : Java.Lang.Object
+    {
+        public string VersionName { get; internal set; }
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        readonly string label;
+        internal ApplicationInfo(string label) { this.label = label; }
+        public string LoadLabel(PackageManager pm) { return label; }
+    }
+
+    // Answers from the manifest of the app whose context made it.
+    public class PackageManager : Java.Lang.Object
+    {
+        internal static readonly XNamespace Android = "http://schemas.android.com/apk/res/android";
+        readonly Context context;
+        internal PackageManager(Context context) { this.context = context; }
+
+        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
+        {
+            return new PackageInfo { VersionName = (string)context.Manifest.Attribute(Android + "versionName") };
+        }
+    }
 }
 
 namespace Android

@@ -109,6 +109,7 @@ namespace Xamarin.Forms.Platform.Android
         protected void SetNativeControl(TNativeView control)
         {
             Control = control;
+            control.Enabled = Element == null || Element.IsEnabled;
             AddView(control);
         }
 
