@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Android.OS;
 using CyneZo.Framework;
 using CyneZo.Framework.Logging;
 using CyneZo.Framework.Mobile.Services;
 using EvneTra.AndroidDevice;
 using EvneTra.AndroidDevice.Services;
+using EvneTra.UI;
+using EvneTra.User;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -44,6 +47,21 @@ namespace EvneTra.Tests.Device
         public static bool Pump(Func<bool> done, int timeoutMs = 10000)
         {
             return Looper.MainLooper.RunUntil(done, timeoutMs);
+        }
+
+        // The app as it starts for a new user: the welcome in the login overlay over the menu.
+        public static void ToNewUser()
+        {
+            const BindingFlags f = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var us = ServiceRepository.GetService<IUserService>();
+            var t = us.GetType();
+            t.GetField("userState", f).SetValue(us, UserLoginState.None);
+            t.GetField("tryCount", f).SetValue(us, 0);
+            t.GetField("user", f).SetValue(us, new User.User { Id = Guid.NewGuid() });
+            var page = SAContentPage.Instance;
+            Func<string, object> field = n => typeof(SAContentPage).GetField(n, f).GetValue(page);
+            typeof(SAContentPage).GetMethod("Login", f).Invoke(page, null);
+            Xunit.Assert.True(Pump(() => field("CurrentView")?.GetType().Name == "ViewWelcome" && ((VisualElement)field("login")).IsVisible));
         }
 
         // The first element of that type's name on the view (e.g. an internal view such as "ViewMenu").

@@ -66,12 +66,7 @@ namespace EvneTra.Tests.Device
                 page.ShowView(App.GetType("EvneTra.ViewMenu"));
                 Show("ViewMenu");
             }
-            var t = us.GetType();
-            t.GetField("userState", F).SetValue(us, Enum.ToObject(t.GetField("userState", F).FieldType, 0));
-            t.GetField("tryCount", F).SetValue(us, 0);
-            t.GetField("user", F).SetValue(us, new User.User { Id = Guid.NewGuid() });
-            typeof(SAContentPage).GetMethod("Login", F).Invoke(page, null);
-            Assert.True(AppHarness.Pump(() => Current == "ViewWelcome" && LoginShown));
+            AppHarness.ToNewUser();
         }
 
         void StartServer()

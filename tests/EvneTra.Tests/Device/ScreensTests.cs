@@ -94,9 +94,7 @@ namespace EvneTra.Tests.Device
         public void Dispose()
         {
             ConnectivityManager.ActiveType = ConnectivityType.Wifi;
-            User(UserLoginState.None);
-            Page.GetType().GetMethod("Login", All).Invoke(Page, null);
-            Assert.True(AppHarness.Pump(() => Name == "ViewWelcome" && ((View)F(Page, "login")).IsVisible));
+            AppHarness.ToNewUser();
         }
 
         static void Clear() => Remove(Ars.DocumentList.Concat(Ars.OutboxList));

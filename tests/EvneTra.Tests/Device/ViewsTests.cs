@@ -29,12 +29,7 @@ namespace EvneTra.Tests.Device
     {
         public void Dispose()
         {
-            var us = ServiceRepository.GetService<IUserService>();
-            var t = us.GetType();
-            t.GetField("userState", ViewsTests.Any).SetValue(us, UserLoginState.None);
-            t.GetField("user", ViewsTests.Any).SetValue(us, new User.User { Id = Guid.NewGuid() });
-            typeof(SAContentPage).GetMethod("Login", ViewsTests.Any).Invoke(SAContentPage.Instance, null);
-            Assert.True(AppHarness.Pump(() => ViewsTests.IsShown("ViewWelcome") && ((View)ViewsTests.Field(SAContentPage.Instance, "login")).IsVisible));
+            AppHarness.ToNewUser();
         }
     }
 
