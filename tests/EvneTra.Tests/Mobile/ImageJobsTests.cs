@@ -269,6 +269,8 @@ namespace EvneTra.Tests.Mobile
             var applied = false;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() => edit.Apply(() => applied = true));
             Assert.True(Looper.MainLooper.RunUntil(() => applied, 10000));
+            // The crop is shown and the corner editor leaves edit mode.
+            Assert.True(Looper.MainLooper.RunUntil(() => !edit.IsEditMode && region.Parent == null, 5000));
             var held = sheet.CroptedImage;
             var crop = held is Bitmap b ? b : held is byte[] bytes ? ImageProcessingService.BufferToBitmap(bytes)
                 : ImageProcessingService.BufferToBitmap(utils.DecryptFile((string)held));

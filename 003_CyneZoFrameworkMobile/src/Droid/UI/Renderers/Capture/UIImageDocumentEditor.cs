@@ -216,7 +216,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                         editor.Document.DetectedPoints.Select(x => x.ToPointF()).ToArray(), editor.Document.CustomResultWidth);
                 });
                 if (CroptedImage == null)
-                    if (faild != null) Task.Run(faild);
+                    Task.Run(() => faild?.Invoke());
                 else
                     UIUtils.MainActivity.RunOnUiThread(() =>
                     { try
