@@ -21,10 +21,10 @@ namespace EvneTra
   {
     public static event EventHandler TimerProcessing;
 
-    public static readonly Module Instance = new Module();
     public static bool CanTimer = false;
     private static bool IsTimerStarted = false;
     private static bool TimerIdle = true;
+    public static readonly Module Instance = new Module();
     private LoggingService logger = LoggingService.Instance;
 
     /// <summary>

@@ -51,6 +51,20 @@ namespace EvneTra.Tests.Device
         }
 
         [Fact]
+        public void OneFiveSecondTimerTicksAfterTheStart()
+        {
+            AppHarness.Start();
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            var ticks = new List<long>();
+            EventHandler tick = (s, e) => ticks.Add(clock.ElapsedMilliseconds);
+            Module.TimerProcessing += tick;
+            try { AppHarness.Pump(() => clock.ElapsedMilliseconds > 5300, 6000); }
+            finally { Module.TimerProcessing -= tick; }
+            Assert.NotEmpty(ticks);
+            Assert.All(ticks.Skip(1).Zip(ticks, (b, a) => b - a), gap => Assert.True(gap > 4500, "ticks " + string.Join(", ", ticks)));
+        }
+
+        [Fact]
         public void TheProfileFollowsTheScreen()
         {
             AppHarness.Start();
