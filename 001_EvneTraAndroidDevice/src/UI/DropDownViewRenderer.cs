@@ -137,7 +137,6 @@ namespace EvneTra.AndroidDevice.UI
                 nPicker.MinValue = 0;
                 // The values map to indexes 0 to count - 1, which match the view's SelectedIndex.
                 nPicker.MaxValue = values.Length - 1;
-                nPicker.Value = ddv.SelectedIndex;
                 nPicker.ValueChanged += NPicker_ValueChanged;
                 nPicker.SetBackground(new ColorDrawable(Colors.Green.MultiplyAlpha(0.7).ToAndroid()));
 
@@ -153,6 +152,7 @@ namespace EvneTra.AndroidDevice.UI
             // The current index is remembered on every open, so the back key can undo changes made
             // during this open.
             oldIndex = ddv.SelectedIndex;
+            nPicker.Value = ddv.SelectedIndex;
             Open();
             alert.Show();
         }

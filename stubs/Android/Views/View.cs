@@ -265,6 +265,8 @@ namespace Android.Views
             RequestLayout();
         }
 
+        public void RemoveAllViews() { foreach (var c in children.ToArray()) RemoveView(c); }
+
         internal override void OnDetached()
         {
             base.OnDetached();

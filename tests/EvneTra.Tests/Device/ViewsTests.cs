@@ -321,8 +321,9 @@ namespace EvneTra.Tests.Device
                 dialog.DispatchKeyEvent(new KeyEvent(KeyEventActions.Down, Keycode.Back));
                 Assert.Null(Android.App.Dialog.Shown);
                 Assert.Equal(0, ddv.SelectedIndex);
-                // The arrow opens it too and, while it shows, closes it keeping the choice.
+                // The arrow opens it too, its wheel on the restored choice, and, while it shows, closes it keeping the choice.
                 Tap(Tappable(view, p => true));
+                Assert.Equal(0, picker.Value);
                 picker.ScrollToValue(1);
                 Tap(Tappable(view, p => true));
                 Assert.Null(Android.App.Dialog.Shown);

@@ -188,6 +188,11 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal(2, pages.ChildCount);
             var bmp = ((BitmapDrawable)((ImageView)pages.GetChildAt(1)).Drawable).Bitmap;
             Assert.Equal((200, 300), (bmp.Width, bmp.Height));
+            // Another file replaces the pages.
+            var one = Temp("one.pdf");
+            Assert.True(Get<IPDFService>().CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)Jpeg(40, 20), ImageSheetType.Buffer) }, PictureFormat.Jpeg, one, "T", "A", "S"));
+            pdf.PDFFile = one;
+            Assert.Equal(1, pages.ChildCount);
             var border = (GradientDrawable)Assert.IsType<BorderContainerRenderer>(Platform.GetRenderer(box)).View.Background;
             Assert.Equal((6, Xamarin.Forms.Color.Red.ToAndroid()), (border.StrokeWidth, border.StrokeColor));
         }
@@ -228,6 +233,11 @@ namespace EvneTra.Tests.Mobile
             wheel.ScrollToValue(1);
             ((Button)dialog.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
             Assert.Equal((1, false), (picker.SelectedIndex, dialog.IsShowing));
+            // Reopened after a choice made in code, the wheel stands on that choice.
+            picker.SelectedIndex = 2;
+            p.Control.PerformClick();
+            ((Button)dialog.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
+            Assert.Equal(2, picker.SelectedIndex);
 
             // The date dialog: the spinner's date reaches the element, Back closes it and keeps the spinner's date.
             var d = (EditDatePickerRenderer)Platform.GetRenderer(date);

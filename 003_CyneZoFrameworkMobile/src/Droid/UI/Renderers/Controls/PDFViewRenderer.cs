@@ -83,8 +83,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
         {
             if (!string.IsNullOrWhiteSpace(Element.PDFFile))
             {
-                // Pages are appended to the existing layout, so a second PDF change adds its pages
-                // after the earlier ones.
+                // The earlier file's pages are removed first, so only the new file's pages show.
+                layout.RemoveAllViews();
                 openRenderer();
                 showPage();
                 closeRenderer();

@@ -184,8 +184,6 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
                 nPicker.DescendantFocusability = DescendantFocusability.BlockDescendants;
                 nPicker.MinValue = 0;
                 nPicker.MaxValue = items.Length - 1;
-                // If SelectedIndex is -1 (nothing chosen) this value falls below MinValue.
-                nPicker.Value = picker.SelectedIndex;
                 nPicker.ValueChanged += NPicker_ValueChanged;
 
                 Xamarin.Forms.Color backgroundColor = this.Element.BackgroundColor;
@@ -235,6 +233,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
             }
 
               
+            // If SelectedIndex is -1 (nothing chosen) this value falls below MinValue.
+            nPicker.Value = picker.SelectedIndex;
             alert.Show();
         }
 
