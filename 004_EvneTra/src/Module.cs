@@ -69,6 +69,10 @@ namespace EvneTra
       var stream = ServiceRepository.GetService<ISBKSystemService>().LoadEmbeddedResource("EvneTra.Resources.EvneTra.nvl", typeof(LanguageDefinitions));
       var table = XmlSerializerUtils.FromXml<NDataTable>(stream);
       resource.Init(table);
+      // The language saved by the About screen's setup (debug builds) applies from the next start on.
+      var language = settings.GetSetting<string>("Language", null);
+      if (language != null)
+        resource.CurrentCulture = new System.Globalization.CultureInfo(language);
 
       callback.Update("UI", 1);
     }

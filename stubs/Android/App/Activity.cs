@@ -1,5 +1,6 @@
 // Stands in for Android.App: Activity (lifecycle, permissions, started activities), Instrumentation (how the
-// system drives an activity's lifecycle; the host and tests call it), AlertDialog and its window.
+// system drives an activity's lifecycle; the host and tests call it), AlertDialog (a title, a list of items and a
+// positive button, each a view in its window) and its window.
 using System;
 using System.Linq;
 using Android.Content;
@@ -83,13 +84,14 @@ namespace Android.App
         public void Dismiss() { IsShowing = false; if (Shown == this) Shown = null; }
 
         public event EventHandler<DialogKeyEventArgs> KeyPress;
+        public event EventHandler CancelEvent;
 
         // A key pressed while the dialog shows: its key handlers see it; Back cancels a cancelable dialog.
         public bool DispatchKeyEvent(KeyEvent e)
         {
             var args = new DialogKeyEventArgs(e);
             KeyPress?.Invoke(this, args);
-            if (KeyPress == null && Cancelable && e.KeyCode == Keycode.Back) Dismiss();
+            if (KeyPress == null && Cancelable && e.KeyCode == Keycode.Back) { Dismiss(); CancelEvent?.Invoke(this, EventArgs.Empty); }
             return KeyPress != null && args.Handled;
         }
     }
@@ -101,9 +103,28 @@ namespace Android.App
         public class Builder : Java.Lang.Object
         {
             readonly AlertDialog dialog;
-            public Builder(Context context) { dialog = new AlertDialog(context); }
+            readonly Context context;
+            public Builder(Context context) { dialog = new AlertDialog(context); this.context = context; }
             public Builder SetCancelable(bool cancelable) { dialog.Cancelable = cancelable; return this; }
             public Builder SetView(View view) { ((ViewGroup)dialog.Window.DecorView).AddView(view); return this; }
+            public Builder SetTitle(string title) { return SetView(new Widget.TextView(context) { Text = title }); }
+
+            // Each item is a button; a click closes the dialog and tells the handler the item's index.
+            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
+            {
+                for (int i = 0; i < items.Length; i++) SetButton(items[i], handler, i);
+                return this;
+            }
+
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { return SetButton(text, handler, -1); }
+
+            Builder SetButton(string text, EventHandler<DialogClickEventArgs> handler, int which)
+            {
+                var button = new Widget.Button(context) { Text = text };
+                button.Click += (s, e) => { dialog.Dismiss(); handler(dialog, new DialogClickEventArgs(which)); };
+                return SetView(button);
+            }
+
             public AlertDialog Create() { return dialog; }
         }
     }
@@ -111,6 +132,12 @@ namespace Android.App
 
 namespace Android.Content
 {
+    public class DialogClickEventArgs : EventArgs
+    {
+        public DialogClickEventArgs(int which) { Which = which; }
+        public int Which { get; }
+    }
+
     public class DialogKeyEventArgs : EventArgs
     {
         public DialogKeyEventArgs(Views.KeyEvent e) { Event = e; }

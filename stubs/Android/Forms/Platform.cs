@@ -1,7 +1,9 @@
 // Stands in for Xamarin.Forms.Platform.Android's Platform (renderers made through Xamarin.Forms' renderer registry,
 // the renderer attached to each element), FormsAppCompatActivity (LoadApplication shows the app's main page and
-// creates the exported renderer of each element on it, now and as elements come and go), and the extensions.
+// creates the exported renderer of each element on it, now and as elements come and go, and shows the action sheets
+// its pages ask for as dialogs), and the extensions.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -37,6 +39,8 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application)
         {
             Application.SetCurrentApplication(application);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, OnActionSheet);
             application.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Show(application.MainPage); };
             Show(application.MainPage);
             application.SendStart();
@@ -62,6 +66,20 @@ namespace Xamarin.Forms.Platform.Android
             var m = Resources.DisplayMetrics;
             page.Layout(new Rectangle(0, 0, m.WidthPixels / m.Density, m.HeightPixels / m.Density));
             page.SendAppearing();
+        }
+
+        // The page shown here asks: a dialog with the title, the buttons and Cancel answers with the one chosen, and
+        // with Cancel when it is dismissed.
+        void OnActionSheet(Page sender, ActionSheetArguments args)
+        {
+            if (sender != shown) return;
+            var buttons = args.Buttons.ToArray();
+            var builder = new global::Android.App.AlertDialog.Builder(this).SetTitle(args.Title)
+                .SetItems(buttons, (s, e) => args.Result.TrySetResult(buttons[e.Which]));
+            if (args.Cancel != null) builder.SetPositiveButton(args.Cancel, (s, e) => args.Result.TrySetResult(args.Cancel));
+            var dialog = builder.Create();
+            dialog.CancelEvent += (s, e) => args.Result.TrySetResult(args.Cancel);
+            dialog.Show();
         }
 
         // New elements get their renderer, and the page is laid out again once the current work is done.

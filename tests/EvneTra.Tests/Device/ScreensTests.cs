@@ -394,6 +394,67 @@ namespace EvneTra.Tests.Device
             }
         }
 
+        // The platform's action sheet: its item or Cancel button, pressed as the user would.
+        static void Pick(string text)
+        {
+            Assert.True(AppHarness.Pump(() => Android.App.Dialog.Shown != null));
+            var sheet = (Android.Views.ViewGroup)Android.App.Dialog.Shown.Window.DecorView;
+            var button = Enumerable.Range(0, sheet.ChildCount).Select(sheet.GetChildAt).OfType<Android.Widget.Button>().Single(b => b.Text == text);
+            OnMain(() => button.PerformClick());
+        }
+
+        [Fact]
+        public void DebugLanguageSwitchSavesTheChoiceAndTheNextStartShowsIt()
+        {
+            var act = Menu();
+            var rm = LanguageDefinitions.RM;
+            var shown = rm.CurrentCulture;
+            var other = rm.SupportedCultures.First(c => c != shown);
+            var before = LanguageDefinitions.TxtStartPhoto;
+            var settings = ServiceRepository.GetService<ISettingService>();
+            Tile("AboutMenu");
+            Assert.True(Shown("AboutMenu"));
+            var version = In<Label>(Current).Single(l => l.Text.StartsWith("Version"));
+            foreach (var pick in new[] { LanguageDefinitions.ButtonCancel, shown.NativeName })
+            {
+                Tap(version);
+                Pick(pick);
+                Assert.False(AppHarness.Pump(() => Dialog.IsVisible, 300));
+                Assert.Null(settings.GetSetting<string>("Language", null));
+            }
+            var leaving = new Leaving();
+            UIUtils.MainActivity = leaving;
+            try
+            {
+                Tap(version);
+                Pick(other.NativeName);
+                Assert.True(Showing(LanguageDefinitions.RestartAfterSetup));
+                Assert.Equal(other.Name, settings.GetSetting<string>("Language", null));
+                Tap((View)F(Dialog, "btClose"));
+                Assert.True(AppHarness.Pump(() => leaving.Finished));
+                // The next start on the same data: the texts and a menu built anew are in the saved language.
+                Module.Instance.Init(act);
+                Assert.Equal(other, rm.CurrentCulture);
+                var stacks = (IDictionary)F(Page, "stacks");
+                stacks.Remove(MenuType);
+                OnMain(() => Page.ShowView(MenuType));
+                Assert.True(Shown("ViewMenu"));
+                Assert.Contains(In<Label>(Current), l => l.Text == LanguageDefinitions.TxtStartPhoto && l.Text != before);
+            }
+            finally
+            {
+                UIUtils.MainActivity = act;
+                var back = (View)F(Page, "exitBack");
+                back.IsVisible = false;
+                back.Opacity = 0;
+                settings.SaveSetting("Language", shown.Name);
+                Module.Instance.Init(act);
+                ((IDictionary)F(Page, "stacks")).Remove(MenuType);
+            }
+            Assert.Equal(before, LanguageDefinitions.TxtStartPhoto);
+            Menu();
+        }
+
         [Fact]
         public void BackKeyAndHeaderIconsLeadToEachViewsTarget()
         {
