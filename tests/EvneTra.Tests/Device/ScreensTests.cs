@@ -361,6 +361,15 @@ namespace EvneTra.Tests.Device
             public override void Finish() { Finished = true; throw new OperationCanceledException(); }
         }
 
+        // After a Leaving activity finished: the app's activity is back and the exit's fade is undone.
+        static void Stay(MainActivity act)
+        {
+            UIUtils.MainActivity = act;
+            var back = (View)F(Page, "exitBack");
+            back.IsVisible = false;
+            back.Opacity = 0;
+        }
+
         [Fact]
         public void ExitShowsTheQueueNoticeThenAsksAndYesEndsTheApp()
         {
@@ -386,10 +395,7 @@ namespace EvneTra.Tests.Device
             }
             finally
             {
-                UIUtils.MainActivity = act;
-                var back = (View)F(Page, "exitBack");
-                back.IsVisible = false;
-                back.Opacity = 0;
+                Stay(act);
                 Remove(new[] { doc });
             }
         }
@@ -422,6 +428,7 @@ namespace EvneTra.Tests.Device
                 Assert.False(AppHarness.Pump(() => Dialog.IsVisible, 300));
                 Assert.Null(settings.GetSetting<string>("Language", null));
             }
+            var stacks = (IDictionary)F(Page, "stacks");
             var leaving = new Leaving();
             UIUtils.MainActivity = leaving;
             try
@@ -435,7 +442,6 @@ namespace EvneTra.Tests.Device
                 // The next start on the same data: the texts and a menu built anew are in the saved language.
                 Module.Instance.Init(act);
                 Assert.Equal(other, rm.CurrentCulture);
-                var stacks = (IDictionary)F(Page, "stacks");
                 stacks.Remove(MenuType);
                 OnMain(() => Page.ShowView(MenuType));
                 Assert.True(Shown("ViewMenu"));
@@ -443,13 +449,10 @@ namespace EvneTra.Tests.Device
             }
             finally
             {
-                UIUtils.MainActivity = act;
-                var back = (View)F(Page, "exitBack");
-                back.IsVisible = false;
-                back.Opacity = 0;
+                Stay(act);
                 settings.SaveSetting("Language", shown.Name);
                 Module.Instance.Init(act);
-                ((IDictionary)F(Page, "stacks")).Remove(MenuType);
+                stacks.Remove(MenuType);
             }
             Assert.Equal(before, LanguageDefinitions.TxtStartPhoto);
             Menu();
