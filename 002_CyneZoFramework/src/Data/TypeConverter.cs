@@ -52,16 +52,17 @@ namespace CyneZo.Framework.Data
             if (type.IsEnum)
                 return NType.Enum;
             // Matching is by exact type. A subclass or an int? does not match its base or int
-            // entry.
-            return (from x in maps where x.Item1.Equals(type) select x).FirstOrDefault().Item2;
+            // entry; a type with no entry gives None.
+            return (from x in maps where x.Item1.Equals(type) select x.Item2).FirstOrDefault();
         }
 
         /// <summary>
-        /// Returns the .NET type of the first entry with this NType, e.g. Time gives DateTime.
+        /// Returns the .NET type of the first entry with this NType, e.g. Time gives DateTime. None
+        /// and Enum have no entry and give null.
         /// </summary>
         public static Type GetType(NType nType)
         {
-            return (from x in maps where x.Item2.Equals(nType) select x).FirstOrDefault().Item1;
+            return (from x in maps where x.Item2.Equals(nType) select x.Item1).FirstOrDefault();
         }
 
         /// <summary>

@@ -258,6 +258,9 @@ namespace EvneTra.Tests.Framework
             Assert.Equal(NType.Enum, TypeConverter.GetType(typeof(Colour)));
             Assert.Equal(NType.Date, TypeConverter.GetType(typeof(DateTime)));
             Assert.Equal(typeof(byte[]), TypeConverter.GetType(NType.Binary));
+            // a type or NType with no entry
+            Assert.Equal(NType.None, TypeConverter.GetType(typeof(int?)));
+            Assert.Null(TypeConverter.GetType(NType.Enum));
             Assert.Equal(Guid.Empty, TypeConverter.GetDefault(typeof(Guid)));
         }
 
