@@ -43,11 +43,12 @@ namespace CyneZo.Framework.Resource
         {
             get
             {
-                // Picks the system's current culture, else the first column's language; Init must
-                // have loaded at least one language or languages[0] throws.
+                // Picks the system's current culture or its parent (en for en-GB), else the first
+                // column's language; Init must have loaded at least one language or languages[0] throws.
                 if (language == null)
                 {
-                    language = languages.FirstOrDefault(x => x.CultureInfo.Equals(System.Globalization.CultureInfo.CurrentCulture));
+                    language = languages.FirstOrDefault(x => x.CultureInfo.Equals(System.Globalization.CultureInfo.CurrentCulture)
+                        || x.CultureInfo.Equals(System.Globalization.CultureInfo.CurrentCulture.Parent));
                     if (language == null)
                         language = languages[0];
                 }

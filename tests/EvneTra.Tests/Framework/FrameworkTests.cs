@@ -210,6 +210,10 @@ namespace EvneTra.Tests.Framework
             CultureInfo.CurrentCulture = new CultureInfo("en");
             rm.Init(Table("Servus", "Hi"));
             Assert.Equal("Hi", rm.CurrentLanguage.GetString("Hello"));
+            // a system culture with a region picks its language's column
+            CultureInfo.CurrentCulture = new CultureInfo("en-GB");
+            rm.Init(Table("Servus", "Hi"));
+            Assert.Equal("Hi", rm.CurrentLanguage.GetString("Hello"));
         }
     }
 
