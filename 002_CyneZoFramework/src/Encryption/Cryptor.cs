@@ -85,7 +85,7 @@ namespace CyneZo.Framework.Encryption
         /// </summary>
         class RsaCryptor : IAsymmetricCryptor
         {
-            public Key CreateKeyPair(int keylength = 1024)
+            public Key CreateKeyPair(int keylength = 2048)
             {
                 using (var rsa = RSA.Create(keylength))
                     return new Key
@@ -95,7 +95,7 @@ namespace CyneZo.Framework.Encryption
                     };
             }
 
-            public byte[] Encrypt(byte[] data, string pubkey, int keylength = 1024)
+            public byte[] Encrypt(byte[] data, string pubkey, int keylength = 2048)
             {
                 using (var rsa = RSA.Create(keylength))
                 {
@@ -104,7 +104,7 @@ namespace CyneZo.Framework.Encryption
                 }
             }
 
-            public byte[] Decrypt(byte[] data, string keypair, int keylength = 1024)
+            public byte[] Decrypt(byte[] data, string keypair, int keylength = 2048)
             {
                 using (var rsa = RSA.Create(keylength))
                 {

@@ -11,13 +11,13 @@ namespace CyneZo.Framework.Encryption
     public interface IAsymmetricCryptor
     {
         /// <summary>
-        /// Key length is in bits; 1024 is the default for each call.
+        /// Key length is in bits; 2048 is the default for each call.
         /// </summary>
-        Key CreateKeyPair(int keylength = 1024);
-        byte[] Encrypt(byte[] data, string pubkey, int keylength = 1024);
+        Key CreateKeyPair(int keylength = 2048);
+        byte[] Encrypt(byte[] data, string pubkey, int keylength = 2048);
         /// <summary>
         /// The key length must match the one used for Encrypt.
         /// </summary>
-        byte[] Decrypt(byte[] data, string keypair, int keylength = 1024);
+        byte[] Decrypt(byte[] data, string keypair, int keylength = 2048);
     }
 }

@@ -149,6 +149,8 @@ namespace EvneTra.Tests.Framework
             var c = Cryptor.RSA_PKCS1.Encrypt(new byte[] { 1, 2, 3 }, kp.PublicKey, 1024);
             Assert.Equal(new byte[] { 1, 2, 3 }, Cryptor.RSA_PKCS1.Decrypt(c, kp.PrivateKey, 1024));
             Assert.ThrowsAny<Exception>(() => Cryptor.RSA_PKCS1.Decrypt(c, other.PrivateKey, 1024));
+            // the default key is 2048 bits: 256 bytes of cipher text
+            Assert.Equal(256, Cryptor.RSA_PKCS1.Encrypt(new byte[] { 1 }, Cryptor.RSA_PKCS1.CreateKeyPair().PublicKey).Length);
         }
 
         [Fact]
