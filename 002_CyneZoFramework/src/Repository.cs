@@ -124,7 +124,9 @@ namespace CyneZo.Framework
         #region Load method
         void AddTypeMap(Type src, Type trg)
         {
-            typeMaps[src] = trg;
+            // The same lock as GetService, so a Register on another thread can't corrupt the map.
+            lock (typeMaps)
+                typeMaps[src] = trg;
         }
 
         private void _AddTypeMap<TInterface, TImplementor>()

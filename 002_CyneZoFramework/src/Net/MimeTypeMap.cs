@@ -87,7 +87,8 @@ namespace CyneZo.Framework.Net
             int idx = filename.LastIndexOf('.');
             string str = "";
             if (idx >= 0)
-                map.TryGetValue(filename.Substring(idx), out str);
+                lock (map)
+                    map.TryGetValue(filename.Substring(idx), out str);
 
             return str;
         }

@@ -56,7 +56,7 @@ namespace CyneZo.Framework.Utils
         void FireEvent(NotifyCollectionChangedAction action, T item)
         {
             if (CollectionChanged != null)
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(action, item, list.IndexOf(item)));
+                CollectionChanged(this, new NotifyCollectionChangedEventArgs(action, item, list.LastIndexOf(item)));
         }
     }
 }
