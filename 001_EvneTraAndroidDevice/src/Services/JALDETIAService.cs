@@ -54,11 +54,14 @@ namespace EvneTra.DRAVATROWeb
 
     public class ExecuteCompletedEventArgs : AsyncCompletedEventArgs
     {
+        readonly byte[] result;
+
         public ExecuteCompletedEventArgs(byte[] result, Exception error, object userState) : base(error, false, userState)
         {
-            Result = result;
+            this.result = result;
         }
 
-        public byte[] Result { get; }
+        // As a generated proxy's: reading it after a failed call throws.
+        public byte[] Result { get { RaiseExceptionIfNecessary(); return result; } }
     }
 }

@@ -43,7 +43,8 @@ namespace EvneTra.AndroidDevice.Services {
                 logger.Warning(LOG_CATEGORY, e.Error);
             }
             if(ExecuteCompleted!=null) {
-                ExecuteCompleted(e.UserState,new ExecutedEventArgs() { Result=e.Result});
+                // A failed call's Result throws; it is passed on as no result.
+                ExecuteCompleted(e.UserState,new ExecutedEventArgs() { Result=e.Error == null ? e.Result : null});
             }
         }
         public Task<byte[]> Execute(Guid fid, byte[] paras) {

@@ -244,6 +244,18 @@ namespace EvneTra.Tests.Device
         }
 
         [Fact]
+        public void AServerErrorOnSendShowsTheSendFailureAndKeepsTheDocumentInTheOutbox()
+        {
+            Register();
+            // the server can't store the upload, so it answers the send with a fault
+            Directory.Delete(Dir("data", "uploads"));
+            var doc = Capture(DocumentType.Krankmeldung, Jpeg());
+            Show("ViewSendFail");
+            Assert.Contains(doc, ars.OutboxList);
+            ars.Remove(doc);
+        }
+
+        [Fact]
         public void WithTheServerStoppedTheDocumentStaysInTheOutboxUntilTheTimerSendsIt()
         {
             Register();
