@@ -64,6 +64,7 @@ namespace EvneTra.AndroidDevice.UI
         DataEditor editor;
         int LineWidth = (int)DeviceLayout.ConvertDpToPixel(2);
         GradientDrawable layer;
+        int textColor;
 
         internal DataEditor Editor
         {
@@ -131,6 +132,8 @@ namespace EvneTra.AndroidDevice.UI
             this.SetBackgroundColor(Color.Transparent);
             this.FocusableInTouchMode = true;
             this.SetCursorVisible(true);
+            // The text colour valid input goes back to.
+            textColor = this.CurrentTextColor;
             layer = new GradientDrawable();
             layer.SetColor(Color.White.ToArgb());
             layer.SetCornerRadius(0);
@@ -179,7 +182,7 @@ namespace EvneTra.AndroidDevice.UI
             {
                 UpdateTFUI(0, 0);
                 layer.SetStroke(0, EvneTra.UI.Colors.ErrorColor.ToAndroid());
-                this.SetTextColor(EvneTra.UI.Colors.ErrorColor.ToAndroid());
+                this.SetTextColor(new Color(textColor));
                 this.SetHintTextColor(EvneTra.UI.Colors.Gray.ToAndroid());
             }
             else

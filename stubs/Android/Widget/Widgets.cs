@@ -35,6 +35,7 @@ namespace Android.Widget
 
         public string Hint { get; set; }
         public Color TextColor { get; private set; }
+        public int CurrentTextColor { get { return TextColor.ToArgb(); } }
         public Color HintTextColor { get; private set; }
         public GravityFlags Gravity { get; set; }
         public InputTypes InputType { get; set; } = InputTypes.ClassText;

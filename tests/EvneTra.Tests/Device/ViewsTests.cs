@@ -301,6 +301,8 @@ namespace EvneTra.Tests.Device
             Assert.Equal(LanguageDefinitions.Versichertennummer, ((Label)Field(view, "lbErr")).Text);
             Assert.Equal(new[] { 0, (int)DeviceLayout.ConvertDpToPixel(2) }, new[] { ph, vnr }.Select(e => ((GradientDrawable)e.Background).StrokeWidth));
             Assert.Equal(new[] { Colors.Gray.ToAndroid(), Colors.ErrorColor.ToAndroid() }, new[] { ph.HintTextColor, vnr.HintTextColor });
+            // the valid phone number's text is not in the error colour
+            Assert.NotEqual(Colors.ErrorColor.ToAndroid(), ph.TextColor);
             Menu();
         }
 
