@@ -106,9 +106,8 @@ namespace EvneTra.AndroidDevice {
             LayoutService.IMAGEBUTTON_PAD = 10;
             LayoutService.IMAGEBUTTON_IMG_HEIGHT = 33;
 
-            // This horizontal padding is passed through ScaleSizeV, while its neighbours use
-            // ScaleSizeH.
-            LayoutService.VIEWSENDFAIL_CONTENT_PADDING_H = LayoutService.ScaleSizeV(10);
+            // This horizontal padding scales with the width, as its neighbours do.
+            LayoutService.VIEWSENDFAIL_CONTENT_PADDING_H = LayoutService.ScaleSizeH(10);
             LayoutService.VIEWVERBINDUNGNICHTMOEGLICH_STACKLAYOUT_THICKNESS_HORIZ = LayoutService.ScaleSizeH(10);
             LayoutService.VIEWSENDFAIL_STACKLAYOUT_SPACING = LayoutService.ScaleSizeH(10);
             LayoutService.VIEWSENDFAIL_STACKLAYOUT_WIDTHREQUEST = LayoutService.ScaleSizeH(100);

@@ -27,7 +27,7 @@ namespace EvneTra.AndroidDevice.Services
                     netStatus = CheckNet();
                     if (netStatus == NetworkStatus.NotReachable)
                     {
-						if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile).GetState () == NetworkInfo.State.Connected &&
+						if (connectivityManager.GetNetworkInfo(ConnectivityType.Mobile)?.GetState () == NetworkInfo.State.Connected &&
 							IsHostReachable(defaulthost))
                             netStatus = NetworkStatus.ReachableViaCarrierDataNetwork;
 						else netStatus = NetworkStatus.NotReachable;

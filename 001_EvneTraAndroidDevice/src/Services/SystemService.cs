@@ -57,13 +57,15 @@ namespace EvneTra.AndroidDevice.Services
         }
         public override byte[] CreateThumbnail(byte[] cropedImage)
         {
+            var src = BufferToBitmap(cropedImage);
             var thumb = Android.Graphics.Bitmap.CreateScaledBitmap(
-                BufferToBitmap(cropedImage),
+                src,
                 LayoutService.ThumbnailWidth, 
                 LayoutService.ThumbnailHeight, 
                 true);
             var img = BitmapToBuffer(thumb);
             DisposeImage(thumb);
+            DisposeImage(src);
             return img;
         }
         internal static void DisposeImage(Android.Graphics.Bitmap bmp) {

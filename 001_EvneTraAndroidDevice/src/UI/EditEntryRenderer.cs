@@ -103,7 +103,7 @@ namespace EvneTra.AndroidDevice.UI
                         this.ImeOptions = AImeAction.Go;
                         break;
                     case ReturnType.Search:
-                        this.ImeOptions = AImeAction.Go;
+                        this.ImeOptions = AImeAction.Search;
                         break;
                     case ReturnType.Next:
                         this.ImeOptions = AImeAction.Next;

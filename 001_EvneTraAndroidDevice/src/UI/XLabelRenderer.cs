@@ -22,6 +22,8 @@ namespace EvneTra.AndroidDevice.UI {
         XLabel label = null;
         protected override void OnElementChanged(ElementChangedEventArgs<Label> e) {
             base.OnElementChanged(e);
+            if (e.OldElement != null)
+                e.OldElement.PropertyChanged -= Label_PropertyChanged;
             if(e.NewElement!=null) {
                 label = (XLabel)e.NewElement;
                 if (label.SingleLine)
