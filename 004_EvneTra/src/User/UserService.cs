@@ -179,12 +179,16 @@ namespace EvneTra.User
 
         void OnNoNetwork()
         {
-            SAContentPage.Instance.ShowView<ViewVerbindungNichtMoeglich>();
-            Device.StartTimer(TimeSpan.FromSeconds(3), () =>
+            // Runs on the main thread, so the error view follows the view Login shows after Register.
+            Device.BeginInvokeOnMainThread(() =>
             {
-                userState = UserLoginState.None;
-                Login();
-                return false;
+                SAContentPage.Instance.ShowView<ViewVerbindungNichtMoeglich>();
+                Device.StartTimer(TimeSpan.FromSeconds(3), () =>
+                {
+                    userState = UserLoginState.None;
+                    Login();
+                    return false;
+                });
             });
         }
 

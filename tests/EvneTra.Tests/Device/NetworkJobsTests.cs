@@ -187,6 +187,20 @@ namespace EvneTra.Tests.Device
             Assert.True(us.ShouldLogin);
         }
 
+        // Step two's start without network when the registration's worker is done before the main thread shows
+        // the next view (UserService.Login: Register, then ViewDatenabgleich): the error view still comes after it.
+        [Fact]
+        public void WithoutNetworkTheConnectionErrorFollowsTheViewShownAfterRegister()
+        {
+            ConnectivityManager.ActiveType = null;
+            ((System.Threading.Tasks.Task)us.GetType().GetMethod("Register").Invoke(us, null)).Wait();
+            Thread.Sleep(300);
+            page.ShowView(App.GetType("EvneTra.UI.Views.Login.ViewDatenabgleich"));
+            Thread.Sleep(300);
+            Show("ViewVerbindungNichtMoeglich");
+            Show("ViewLogin");
+        }
+
         [Fact]
         public void ProfileSaveOnlineStoresTheChangedFieldsOnTheServer()
         {
