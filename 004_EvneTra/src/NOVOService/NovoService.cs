@@ -54,15 +54,23 @@ namespace EvneTra.NOVOService
                 var d = e.Result;
                 if (d != null)
                 {
-                    var list = Serializer.Json.Deserialize<byte[][]>(d);
-                    var aeskey = Cryptor.RSA_PKCS1.Decrypt(list[0], myprv, 1024);
-                    var data = Cryptor.AES.Decrypt(list[1], Convert.ToBase64String(aeskey), IVMode.Begin);
-                    if (data.Length > 1)
+                    try
                     {
-                        var info = Encoding.UTF8.GetString(data, 0, data.Length);
-                        logger.Debug(LOG_CATEGORY, info);
+                        var list = Serializer.Json.Deserialize<byte[][]>(d);
+                        var aeskey = Cryptor.RSA_PKCS1.Decrypt(list[0], myprv, 1024);
+                        var data = Cryptor.AES.Decrypt(list[1], Convert.ToBase64String(aeskey), IVMode.Begin);
+                        if (data.Length > 1)
+                        {
+                            var info = Encoding.UTF8.GetString(data, 0, data.Length);
+                            logger.Debug(LOG_CATEGORY, info);
+                        }
+                        succ = data[0] == OK;
                     }
-                    succ = data[0] == OK;
+                    catch (Exception ex)
+                    {
+                        // An unreadable reply counts as a failure, so the completion event still follows.
+                        logger.Error(LOG_CATEGORY, ex);
+                    }
                 }
             }
 

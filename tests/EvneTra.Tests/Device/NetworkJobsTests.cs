@@ -257,6 +257,28 @@ namespace EvneTra.Tests.Device
             Assert.Equal(new object[] { "A123456789", "AU" }, Upload(jpeg).Items.Take(2));
         }
 
+        // The reply to the upload is made for the key the request carried; the app then holds another one.
+        [Fact]
+        public void AnUploadReplyThatFailsToDecryptShowsTheSendFailureAndSendAgainSendsIt()
+        {
+            Register();
+            var ns = ServiceRepository.GetService<INovoService>();
+            var key = ns.GetType().GetField("myprv", F);
+            var prv = key.GetValue(ns);
+            key.SetValue(ns, Cryptor.RSA_PKCS1.CreateKeyPair(1024).PrivateKey);
+            Document doc;
+            try
+            {
+                doc = Capture(DocumentType.Krankmeldung, Jpeg());
+                Show("ViewSendFail");
+            }
+            finally { key.SetValue(ns, prv); }
+            Assert.Equal(DocumentStatus.Edited, doc.Status);
+            Tap(All<Label>().Single(x => x.Text == LanguageDefinitions.ButtonSendTryAgain.ToUpper()));
+            Show("ArchiveView");
+            Assert.Contains(doc, ars.DocumentList);
+        }
+
         [Fact]
         public void WithTheServerStoppedTheDocumentStaysInTheOutboxUntilTheTimerSendsIt()
         {
