@@ -118,7 +118,8 @@ namespace EvneTra.Archive
             if (doc.Status > DocumentStatus.Edited)
             {
                 outboxList.Remove(doc);
-                docList.Add(doc);
+                if (!docList.Contains(doc))
+                    docList.Add(doc);
             }
             else if (!outboxList.Contains(doc))
                 outboxList.Add(doc);

@@ -307,6 +307,7 @@ namespace EvneTra.Tests.Device
             var im = Put(DocumentType.Studienbescheinigung, DocumentStatus.Executed, 1);
             var neu = Put(DocumentType.Krankmeldung, DocumentStatus.Executed, 0);
             var waiting = Put(DocumentType.Studienbescheinigung, DocumentStatus.Captured, 0);
+            OnMain(() => Ars.UpdateStatus(old, DocumentStatus.Read)); // a later status keeps its one row
             Tile("ArchiveView");
             Assert.True(Shown("ArchiveView"));
             Assert.Equal(new[] { neu, im, old }, Rows().Select(r => r.BindingContext));
