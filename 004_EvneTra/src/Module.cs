@@ -66,7 +66,7 @@ namespace EvneTra
       // are filled in. TitleViews reads those texts when it first builds a view, so titles created
       // before this point keep whatever text was current then.
       var resource = Unique.GetInstance<ResourceManager>(false);
-      var stream = ServiceRepository.GetService<ISBKSystemService>().LoadEmbeddedResource("EvneTra.Resources.EvneTra.nvl", typeof(LanguageDefinitions));
+      using var stream = ServiceRepository.GetService<ISBKSystemService>().LoadEmbeddedResource("EvneTra.Resources.EvneTra.nvl", typeof(LanguageDefinitions));
       var table = XmlSerializerUtils.FromXml<NDataTable>(stream);
       resource.Init(table);
       // The language saved by the About screen's setup (debug builds) applies from the next start on.
