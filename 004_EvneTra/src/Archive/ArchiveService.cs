@@ -130,6 +130,7 @@ namespace EvneTra.Archive
                 {
                     doc.CapturedAt = DateTime.Now;
                     doc.Status = DocumentStatus.Captured;
+                    ds.SaveObject(doc);
                 }
             }
 
