@@ -39,6 +39,10 @@ namespace EvneTra.UI.Controls
 
         private void Renderer(String str)
         {
+            // Plain text keeps no link, underline or bold from an earlier binding.
+            navSource = null;
+            Underline = false;
+            FontAttributes = FontAttributes.None;
             if (str.StartsWith("<a"))
             {
                 try
