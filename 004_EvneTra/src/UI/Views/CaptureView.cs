@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -38,7 +39,7 @@ namespace EvneTra.UI.Views
         /// Guards OnApply so that only one TakePicture runs at a time. It is cleared again only in
         /// Reset, so after a capture no further shot is taken until the view is set up again.
         /// </summary>
-        bool taking = false;
+        int taking = 0;
         bool autotake = true;
 
         ImageBaseView baseView;
@@ -201,9 +202,8 @@ namespace EvneTra.UI.Views
 
         async Task OnApply()
         {
-            if (!taking)
+            if (Interlocked.Exchange(ref taking, 1) == 0)
             {
-                taking = true;
                 await camera.TakePicture(false, OnCaptured);
             }
         }
@@ -316,7 +316,7 @@ namespace EvneTra.UI.Views
             camera = null;
             Content = null;
 
-            taking = false;
+            taking = 0;
         }
 
         void OnCaptured()
