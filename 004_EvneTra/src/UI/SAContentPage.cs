@@ -304,11 +304,14 @@ namespace  EvneTra.UI
             return Task.Run(() =>
             {
 
-                DeviceHardware.OnPlatform(async () =>
+                DeviceHardware.OnPlatform(() =>
                 {
-                    exitBack.IsVisible = true;
-                    await exitBack.FadeTo(0.9, 500);
-					sys.Exit();
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        exitBack.IsVisible = true;
+                        await exitBack.FadeTo(0.9, 500);
+                        sys.Exit();
+                    });
                 }, () =>
                 {
                     Device.BeginInvokeOnMainThread(() =>
@@ -692,7 +695,10 @@ namespace  EvneTra.UI
         internal T GetView<T>() where T : ISAContentView
         {
             ISAContentView view = null;
-            stacks.TryGetValue(typeof(T), out view);
+            lock (stacks)
+            {
+                stacks.TryGetValue(typeof(T), out view);
+            }
             if (view != null)
             {
                 return (T)view;
