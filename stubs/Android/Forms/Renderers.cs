@@ -265,6 +265,12 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public void LoadHtml(string html, string baseUrl) { Control.LoadDataWithBaseURL(baseUrl ?? "file:///android_asset/", html, "text/html", "UTF-8", null); }
-        public void LoadUrl(string url) { Control.LoadUrl(url); }
+        // As Xamarin.Forms' renderer does, a URL load is first offered to Navigating, which may cancel it.
+        public void LoadUrl(string url)
+        {
+            var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, new UrlWebViewSource { Url = url }, url);
+            ((IWebViewController)Element).SendNavigating(args);
+            if (!args.Cancel) Control.LoadUrl(url);
+        }
     }
 }

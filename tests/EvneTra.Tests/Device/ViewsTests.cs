@@ -239,6 +239,14 @@ namespace EvneTra.Tests.Device
             Assert.NotNull(UIUtils.MainActivity.Assets.Open("faq.html"));
             // Only mailto links leave this view; a page named "mail" stays inside.
             Assert.Single(Started(() => Assert.Equal(new[] { true, false }, Follow(wv, "mailto:info@example.org", "file:///android_asset/mail.html"))));
+            // A web address given to the view is loaded in it, not sent outside.
+            var r = new WebViewRenderer(UIUtils.MainActivity);
+            Assert.Empty(Started(() =>
+            {
+                ((SAContentViewBase)info).UpdateUI("https://www.example.org/faq.html");
+                ((IVisualElementRenderer)r).SetElement(wv);
+            }));
+            Assert.Equal("https://www.example.org/faq.html", r.Control.Url);
             Tap(Tappable(info, p => true));
             Assert.True(AppHarness.Pump(() => IsShown("ViewLogin")));
             Menu();

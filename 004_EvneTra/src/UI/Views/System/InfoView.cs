@@ -153,8 +153,8 @@ namespace EvneTra.UI.Views.System
 
             parentView = SAContentPage.Instance.GetView<ParentView>();
             // This one checks "mailto" where InfoViewBack checks "mail", so the two views forward
-            // slightly different sets of links.
-            wv.Navigating += (sender, e) => { if (e.Url.Contains("http") || e.Url.Contains("tel:") || e.Url.Contains("mailto")) { e.Cancel = true; sys.OpenUrl(e.Url); } };
+            // slightly different sets of links. The address this view was given loads in it.
+            wv.Navigating += (sender, e) => { if (e.Url != (wv.Source as UrlWebViewSource)?.Url && (e.Url.Contains("http") || e.Url.Contains("tel:") || e.Url.Contains("mailto"))) { e.Cancel = true; sys.OpenUrl(e.Url); } };
         }
 
         private ParentView parentView;
