@@ -227,12 +227,12 @@ namespace EvneTra.Tests.Device
         }
 
         // The end of a capture of that type: the result screen with the cropped picture, then its "send".
-        Document Capture(DocumentType type, byte[] jpeg)
+        Document Capture(DocumentType type, byte[] jpeg, ImageSheet sheet = null)
         {
             var process = Unique.GetInstance(App.GetType("EvneTra.Capture.CaptureProcess"));
             var doc = (Document)process.GetType().GetProperty("Document", F).GetValue(process);
             doc.DocType = type;
-            page.ShowView(typeof(ImageCaptureResultView), new object[] { new ImageSheet { CroptedImage = jpeg } });
+            page.ShowView(typeof(ImageCaptureResultView), new object[] { sheet ?? new ImageSheet { CroptedImage = jpeg } });
             Show("ImageCaptureResultView");
             Tap(All<Button>().Single(x => x.Text == LanguageDefinitions.ButtonSenden.ToUpper()));
             return doc;
@@ -277,6 +277,22 @@ namespace EvneTra.Tests.Device
             Tap(All<Label>().Single(x => x.Text == LanguageDefinitions.ButtonSendTryAgain.ToUpper()));
             Show("ArchiveView");
             Assert.Contains(doc, ars.DocumentList);
+        }
+
+        // A result the editor left without a crop goes to the outbox with its result picture.
+        [Fact]
+        public void OfflineAnUncroppedResultIsKeptWithItsPicture()
+        {
+            Register();
+            ConnectivityManager.ActiveType = null;
+            var jpeg = Jpeg();
+            var doc = Capture(DocumentType.Krankmeldung, jpeg, new ImageSheet { ResultImage = jpeg });
+            Show("ViewSendFail");
+            Assert.Equal(jpeg, doc.Image.ImageData);
+            Assert.Contains(doc, ars.OutboxList);
+            Tap(All<View>().Single(x => x.GetType().Name == "BackButton"));
+            Show("ViewMenu");
+            ars.Remove(doc);
         }
 
         [Fact]
