@@ -187,6 +187,20 @@ namespace EvneTra.Tests.Device
             Assert.True(us.ShouldLogin);
         }
 
+        // Step two's start without network when the registration's worker is done before the main thread shows
+        // the next view (UserService.Login: Register, then ViewDatenabgleich): the error view still comes after it.
+        [Fact]
+        public void WithoutNetworkTheConnectionErrorFollowsTheViewShownAfterRegister()
+        {
+            ConnectivityManager.ActiveType = null;
+            ((System.Threading.Tasks.Task)us.GetType().GetMethod("Register").Invoke(us, null)).Wait();
+            Thread.Sleep(300);
+            page.ShowView(App.GetType("EvneTra.UI.Views.Login.ViewDatenabgleich"));
+            Thread.Sleep(300);
+            Show("ViewVerbindungNichtMoeglich");
+            Show("ViewLogin");
+        }
+
         [Fact]
         public void ProfileSaveOnlineStoresTheChangedFieldsOnTheServer()
         {
@@ -213,12 +227,12 @@ namespace EvneTra.Tests.Device
         }
 
         // The end of a capture of that type: the result screen with the cropped picture, then its "send".
-        Document Capture(DocumentType type, byte[] jpeg)
+        Document Capture(DocumentType type, byte[] jpeg, ImageSheet sheet = null)
         {
             var process = Unique.GetInstance(App.GetType("EvneTra.Capture.CaptureProcess"));
             var doc = (Document)process.GetType().GetProperty("Document", F).GetValue(process);
             doc.DocType = type;
-            page.ShowView(typeof(ImageCaptureResultView), new object[] { new ImageSheet { CroptedImage = jpeg } });
+            page.ShowView(typeof(ImageCaptureResultView), new object[] { sheet ?? new ImageSheet { CroptedImage = jpeg } });
             Show("ImageCaptureResultView");
             Tap(All<Button>().Single(x => x.Text == LanguageDefinitions.ButtonSenden.ToUpper()));
             return doc;
@@ -241,6 +255,44 @@ namespace EvneTra.Tests.Device
             Assert.DoesNotContain(doc, ars.OutboxList);
             Assert.True(doc.Status == DocumentStatus.Executed && doc.SentAt > DateTime.Now.AddMinutes(-1));
             Assert.Equal(new object[] { "A123456789", "AU" }, Upload(jpeg).Items.Take(2));
+        }
+
+        // The reply to the upload is made for the key the request carried; the app then holds another one.
+        [Fact]
+        public void AnUploadReplyThatFailsToDecryptShowsTheSendFailureAndSendAgainSendsIt()
+        {
+            Register();
+            var ns = ServiceRepository.GetService<INovoService>();
+            var key = ns.GetType().GetField("myprv", F);
+            var prv = key.GetValue(ns);
+            key.SetValue(ns, Cryptor.RSA_PKCS1.CreateKeyPair(1024).PrivateKey);
+            Document doc;
+            try
+            {
+                doc = Capture(DocumentType.Krankmeldung, Jpeg());
+                Show("ViewSendFail");
+            }
+            finally { key.SetValue(ns, prv); }
+            Assert.Equal(DocumentStatus.Edited, doc.Status);
+            Tap(All<Label>().Single(x => x.Text == LanguageDefinitions.ButtonSendTryAgain.ToUpper()));
+            Show("ArchiveView");
+            Assert.Contains(doc, ars.DocumentList);
+        }
+
+        // A result the editor left without a crop goes to the outbox with its result picture.
+        [Fact]
+        public void OfflineAnUncroppedResultIsKeptWithItsPicture()
+        {
+            Register();
+            ConnectivityManager.ActiveType = null;
+            var jpeg = Jpeg();
+            var doc = Capture(DocumentType.Krankmeldung, jpeg, new ImageSheet { ResultImage = jpeg });
+            Show("ViewSendFail");
+            Assert.Equal(jpeg, doc.Image.ImageData);
+            Assert.Contains(doc, ars.OutboxList);
+            Tap(All<View>().Single(x => x.GetType().Name == "BackButton"));
+            Show("ViewMenu");
+            ars.Remove(doc);
         }
 
         [Fact]
