@@ -79,7 +79,11 @@ namespace CyneZo.Framework.Mobile.Service {
                             ret.Add(o);
 
                             if (resave && be.Data.Length > 10 * 1024) {
-                                this.SaveObject<T>(o);
+                                // A failed resave (logged by SaveObject) keeps the stored row.
+                                try {
+                                    this.SaveObject<T>(o);
+                                } catch (Exception) {
+                                }
                             }
                         } catch (Exception ex) {
                             logger.E(this.GetType().ToString(), ex);

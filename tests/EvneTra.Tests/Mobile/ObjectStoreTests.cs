@@ -46,6 +46,24 @@ namespace EvneTra.Tests.Mobile
         }
 
         [Fact]
+        public void ALoadWhoseResaveFailsKeepsTheEntry()
+        {
+            var file = Path.GetTempFileName();
+            var ds = NewStore(file);
+            var p = new Photo { Id = Guid.NewGuid(), Data = new byte[20 * 1024] };
+            new Random(1).NextBytes(p.Data);
+            ds.SaveObject(p);
+            // Another connection holds the write lock, so the resave of the large entry fails.
+            using (var other = new SQLite.SQLiteConnection(file))
+            {
+                other.Execute("BEGIN IMMEDIATE");
+                Assert.Single(ds.LoadObjects<Photo>(true));
+                other.Execute("ROLLBACK");
+            }
+            Assert.Equal(p.Data, ds.LoadObject<Photo>(p.Id).Data);
+        }
+
+        [Fact]
         public void SettingsSurviveANewServiceOnTheSameFile()
         {
             BehindLicence.Enter();
