@@ -27,7 +27,7 @@ namespace CyneZo.Framework.Mobile.Droid
             try
             {
                 var dirs = directory.Split(SplitString.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                if (dirs != null && dirs.Length > 1)
+                if (dirs != null && dirs.Length > 0)
                 {
                     var remoteUrl = url;
                     foreach (var d in dirs)
@@ -71,9 +71,14 @@ namespace CyneZo.Framework.Mobile.Droid
                 upload_ftprequest.ContentLength = content.Length;
 
                 Stream upload_stream = upload_ftprequest.GetRequestStream();
-                await upload_stream.WriteAsync(content, 0, content.Length);
-
-                upload_stream.Close();
+                try
+                {
+                    await upload_stream.WriteAsync(content, 0, content.Length);
+                }
+                finally
+                {
+                    upload_stream.Close();
+                }
 
                 using (var response = (FtpWebResponse)upload_ftprequest.GetResponse())
                 {
@@ -104,7 +109,7 @@ namespace CyneZo.Framework.Mobile.Droid
             try
             {
                 var dirs = directory.Split(SplitString.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                if (dirs != null && dirs.Length > 1)
+                if (dirs != null && dirs.Length > 0)
                 {
                     var remoteUrl = url;
                     foreach (var d in dirs)
@@ -149,9 +154,15 @@ namespace CyneZo.Framework.Mobile.Droid
                     upload_ftprequest.ContentLength = filetuple.Item2.Length;
 
                     Stream upload_stream = upload_ftprequest.GetRequestStream();
-                    await upload_stream.WriteAsync(filetuple.Item2, 0, filetuple.Item2.Length);
-                    fileLength += filetuple.Item2.Length;
-                    upload_stream.Close();
+                    try
+                    {
+                        await upload_stream.WriteAsync(filetuple.Item2, 0, filetuple.Item2.Length);
+                        fileLength += filetuple.Item2.Length;
+                    }
+                    finally
+                    {
+                        upload_stream.Close();
+                    }
 
 
                     using (var response = (FtpWebResponse)upload_ftprequest.GetResponse())
@@ -182,7 +193,7 @@ namespace CyneZo.Framework.Mobile.Droid
                     ftp.Timeout = Timeout;
                     ftp.Method = WebRequestMethods.Ftp.DeleteFile;
                     ftp.Credentials = credential as ICredentials;
-                    ftp.GetResponse();
+                    ftp.GetResponse().Close();
                     ok = true;
                 }
                 catch (Exception ex)

@@ -387,6 +387,10 @@ namespace EvneTra.Tests.Mobile
                     Assert.Equal("", err);
                     Assert.True(await ftp.UploadBatch(url, "akten/2026", cred, new[] { Tuple.Create("b.bin", new byte[] { 4 }), Tuple.Create("c.bin", new byte[] { 5, 6 }) }, null));
                     Assert.Equal(new[] { "a.bin", "b.bin", "c.bin" }, Directory.GetFiles(System.IO.Path.Combine(root, "akten", "2026")).Select(System.IO.Path.GetFileName).OrderBy(x => x));
+                    // A directory of one level is made too, for one file and for a batch.
+                    Assert.True(await ftp.UploadFile(url + "/akten", "neu", cred, "e.bin", new byte[] { 7 }, null));
+                    Assert.True(await ftp.UploadBatch(url + "/akten", "stapel", cred, new[] { Tuple.Create("f.bin", new byte[] { 8 }) }, null));
+                    Assert.True(File.Exists(System.IO.Path.Combine(root, "akten", "neu", "e.bin")) && File.Exists(System.IO.Path.Combine(root, "akten", "stapel", "f.bin")));
                     long got = 0;
                     var local = await ftp.DownloadFile(url, "akten/2026", cred, TimeSpan.Zero, "c.bin", (m, i, n) => got = n);
                     Assert.Equal(new byte[] { 5, 6 }, File.ReadAllBytes(local));
