@@ -352,6 +352,10 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal((2, 200, 300), (pages.PageCount, pages.OpenPage(1).Width, pages.OpenPage(1).Height));
             var pdf = Get<IPDFService>();
             Assert.False(pdf.CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)"x", ImageSheetType.Completed) }, PictureFormat.Jpeg, file, "", "", ""));
+            // A page kept as an encrypted file, as the editor keeps it, is drawn from that file.
+            var sheet = Temp("seite.tmp");
+            Get<IDeviceUtils>().EncryptFile(sheet, Jpeg(40, 20));
+            Assert.True(pdf.CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)sheet, ImageSheetType.Edittable) }, PictureFormat.Jpeg, file, "", "", ""));
 
             File.WriteAllText(file, "%PDF-1.3\n1 0 obj <</Type /Pages /Kids [2 0 R 3 0 R] /Count 2>> endobj\n" + new string(' ', 256) +
                 "<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><xap:Title>Akte</xap:Title><xap:Author>Anna</xap:Author><xap:CreateDate>2026-03-04T10:00:00</xap:CreateDate></x:xmpmeta>");

@@ -165,7 +165,9 @@ namespace CyneZo.Framework.Mobile.Droid.Services.PDF
                         InMutable = true,
                         InPurgeable = true,
                     };
-                    var img = BitmapFactory.DecodeByteArray(data, 0, data.Length, opt);
+                    // Other sheet types (a bitmap, an encrypted file) are read by their own type.
+                    var img = images[i].Item2 == ImageSheetType.Buffer ? BitmapFactory.DecodeByteArray(data, 0, data.Length, opt)
+                        : Image.ImageProcessingService.ObjectToBitmap(images[i].Item1, images[i].Item2, format);
                     page.Canvas.DrawBitmap(img,null, new Rect(0, 0, (int)width, (int)height), null);
                     pdf.FinishPage(page);
                 }
