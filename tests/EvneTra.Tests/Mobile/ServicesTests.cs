@@ -193,6 +193,11 @@ namespace EvneTra.Tests.Mobile
             Assert.True(Get<IPDFService>().CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)Jpeg(40, 20), ImageSheetType.Buffer) }, PictureFormat.Jpeg, one, "T", "A", "S"));
             pdf.PDFFile = one;
             Assert.Equal(1, pages.ChildCount);
+            // Renderers given a new element show that element's text and file.
+            var hr = (HtmlTextViewRenderer)Platform.GetRenderer(html);
+            hr.SetElement(new HtmlTextView { Text = "<i>neu</i>" });
+            ((PDFViewRenderer)Platform.GetRenderer(pdf)).SetElement(new PDFView { PDFFile = TwoPagePdf() });
+            Assert.Equal(("<i>neu</i>", 2), (hr.Control.LoadedData, pages.ChildCount));
             var border = (GradientDrawable)Assert.IsType<BorderContainerRenderer>(Platform.GetRenderer(box)).View.Background;
             Assert.Equal((6, Xamarin.Forms.Color.Red.ToAndroid()), (border.StrokeWidth, border.StrokeColor));
         }

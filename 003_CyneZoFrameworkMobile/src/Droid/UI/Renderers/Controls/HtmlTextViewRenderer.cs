@@ -19,7 +19,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
     {
         /// <summary>
         /// The WebView is created only once, for the first non-null element. Later element swaps
-        /// reuse it.
+        /// reuse it and load the new element's text.
         /// </summary>
         protected override void OnElementChanged(ElementChangedEventArgs<HtmlTextView> e)
         {
@@ -27,6 +27,10 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
             if (e.NewElement != null && Control == null)
             {
                 SetNativeControl(new WebView(this.Context));
+                UpdateText();
+            }
+            else if (e.NewElement != null)
+            {
                 UpdateText();
             }
         }

@@ -53,6 +53,11 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
                     // added to is already in place.
                     UpdatePath();
                 }
+                else
+                {
+                    // A reused renderer shows the new element's file.
+                    UpdatePath();
+                }
             }
         }
 		
@@ -86,8 +91,14 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
                 // The earlier file's pages are removed first, so only the new file's pages show.
                 layout.RemoveAllViews();
                 openRenderer();
-                showPage();
-                closeRenderer();
+                try
+                {
+                    showPage();
+                }
+                finally
+                {
+                    closeRenderer();
+                }
             }
         }
 
