@@ -152,14 +152,15 @@ namespace Android.Widget
 
     public class NumberPicker : LinearLayout
     {
-        int value;
+        int value, maxValue;
         IOnValueChangeListener valueListener;
 
         public NumberPicker(Context context) : base(context) { AddView(new EditText(context)); }
 
         public string[] DisplayedValues { get; private set; }
         public int MinValue { get; set; }
-        public int MaxValue { get; set; }
+        // As on Android, a negative maximum is refused.
+        public int MaxValue { get { return maxValue; } set { if (value < 0) throw new ArgumentException("maxValue must be >= 0"); maxValue = value; } }
         public int Value { get { return value; } set { this.value = Math.Max(MinValue, Math.Min(MaxValue, value)); } }
 
         public void SetDisplayedValues(string[] displayedValues) { DisplayedValues = displayedValues; }

@@ -210,7 +210,8 @@ namespace EvneTra.Tests.Mobile
             var date = new EditDatePicker { Date = new DateTime(2026, 1, 2) };
             var html = new HtmlTextView();
             var box = new BorderContainer();
-            var keyboard = (Android.Views.InputMethods.InputMethodManager)Start(entry, picker, date, html, box).GetSystemService(Context.InputMethodService);
+            var empty = new EditPicker();
+            var keyboard = (Android.Views.InputMethods.InputMethodManager)Start(entry, picker, date, html, box, empty).GetSystemService(Context.InputMethodService);
 
             var e = (EditEntryRenderer)Platform.GetRenderer(entry);
             e.Control.Text = "getippt";
@@ -243,6 +244,15 @@ namespace EvneTra.Tests.Mobile
             p.Control.PerformClick();
             ((Button)dialog.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
             Assert.Equal(2, picker.SelectedIndex);
+            // Items set after the first open show on the next; a picker without items opens too.
+            picker.ItemsSource = new[] { "a", "b", "c", "d" };
+            p.Control.PerformClick();
+            wheel.ScrollToValue(3);
+            ((Button)dialog.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
+            Assert.Equal(3, picker.SelectedIndex);
+            ((EditPickerRenderer)Platform.GetRenderer(empty)).Control.PerformClick();
+            ((Button)Dialog.Shown.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
+            Assert.Equal(-1, empty.SelectedIndex);
 
             // The date dialog: the spinner's date reaches the element, Back closes it and keeps the spinner's date.
             var d = (EditDatePickerRenderer)Platform.GetRenderer(date);
@@ -260,6 +270,9 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal("<p>neu</p>", ((HtmlTextViewRenderer)Platform.GetRenderer(html)).Control.LoadedData);
             box.BorderWidth = 4;
             Assert.Equal(12, ((GradientDrawable)Platform.GetRenderer(box).View.Background).StrokeWidth);
+            // A disposed picker renderer no longer hears its element.
+            p.Dispose();
+            picker.TextColor = Xamarin.Forms.Color.Red;
         }
 
         [Fact]

@@ -42,6 +42,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
                 nPicker.ValueChanged -= NPicker_ValueChanged;
             if (alert != null)
                 alert.KeyPress -= Alert_KeyPress;
+            if (picker != null)
+                picker.PropertyChanged -= Picker_PropertyChanged;
             picker = null;
         }
 
@@ -156,8 +158,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
             picker.BeginEdit();
             oldIndex = picker.SelectedIndex;
 
-            // The dialog, wheel and item list are built once, so items added to the picker after
-            // the first open do not show in the wheel.
+            // The dialog and wheel are built once; the wheel takes the picker's items on each open
+            // below.
             if (alert == null)
             {
                 AlertDialog.Builder builder = new AlertDialog.Builder(Forms.Context);
@@ -171,19 +173,12 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
                 bt = (Android.Widget.Button)dialog.FindViewWithTag("ddButton");
                 nPicker = (NumberPicker)dialog.FindViewWithTag("ddList");
 
-                var items = picker.Items.ToArray();
-
-                    // With an empty Items list the wheel's MaxValue becomes -1.
-                    nPicker.SetDisplayedValues( items);
-                
-
                 // The wheel is at least a third of the screen height tall.
                 nPicker.SetMinimumHeight(Resources.DisplayMetrics.HeightPixels / 3);
                 // Blocking descendant focus keeps the wheel's inner EditText from taking focus and
                 // raising the keyboard.
                 nPicker.DescendantFocusability = DescendantFocusability.BlockDescendants;
                 nPicker.MinValue = 0;
-                nPicker.MaxValue = items.Length - 1;
                 nPicker.ValueChanged += NPicker_ValueChanged;
 
                 Xamarin.Forms.Color backgroundColor = this.Element.BackgroundColor;
@@ -232,7 +227,16 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
 
             }
 
-              
+            // The values are cleared before the range changes, as the wheel checks them against it.
+            // With no items the wheel keeps its range: MaxValue may not fall below 0.
+            var items = picker.Items.ToArray();
+            if (items.Length > 0)
+            {
+                nPicker.SetDisplayedValues(null);
+                nPicker.MaxValue = items.Length - 1;
+                nPicker.SetDisplayedValues(items);
+            }
+
             // If SelectedIndex is -1 (nothing chosen) this value falls below MinValue.
             nPicker.Value = picker.SelectedIndex;
             alert.Show();
