@@ -67,7 +67,9 @@ namespace CyneZo.Framework.Shared
                     streamWriter.Close();
                 }
 
-                var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
+                using (var httpResponse = (HttpWebResponse)httpWebRequest.GetResponse())
+                {
+                }
                 tryCount = 0;
             }
             catch (Exception)
