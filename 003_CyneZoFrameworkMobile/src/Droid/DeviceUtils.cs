@@ -78,15 +78,19 @@ namespace CyneZo.Framework.Mobile.Droid
         #endregion 
 
         #region ImageUtils.EncryptFile
+        /// <summary>
+        /// The run's own key (no key given) takes a random IV; a caller's key keeps the zero IV
+        /// its stored files were written with.
+        /// </summary>
         public void EncryptFile(string file, byte[] buffer, string key = "")
         {
-            File.WriteAllBytes(file, Cryptor.AES.Encrypt(buffer, string.IsNullOrWhiteSpace(key) ? _key : key, IVMode.Zero));
+            File.WriteAllBytes(file, Cryptor.AES.Encrypt(buffer, string.IsNullOrWhiteSpace(key) ? _key : key, string.IsNullOrWhiteSpace(key) ? IVMode.Begin : IVMode.Zero));
         }
 
         public byte[] DecryptFile(string path, string key = "")
         {
             var encryptedbuffer = File.ReadAllBytes(path);
-            var buffer = Cryptor.AES.Decrypt(encryptedbuffer, string.IsNullOrWhiteSpace(key) ? _key : key, IVMode.Zero);
+            var buffer = Cryptor.AES.Decrypt(encryptedbuffer, string.IsNullOrWhiteSpace(key) ? _key : key, string.IsNullOrWhiteSpace(key) ? IVMode.Begin : IVMode.Zero);
             encryptedbuffer = null;
             GC.Collect();
             return buffer;

@@ -165,6 +165,9 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal(data, du.DecryptFile(a));
             Assert.Equal(data, du.DecryptFile(b, "eigener Schlüssel"));
             Assert.NotEqual(File.ReadAllBytes(a), File.ReadAllBytes(b));
+            // The same content under the run's key gives two different files.
+            du.EncryptFile(b, data);
+            Assert.NotEqual(File.ReadAllBytes(a), File.ReadAllBytes(b));
         }
 
         [Fact]
