@@ -165,6 +165,9 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal(data, du.DecryptFile(a));
             Assert.Equal(data, du.DecryptFile(b, "eigener Schlüssel"));
             Assert.NotEqual(File.ReadAllBytes(a), File.ReadAllBytes(b));
+            // The same content under the run's key gives two different files.
+            du.EncryptFile(b, data);
+            Assert.NotEqual(File.ReadAllBytes(a), File.ReadAllBytes(b));
         }
 
         [Fact]
@@ -193,6 +196,11 @@ namespace EvneTra.Tests.Mobile
             Assert.True(Get<IPDFService>().CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)Jpeg(40, 20), ImageSheetType.Buffer) }, PictureFormat.Jpeg, one, "T", "A", "S"));
             pdf.PDFFile = one;
             Assert.Equal(1, pages.ChildCount);
+            // Renderers given a new element show that element's text and file.
+            var hr = (HtmlTextViewRenderer)Platform.GetRenderer(html);
+            hr.SetElement(new HtmlTextView { Text = "<i>neu</i>" });
+            ((PDFViewRenderer)Platform.GetRenderer(pdf)).SetElement(new PDFView { PDFFile = TwoPagePdf() });
+            Assert.Equal(("<i>neu</i>", 2), (hr.Control.LoadedData, pages.ChildCount));
             var border = (GradientDrawable)Assert.IsType<BorderContainerRenderer>(Platform.GetRenderer(box)).View.Background;
             Assert.Equal((6, Xamarin.Forms.Color.Red.ToAndroid()), (border.StrokeWidth, border.StrokeColor));
         }
@@ -205,7 +213,8 @@ namespace EvneTra.Tests.Mobile
             var date = new EditDatePicker { Date = new DateTime(2026, 1, 2) };
             var html = new HtmlTextView();
             var box = new BorderContainer();
-            var keyboard = (Android.Views.InputMethods.InputMethodManager)Start(entry, picker, date, html, box).GetSystemService(Context.InputMethodService);
+            var empty = new EditPicker();
+            var keyboard = (Android.Views.InputMethods.InputMethodManager)Start(entry, picker, date, html, box, empty).GetSystemService(Context.InputMethodService);
 
             var e = (EditEntryRenderer)Platform.GetRenderer(entry);
             e.Control.Text = "getippt";
@@ -238,6 +247,15 @@ namespace EvneTra.Tests.Mobile
             p.Control.PerformClick();
             ((Button)dialog.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
             Assert.Equal(2, picker.SelectedIndex);
+            // Items set after the first open show on the next; a picker without items opens too.
+            picker.ItemsSource = new[] { "a", "b", "c", "d" };
+            p.Control.PerformClick();
+            wheel.ScrollToValue(3);
+            ((Button)dialog.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
+            Assert.Equal(3, picker.SelectedIndex);
+            ((EditPickerRenderer)Platform.GetRenderer(empty)).Control.PerformClick();
+            ((Button)Dialog.Shown.Window.DecorView.FindViewWithTag("ddButton")).PerformClick();
+            Assert.Equal(-1, empty.SelectedIndex);
 
             // The date dialog: the spinner's date reaches the element, Back closes it and keeps the spinner's date.
             var d = (EditDatePickerRenderer)Platform.GetRenderer(date);
@@ -255,6 +273,9 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal("<p>neu</p>", ((HtmlTextViewRenderer)Platform.GetRenderer(html)).Control.LoadedData);
             box.BorderWidth = 4;
             Assert.Equal(12, ((GradientDrawable)Platform.GetRenderer(box).View.Background).StrokeWidth);
+            // A disposed picker renderer no longer hears its element.
+            p.Dispose();
+            picker.TextColor = Xamarin.Forms.Color.Red;
         }
 
         [Fact]
@@ -352,6 +373,10 @@ namespace EvneTra.Tests.Mobile
             Assert.Equal((2, 200, 300), (pages.PageCount, pages.OpenPage(1).Width, pages.OpenPage(1).Height));
             var pdf = Get<IPDFService>();
             Assert.False(pdf.CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)"x", ImageSheetType.Completed) }, PictureFormat.Jpeg, file, "", "", ""));
+            // A page kept as an encrypted file, as the editor keeps it, is drawn from that file.
+            var sheet = Temp("seite.tmp");
+            Get<IDeviceUtils>().EncryptFile(sheet, Jpeg(40, 20));
+            Assert.True(pdf.CreatePDFFromObjects(200, 300, new[] { Tuple.Create((object)sheet, ImageSheetType.Edittable) }, PictureFormat.Jpeg, file, "", "", ""));
 
             File.WriteAllText(file, "%PDF-1.3\n1 0 obj <</Type /Pages /Kids [2 0 R 3 0 R] /Count 2>> endobj\n" + new string(' ', 256) +
                 "<x:xmpmeta xmlns:x=\"adobe:ns:meta/\"><xap:Title>Akte</xap:Title><xap:Author>Anna</xap:Author><xap:CreateDate>2026-03-04T10:00:00</xap:CreateDate></x:xmpmeta>");
@@ -387,6 +412,10 @@ namespace EvneTra.Tests.Mobile
                     Assert.Equal("", err);
                     Assert.True(await ftp.UploadBatch(url, "akten/2026", cred, new[] { Tuple.Create("b.bin", new byte[] { 4 }), Tuple.Create("c.bin", new byte[] { 5, 6 }) }, null));
                     Assert.Equal(new[] { "a.bin", "b.bin", "c.bin" }, Directory.GetFiles(System.IO.Path.Combine(root, "akten", "2026")).Select(System.IO.Path.GetFileName).OrderBy(x => x));
+                    // A directory of one level is made too, for one file and for a batch.
+                    Assert.True(await ftp.UploadFile(url + "/akten", "neu", cred, "e.bin", new byte[] { 7 }, null));
+                    Assert.True(await ftp.UploadBatch(url + "/akten", "stapel", cred, new[] { Tuple.Create("f.bin", new byte[] { 8 }) }, null));
+                    Assert.True(File.Exists(System.IO.Path.Combine(root, "akten", "neu", "e.bin")) && File.Exists(System.IO.Path.Combine(root, "akten", "stapel", "f.bin")));
                     long got = 0;
                     var local = await ftp.DownloadFile(url, "akten/2026", cred, TimeSpan.Zero, "c.bin", (m, i, n) => got = n);
                     Assert.Equal(new byte[] { 5, 6 }, File.ReadAllBytes(local));
