@@ -215,6 +215,11 @@ namespace EvneTra.Tests.Mobile
             Assert.InRange(cols.First(), 90 - 20, 90 + 20);
             Assert.InRange(cols.Last(), 630 - 20, 630 + 20);
 
+            // A new surface size (e.g. rotation) keeps the preview and detection going.
+            var before = scores;
+            frame.Layout(0, 0, 720, 900);
+            Assert.True(Looper.MainLooper.RunUntil(() => scores >= before + 3, 15000));
+
             var shutter = new Shutter();
             cam.TakePicture(shutter);
             Assert.True(Looper.MainLooper.RunUntil(() => shutter.Jpeg != null, 5000));
@@ -225,6 +230,9 @@ namespace EvneTra.Tests.Mobile
 
             cam.DisableView();
             Assert.False(view.IsRunning);
+            // A size change after the camera was released is ignored.
+            frame.Layout(0, 0, 720, 960);
+            Looper.MainLooper.RunUntil(() => false, 300);
             cam.Dispose();
         }
 

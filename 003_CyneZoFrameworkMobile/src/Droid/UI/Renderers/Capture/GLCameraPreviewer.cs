@@ -380,6 +380,10 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
         public void OnSurfaceTextureSizeChanged(SurfaceTexture surface, int width, int height)
         {
+            // Without a camera (released or not yet opened) there is nothing to resize.
+            if(null == _camera)
+                return;
+
             if(isPreviewRunning)
             {
                 _camera.StopPreview();
@@ -397,6 +401,14 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 parameters.SetPictureSize( picSize.Width, picSize.Height );
             }
             parameters.SetPreviewSize( previewSize.Width, previewSize.Height );
+
+            // The preview stopped above starts again, with face detection if it was running.
+            if(isPreviewRunning)
+            {
+                _camera.StartPreview();
+                if(dcView.FaceDetectionSupported == true)
+                    _camera.StartFaceDetection();
+            }
 
             this.RequestLayout();
         }
