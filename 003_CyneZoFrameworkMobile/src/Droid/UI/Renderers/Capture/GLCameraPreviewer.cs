@@ -876,9 +876,14 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
                 _camera.StopPreview();
 
-                Parameters  param       = _camera.GetParameters();
-                param.FlashMode         = Parameters.FlashModeOff;
-                _camera.SetParameters(param);
+                // A camera without flash may refuse the flash mode; it is released all the same.
+                try
+                {
+                    Parameters  param       = _camera.GetParameters();
+                    param.FlashMode         = Parameters.FlashModeOff;
+                    _camera.SetParameters(param);
+                }
+                catch {}
 
                 if(dcView.FaceDetectionSupported.HasValue)
                 {
