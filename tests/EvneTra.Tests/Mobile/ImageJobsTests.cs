@@ -236,6 +236,24 @@ namespace EvneTra.Tests.Mobile
             cam.Dispose();
         }
 
+        [Fact]
+        public void EdgeViewScalesAFrameThatArrivesBeforeLayout()
+        {
+            var host = Start();
+            var type = typeof(GLCameraPreviewer).Assembly.GetType("CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.EdgeView");
+            var edge = (AView)Activator.CreateInstance(type, new object[] { host, new ImageDocumentCameraView { EdgeStrokeWidth = 8 } });
+            var update = type.GetMethod("UpdatePoint", BindingFlags.Instance | BindingFlags.NonPublic);
+            var quad = new System.Collections.Generic.List<PointF> { new PointF(150, 200), new PointF(450, 200), new PointF(450, 600), new PointF(150, 600) };
+            update.Invoke(edge, new object[] { 600, 800, quad });
+            edge.Layout(0, 0, 300, 400);
+            update.Invoke(edge, new object[] { 600, 800, quad });
+            var shot = Bitmap.CreateBitmap(300, 400, Bitmap.Config.Argb8888);
+            edge.Draw(new Canvas(shot));
+            var cols = Enumerable.Range(0, 300).Where(x => Pixel(shot, x, 200).Green > 100).ToArray();
+            Assert.InRange(cols.FirstOrDefault(), 75 - 6, 75 + 6);
+            Assert.InRange(cols.LastOrDefault(), 225 - 6, 225 + 6);
+        }
+
         [OpenCvTheory]
         [InlineData(ImageSheetType.Raw)]
         [InlineData(ImageSheetType.Completed)]

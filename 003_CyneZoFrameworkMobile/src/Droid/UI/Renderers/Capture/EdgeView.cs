@@ -50,6 +50,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
         public override void Draw(Canvas canvas)
         {
             base.Draw(canvas);
+            // The camera thread may replace or clear the field while this draws, so one copy is used.
+            var points = this.points;
             if (points != null && points.Length > 0)
             {
                 Path path = new Path();
@@ -60,7 +62,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                     next = i + 1;
                     if (next == points.Length)
                         next = 0;
-                    canvas.DrawLine(this.points[i].X, this.points[i].Y, this.points[next].X, this.points[next].Y, this.paint);
+                    canvas.DrawLine(points[i].X, points[i].Y, points[next].X, points[next].Y, this.paint);
                     path.LineTo(points[next].X, points[next].Y);
                 }
                 if (dcView.DetectedDocumentShouldFillRect) {
@@ -102,9 +104,9 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 return;
             }
 
-            // The image-to-view ratio is worked out once from the first frame. If the view's size
-            // or the image size changes later, the outline is drawn out of scale.
-            if (!inited)
+            // The image-to-view ratio is worked out once from the first frame after layout. If the
+            // view's size or the image size changes later, the outline is drawn out of scale.
+            if (!inited && this.Width > 0 && this.Height > 0)
             {
                 try
                 {
