@@ -318,5 +318,23 @@ namespace EvneTra.Tests.Mobile
             var centres = Enumerable.Range(0, 4).Select(i => region.GetChildAt(i)).Select(v => (v.GetX() + v.Width / 2, v.GetY() + v.Height / 2));
             Assert.Equal(new[] { (100f, 100f), (500f, 100f), (500f, 700f), (100f, 700f) }, centres);
         }
+
+        [Fact]
+        public void RegionEditorLoupeShowsOnATapAndLeavesOnACancelledTouch()
+        {
+            var host = Start();
+            var region = new ViewRegionEditor(host, null, new ImageDocumentEditView { Document = new ImageSheet() });
+            typeof(ViewRegionEditor).GetField("ImageWidth", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(region, 600);
+            typeof(ViewRegionEditor).GetField("ImageHeight", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(region, 800);
+            region.Layout(0, 0, 600, 800);
+            var tl = region.GetChildAt(0);
+            tl.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 100, 100, 0));
+            // The loupe is drawn before any move gave it an image.
+            region.GetChildAt(4).Draw(new Canvas(Bitmap.CreateBitmap(600, 800, Bitmap.Config.Argb8888)));
+            tl.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Cancel, 100, 100, 0));
+            Assert.Equal(4, region.ChildCount);
+            tl.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 100, 100, 0));
+            Assert.Equal(5, region.ChildCount);
+        }
     }
 }

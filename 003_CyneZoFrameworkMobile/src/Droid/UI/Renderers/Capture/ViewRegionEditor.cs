@@ -163,9 +163,9 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
                     View left = null, right = null;
 
-                    // The endpoints are ordered by X so the trim offsets point inward. The closing
-                    // side is swapped again because the trim there is applied in the opposite
-                    // direction.
+                    // The endpoints are ordered by X so the trim offsets point inward. A vertical
+                    // closing side is swapped again, because the vertical trim expects the upper
+                    // end first.
                     if (ViewExtensions.Center_X(views[i]) <= ViewExtensions.Center_X(views[next]))
                     {
                         left = views[i];
@@ -177,7 +177,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                         right = views[i];
                     }
 
-                    if (i == 3)
+                    if (i == 3 && ViewExtensions.Center_X(left) == ViewExtensions.Center_X(right))
                     {
                         var tmp = left;
                         left = right;
@@ -272,7 +272,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                     TouchBegin(sender as View, e.Event.RawX, e.Event.RawY - offsetY);
                     return;
                 }
-                if (e.Event.Action == MotionEventActions.Up)
+                // A touch a parent cancels ends like one the finger lifts.
+                if (e.Event.Action == MotionEventActions.Up || e.Event.Action == MotionEventActions.Cancel)
                 {
                     TouchCancel(sender as View);
                     return;
@@ -424,10 +425,12 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
         public override void Draw(Canvas canvas)
         {
             base.Draw(canvas);
+            // Until SetImage gives the loupe an image (a tap without a move), only its background
+            // is drawn.
+            if (bitmap == null)
+                return;
             if (shader != null)
                 shader.Dispose();
-            // Draw uses the bitmap unconditionally, so SetImage has to run before the loupe first
-            // draws.
             shader = new BitmapShader(bitmap, Shader.TileMode.Clamp, Shader.TileMode.Clamp);
             paint.SetShader(shader);
             canvas.DrawRoundRect(rect, dev.LoupeRadius, dev.LoupeRadius, paint);
