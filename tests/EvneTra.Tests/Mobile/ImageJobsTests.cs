@@ -297,6 +297,8 @@ namespace EvneTra.Tests.Mobile
             Assert.True(Looper.MainLooper.RunUntil(() => applied, 10000));
             // The crop is shown and the corner editor leaves edit mode.
             Assert.True(Looper.MainLooper.RunUntil(() => !edit.IsEditMode && region.Parent == null, 5000));
+            var shown = ((Android.Graphics.Drawables.BitmapDrawable)((ImageView)((ViewGroup)editor.GetChildAt(0)).GetChildAt(0)).Drawable).Bitmap;
+            Assert.False(shown.IsRecycled);
             var held = sheet.CroptedImage;
             var crop = held is Bitmap b ? b : held is byte[] bytes ? ImageProcessingService.BufferToBitmap(bytes)
                 : ImageProcessingService.BufferToBitmap(utils.DecryptFile((string)held));

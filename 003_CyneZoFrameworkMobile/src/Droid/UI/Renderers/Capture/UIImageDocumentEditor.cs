@@ -180,9 +180,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                         deviceUtils.EncryptFile(tempFilePath, buffer);
                         editor.Document.CroptedImage = tempFilePath;
                     }
-                    // The bitmap is released once it has been encoded; Completed sheets keep the
-                    // bitmap itself, so it is not released there.
-                    ImageProcessingService.DisposeImage(CroptedImage);
+                    // The bitmap stays, as the image view shows it; the next crop or Dispose
+                    // releases it.
                 }
             }
             action?.Invoke();
