@@ -254,16 +254,22 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                     logger.I("Take Picture:", "original: {0} X {1}", capturedImage.Width, capturedImage.Height);
                     var cropted = ImageProcessingService.Crop(capturedImage, points, dcView.Document.CustomResultWidth);
                     logger.I("Take Picture:", "cropted {0} X {1}, customResultWidth: {2}", cropted.Width, cropted.Height, dcView.Document.CustomResultWidth);
-                    ImageProcessingService.DisposeImage(capturedImage);
+                    // A Completed sheet keeps the captured bitmap as its original image, so the
+                    // next capture must not release it either.
+                    if (dcView.Document.SheetType != ImageSheetType.Completed)
+                        ImageProcessingService.DisposeImage(capturedImage);
+                    capturedImage = null;
                     dcView.Document.DetectedPoints = points.Select(x => x.ToPoint()).ToArray();
-                    // Accepts quality as either a fraction or a percentage; 0.85 becomes 85 and 90
-                    // stays 90.
-                    var quality = (int)(dcView.Document.JpegQuality < 1 ? dcView.Document.JpegQuality * 100 : dcView.Document.JpegQuality);
+                    // Accepts quality as either a fraction or a percentage; 0.85 becomes 85, 1
+                    // becomes 100 and 90 stays 90.
+                    var quality = (int)(dcView.Document.JpegQuality <= 1 ? dcView.Document.JpegQuality * 100 : dcView.Document.JpegQuality);
                     logger.I("Take Picture:", "create object as {0} for {1} with quality {2}", dcView.Document.SheetType, dcView.Document.Format, quality);
                     dcView.Document.CroptedImage = ImageProcessingService.BitmapToObject(cropted, dcView.Document.SheetType, dcView.Document.Format, quality);
                     if (dcView.Document.SheetType == ImageSheetType.Raw)
                         logger.I("Take Picture:", "cropted object size: {0}", ((byte[])dcView.Document.CroptedImage).Length);
-                    ImageProcessingService.DisposeImage(cropted);
+                    // A Completed sheet holds the cropped bitmap itself.
+                    if (dcView.Document.SheetType != ImageSheetType.Completed)
+                        ImageProcessingService.DisposeImage(cropted);
                 }
             }
             else
