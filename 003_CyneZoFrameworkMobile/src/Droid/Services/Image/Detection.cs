@@ -123,8 +123,9 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             // blurred value of 80 becomes 1.5*100-0.5*80=110, then 110*1.2+5=137. Results saturate
             // at 255.
             Mat Five = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
-            // The copy receives the result, so src's pixels are not written.
-            Android.Graphics.Bitmap inSrc = Android.Graphics.Bitmap.CreateBitmap(src);
+            // A new bitmap receives the result, so src's pixels are not written (CreateBitmap(src)
+            // may hand back src itself).
+            Android.Graphics.Bitmap inSrc = Android.Graphics.Bitmap.CreateBitmap(src.Width, src.Height, Android.Graphics.Bitmap.Config.Argb8888);
             OpencvUtils.BitmapToMat(src, Five);
             Mat gaussFive = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
             Imgproc.GaussianBlur(Five, gaussFive, new Size(0, 0), 3);
