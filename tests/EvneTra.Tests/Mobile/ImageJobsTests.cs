@@ -306,6 +306,10 @@ namespace EvneTra.Tests.Mobile
             Assert.InRange(crop.Width, 400 - 25, 400 + 25);
             Assert.InRange(crop.Height, 552 - 25, 552 + 25);
             Assert.False(sheet.IsDirty);
+            // Leaving the page disposes the editor; a Completed sheet keeps its own bitmaps.
+            host.Show(new ContentPage());
+            if (held is Bitmap)
+                Assert.False(crop.IsRecycled || doc.IsRecycled);
         }
 
         [Fact]

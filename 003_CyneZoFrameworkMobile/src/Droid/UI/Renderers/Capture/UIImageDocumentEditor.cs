@@ -127,14 +127,17 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
 
         /// <summary>
-        /// Releases every bitmap this view owns; the image view cleanup may throw once its drawable
-        /// is gone, so those errors are ignored.
+        /// Releases every bitmap this view owns (a Completed sheet holds the original and cropped
+        /// bitmaps itself); the image view cleanup may throw once its drawable is gone, so those
+        /// errors are ignored.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
             ImageProcessingService.DisposeImage(editImage);
-            ImageProcessingService.DisposeImage(OriginalImage);
-            ImageProcessingService.DisposeImage(CroptedImage);
+            if (!ReferenceEquals(editor.Document?.OriginalImage, OriginalImage))
+                ImageProcessingService.DisposeImage(OriginalImage);
+            if (!ReferenceEquals(editor.Document?.CroptedImage, CroptedImage))
+                ImageProcessingService.DisposeImage(CroptedImage);
             try
             {
                 imgView.SetImageBitmap(null);
