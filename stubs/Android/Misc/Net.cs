@@ -52,5 +52,8 @@ namespace Android.Media
             return System.IO.File.Exists(uri.Path) ? new MediaPlayer() : null;
         }
         public void Start() { }
+        // Nothing is played, so playback never completes here.
+        public event System.EventHandler Completion { add { } remove { } }
+        public void Release() { }
     }
 }

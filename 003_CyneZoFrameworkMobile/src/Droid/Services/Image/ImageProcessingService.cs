@@ -422,7 +422,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
         {
             if (bmp != null)
             {
-                // Recycle runs only when the bitmap is already recycled.
+                // Recycle runs only while the bitmap is live, not yet recycled.
                 if (bmp.Handle!=IntPtr.Zero && !bmp.IsRecycled)
                     bmp.Recycle();
                 bmp.Dispose();

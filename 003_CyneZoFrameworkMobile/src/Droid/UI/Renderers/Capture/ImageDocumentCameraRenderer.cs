@@ -31,8 +31,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                     UpdateViewProperty(control, cView);
                     SetNativeControl(control);
 
-                    // Subscribed once per renderer; nothing here unsubscribes, so the handler
-                    // stays attached after the control is disposed.
+                    // Dispose removes the handler again.
                     StatusService.StatusChanged += StatusService_StatusChanged;
                 }
                 catch (Exception ex) { throw ex; }
@@ -49,6 +48,12 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                     Control.DisposeEx();
                 });
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            StatusService.StatusChanged -= StatusService_StatusChanged;
+            base.Dispose(disposing);
         }
 
         void UpdateViewProperty(UIImageDocumentCamera device, ImageDocumentCameraView dcView)

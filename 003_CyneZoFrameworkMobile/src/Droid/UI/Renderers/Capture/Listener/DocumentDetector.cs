@@ -146,6 +146,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.Listener
                 catch (Exception e)
                 {
                     logger.E(this.GetType().Name, e);
+                    Services.Image.ImageProcessingService.DisposeImage(scr);
                     MessageCenter.Broadcast(LogCate, DocumentDetectState.Error);
                 }
             }, tokenSource.Token);

@@ -120,6 +120,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.Listener
                 if (audioManager.GetStreamVolume(Android.Media.Stream.Notification) != 0)
                 {
                     var mMediaPlayer = MediaPlayer.Create(preview.Context, global::Android.Net.Uri.Parse("file:///system/media/audio/ui/camera_click.ogg"));
+                    if (mMediaPlayer != null)
+                        mMediaPlayer.Completion += (s, e) => mMediaPlayer.Release();
                     mMediaPlayer?.Start();
                 }
 
