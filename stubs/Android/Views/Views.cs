@@ -15,6 +15,7 @@ namespace Android.Views
 
         public ISurfaceTextureListener SurfaceTextureListener { get; set; }
         public bool IsAvailable { get { return surface != null; } }
+        public SurfaceTexture SurfaceTexture { get { return surface; } }
         public Bitmap Bitmap { get { return GetBitmap(Width, Height); } }
 
         public Bitmap GetBitmap(int width, int height)

@@ -233,6 +233,12 @@ namespace EvneTra.Tests.Mobile
             // A size change after the camera was released is ignored.
             frame.Layout(0, 0, 720, 960);
             Looper.MainLooper.RunUntil(() => false, 300);
+            // Enabled again while its surface stayed (the screen off and on), it previews and detects again.
+            before = scores;
+            cam.EnableView();
+            Assert.True(Looper.MainLooper.RunUntil(() => scores >= before + 3, 15000));
+            Assert.True(view.IsRunning);
+            cam.DisableView();
             cam.Dispose();
         }
 

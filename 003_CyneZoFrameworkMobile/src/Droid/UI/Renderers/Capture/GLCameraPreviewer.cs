@@ -150,8 +150,9 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
         }
 
         /// <summary>
-        /// Resumes after DisableView. It reopens the camera if StopCamera released it, otherwise it
-        /// reconnects the kept instance. Any failure goes to OnDeviceFaild instead of being thrown.
+        /// Resumes after DisableView. It reopens the camera if StopCamera released it (and sets up
+        /// the preview on a surface that is still available), otherwise it reconnects the kept
+        /// instance. Any failure goes to OnDeviceFaild instead of being thrown.
         /// </summary>
         public void EnableView()
         {
@@ -160,7 +161,13 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 try
                 {
                     if ( _camera == null )
+                    {
                         OpenCamera();
+                        // A surface that stayed available (e.g. the screen turned off and on) gets
+                        // no new callback, so the preview is set up on it here.
+                        if ( mTextureView != null && mTextureView.IsAvailable )
+                            OnSurfaceTextureAvailable( mTextureView.SurfaceTexture, mTextureView.Width, mTextureView.Height );
+                    }
                     else
                     {
                         _camera.Unlock();
@@ -861,7 +868,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
         /// <summary>
         /// Turns the flash off before release so the torch does not stay lit. The detector is also
-        /// disposed, so EnableView after this runs without detection until the surface callback
+        /// disposed; the surface callback, or EnableView on a surface that is still available,
         /// creates a new one.
         /// </summary>
         private void StopCamera()
