@@ -50,7 +50,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
         public override void Draw(Canvas canvas)
         {
             base.Draw(canvas);
-            // The camera thread may replace or clear the field while this draws, so one copy is used.
+            // The camera thread may replace or clear the field while this draws, so one copy is
+            // used.
             var points = this.points;
             if (points != null && points.Length > 0)
             {
