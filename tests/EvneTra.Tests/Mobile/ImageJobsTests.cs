@@ -215,6 +215,11 @@ namespace EvneTra.Tests.Mobile
             Assert.InRange(cols.First(), 90 - 20, 90 + 20);
             Assert.InRange(cols.Last(), 630 - 20, 630 + 20);
 
+            // A new surface size (e.g. rotation) keeps the preview and detection going.
+            var before = scores;
+            frame.Layout(0, 0, 720, 900);
+            Assert.True(Looper.MainLooper.RunUntil(() => scores >= before + 3, 15000));
+
             var shutter = new Shutter();
             cam.TakePicture(shutter);
             Assert.True(Looper.MainLooper.RunUntil(() => shutter.Jpeg != null, 5000));
@@ -225,7 +230,34 @@ namespace EvneTra.Tests.Mobile
 
             cam.DisableView();
             Assert.False(view.IsRunning);
+            // A size change after the camera was released is ignored.
+            frame.Layout(0, 0, 720, 960);
+            Looper.MainLooper.RunUntil(() => false, 300);
+            // Enabled again while its surface stayed (the screen off and on), it previews and detects again.
+            before = scores;
+            cam.EnableView();
+            Assert.True(Looper.MainLooper.RunUntil(() => scores >= before + 3, 15000));
+            Assert.True(view.IsRunning);
+            cam.DisableView();
             cam.Dispose();
+        }
+
+        [Fact]
+        public void EdgeViewScalesAFrameThatArrivesBeforeLayout()
+        {
+            var host = Start();
+            var type = typeof(GLCameraPreviewer).Assembly.GetType("CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.EdgeView");
+            var edge = (AView)Activator.CreateInstance(type, new object[] { host, new ImageDocumentCameraView { EdgeStrokeWidth = 8 } });
+            var update = type.GetMethod("UpdatePoint", BindingFlags.Instance | BindingFlags.NonPublic);
+            var quad = new System.Collections.Generic.List<PointF> { new PointF(150, 200), new PointF(450, 200), new PointF(450, 600), new PointF(150, 600) };
+            update.Invoke(edge, new object[] { 600, 800, quad });
+            edge.Layout(0, 0, 300, 400);
+            update.Invoke(edge, new object[] { 600, 800, quad });
+            var shot = Bitmap.CreateBitmap(300, 400, Bitmap.Config.Argb8888);
+            edge.Draw(new Canvas(shot));
+            var cols = Enumerable.Range(0, 300).Where(x => Pixel(shot, x, 200).Green > 100).ToArray();
+            Assert.InRange(cols.FirstOrDefault(), 75 - 6, 75 + 6);
+            Assert.InRange(cols.LastOrDefault(), 225 - 6, 225 + 6);
         }
 
         [OpenCvTheory]
@@ -271,6 +303,8 @@ namespace EvneTra.Tests.Mobile
             Assert.True(Looper.MainLooper.RunUntil(() => applied, 10000));
             // The crop is shown and the corner editor leaves edit mode.
             Assert.True(Looper.MainLooper.RunUntil(() => !edit.IsEditMode && region.Parent == null, 5000));
+            var shown = ((Android.Graphics.Drawables.BitmapDrawable)((ImageView)((ViewGroup)editor.GetChildAt(0)).GetChildAt(0)).Drawable).Bitmap;
+            Assert.False(shown.IsRecycled);
             var held = sheet.CroptedImage;
             var crop = held is Bitmap b ? b : held is byte[] bytes ? ImageProcessingService.BufferToBitmap(bytes)
                 : ImageProcessingService.BufferToBitmap(utils.DecryptFile((string)held));
@@ -278,6 +312,10 @@ namespace EvneTra.Tests.Mobile
             Assert.InRange(crop.Width, 400 - 25, 400 + 25);
             Assert.InRange(crop.Height, 552 - 25, 552 + 25);
             Assert.False(sheet.IsDirty);
+            // Leaving the page disposes the editor; a Completed sheet keeps its own bitmaps.
+            host.Show(new ContentPage());
+            if (held is Bitmap)
+                Assert.False(crop.IsRecycled || doc.IsRecycled);
         }
 
         [Fact]
@@ -291,6 +329,24 @@ namespace EvneTra.Tests.Mobile
             region.Layout(0, 0, 600, 800);
             var centres = Enumerable.Range(0, 4).Select(i => region.GetChildAt(i)).Select(v => (v.GetX() + v.Width / 2, v.GetY() + v.Height / 2));
             Assert.Equal(new[] { (100f, 100f), (500f, 100f), (500f, 700f), (100f, 700f) }, centres);
+        }
+
+        [Fact]
+        public void RegionEditorLoupeShowsOnATapAndLeavesOnACancelledTouch()
+        {
+            var host = Start();
+            var region = new ViewRegionEditor(host, null, new ImageDocumentEditView { Document = new ImageSheet() });
+            typeof(ViewRegionEditor).GetField("ImageWidth", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(region, 600);
+            typeof(ViewRegionEditor).GetField("ImageHeight", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(region, 800);
+            region.Layout(0, 0, 600, 800);
+            var tl = region.GetChildAt(0);
+            tl.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 100, 100, 0));
+            // The loupe is drawn before any move gave it an image.
+            region.GetChildAt(4).Draw(new Canvas(Bitmap.CreateBitmap(600, 800, Bitmap.Config.Argb8888)));
+            tl.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Cancel, 100, 100, 0));
+            Assert.Equal(4, region.ChildCount);
+            tl.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 100, 100, 0));
+            Assert.Equal(5, region.ChildCount);
         }
     }
 }

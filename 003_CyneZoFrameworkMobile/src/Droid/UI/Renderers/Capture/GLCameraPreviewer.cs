@@ -150,8 +150,9 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
         }
 
         /// <summary>
-        /// Resumes after DisableView. It reopens the camera if StopCamera released it, otherwise it
-        /// reconnects the kept instance. Any failure goes to OnDeviceFaild instead of being thrown.
+        /// Resumes after DisableView. It reopens the camera if StopCamera released it (and sets up
+        /// the preview on a surface that is still available), otherwise it reconnects the kept
+        /// instance. Any failure goes to OnDeviceFaild instead of being thrown.
         /// </summary>
         public void EnableView()
         {
@@ -160,7 +161,13 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 try
                 {
                     if ( _camera == null )
+                    {
                         OpenCamera();
+                        // A surface that stayed available (e.g. the screen turned off and on) gets
+                        // no new callback, so the preview is set up on it here.
+                        if ( mTextureView != null && mTextureView.IsAvailable )
+                            OnSurfaceTextureAvailable( mTextureView.SurfaceTexture, mTextureView.Width, mTextureView.Height );
+                    }
                     else
                     {
                         _camera.Unlock();
@@ -380,6 +387,10 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
         public void OnSurfaceTextureSizeChanged(SurfaceTexture surface, int width, int height)
         {
+            // Without a camera (released or not yet opened) there is nothing to resize.
+            if(null == _camera)
+                return;
+
             if(isPreviewRunning)
             {
                 _camera.StopPreview();
@@ -397,6 +408,14 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                 parameters.SetPictureSize( picSize.Width, picSize.Height );
             }
             parameters.SetPreviewSize( previewSize.Width, previewSize.Height );
+
+            // The preview stopped above starts again, with face detection if it was running.
+            if(isPreviewRunning)
+            {
+                _camera.StartPreview();
+                if(dcView.FaceDetectionSupported == true)
+                    _camera.StartFaceDetection();
+            }
 
             this.RequestLayout();
         }
@@ -849,7 +868,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
         /// <summary>
         /// Turns the flash off before release so the torch does not stay lit. The detector is also
-        /// disposed, so EnableView after this runs without detection until the surface callback
+        /// disposed; the surface callback, or EnableView on a surface that is still available,
         /// creates a new one.
         /// </summary>
         private void StopCamera()
@@ -864,9 +883,14 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
                 _camera.StopPreview();
 
-                Parameters  param       = _camera.GetParameters();
-                param.FlashMode         = Parameters.FlashModeOff;
-                _camera.SetParameters(param);
+                // A camera without flash may refuse the flash mode; it is released all the same.
+                try
+                {
+                    Parameters  param       = _camera.GetParameters();
+                    param.FlashMode         = Parameters.FlashModeOff;
+                    _camera.SetParameters(param);
+                }
+                catch {}
 
                 if(dcView.FaceDetectionSupported.HasValue)
                 {
