@@ -24,13 +24,10 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
         protected override void OnElementChanged(ElementChangedEventArgs<HtmlTextView> e)
         {
             base.OnElementChanged(e);
-            if (e.NewElement != null && Control == null)
+            if (e.NewElement != null)
             {
-                SetNativeControl(new WebView(this.Context));
-                UpdateText();
-            }
-            else if (e.NewElement != null)
-            {
+                if (Control == null)
+                    SetNativeControl(new WebView(this.Context));
                 UpdateText();
             }
         }

@@ -49,15 +49,10 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
                     mScrollView.AddView(layout);
 
                     SetNativeControl(mScrollView);
-                    // Pages are rendered once the native control exists, so the layout they are
-                    // added to is already in place.
-                    UpdatePath();
                 }
-                else
-                {
-                    // A reused renderer shows the new element's file.
-                    UpdatePath();
-                }
+                // Pages are rendered once the native control exists, so the layout they are
+                // added to is already in place; a reused renderer shows the new element's file.
+                UpdatePath();
             }
         }
 		
