@@ -40,13 +40,12 @@ namespace CyneZo.Framework
 
         public T GetInstance<T>() where T : Src
         {
-            Type t = typeof(T);
             // The shared path goes through Unique, so it needs a single non-public constructor and
             // passes the license check; the other path needs a public parameterless constructor.
             if (isUnique)
                 return Unique.GetInstance<T>();
             else
-                return (T)Activator.CreateInstance(t);
+                return (T)Activator.CreateInstance(typeof(T));
         }
     }
 
@@ -145,11 +144,9 @@ namespace CyneZo.Framework
         public object GetService(Type serviceInterface)
         {
             Type to;
-            object obj;
 
             lock (typeMaps)
             {
-                to = null;
                 if (!typeMaps.TryGetValue(serviceInterface, out to))
                 {
                     // Only interfaces may use the naming fallback; concrete types must be mapped
@@ -174,8 +171,7 @@ namespace CyneZo.Framework
                             AddTypeMap(serviceInterface, ntype);
                             // Recursing after adding the map takes the mapped branch; the lock is
                             // re-entrant on the same thread.
-                            obj = GetService(serviceInterface);
-                            return obj;
+                            return GetService(serviceInterface);
                         }
                     }
 

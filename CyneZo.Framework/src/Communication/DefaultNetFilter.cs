@@ -16,14 +16,12 @@ namespace CyneZo.Framework.Communication
 
         public byte[] ApplyDecode(byte[] coded)
         {
-            var dec_array = Cryptor.AES.Decrypt(coded, Password, DefaultIVMode);
-            return Compressor.GZip.Decompress(dec_array);
+            return Compressor.GZip.Decompress(Cryptor.AES.Decrypt(coded, Password, DefaultIVMode));
         }
 
         public byte[] ApplyEncode(byte[] src)
         {
-            byte[] co_array = Compressor.GZip.Compress(src);
-            return Cryptor.AES.Encrypt(co_array, Password, DefaultIVMode);
+            return Cryptor.AES.Encrypt(Compressor.GZip.Compress(src), Password, DefaultIVMode);
         }
     }
 }

@@ -27,9 +27,7 @@ namespace CyneZo.Framework.Compress
         {
             try
             {
-                var decompressed = new byte[0];
-                var buffer = Convert.FromBase64String(compressedString);
-                decompressed = Decompress(buffer);
+                var decompressed = Decompress(Convert.FromBase64String(compressedString));
                 return Encoding.UTF8.GetString(decompressed, 0, decompressed.Length);
             }
             catch

@@ -28,13 +28,11 @@ namespace CyneZo.Framework.Data
 
         public byte[] ToXmlBuffer()
         {
-            byte[] s = new byte[0];
             using (var str = new MemoryStream())
             {
                 this.xml.Serialize(str, this);
-                s = str.ToArray();
+                return str.ToArray();
             }
-            return s;
         }
 
         /// <summary>

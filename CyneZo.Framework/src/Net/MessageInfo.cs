@@ -83,14 +83,11 @@ namespace CyneZo.Framework.Net
 
         public byte[] ToXmlBuffer()
         {
-            byte[] buf = new byte[] { };
             using (MemoryStream ms = new MemoryStream())
             {
                 xml.Serialize(ms, this);
-                buf = ms.ToArray();
+                return ms.ToArray();
             }
-
-            return buf;
         }
 
         public static MessageInfo FromXml(String str)

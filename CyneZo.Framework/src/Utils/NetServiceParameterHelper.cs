@@ -19,8 +19,7 @@ namespace CyneZo.Framework.Utils
         public static byte[] ToByteArray(IDataFilter filter, params object[] paras)
         {
             // A null params array is sent as an empty array, never as null.
-            object[] o = paras == null ? Empty : paras;
-            return Serializer.Json.Serialize(o, filter);
+            return Serializer.Json.Serialize(paras == null ? Empty : paras, filter);
         }
     }
 }
