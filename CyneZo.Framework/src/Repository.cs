@@ -105,9 +105,9 @@ namespace CyneZo.Framework
             Internal.AddTypeMap(typeof(TInterface), typeof(TImplementor));
         }
 
-        public static void Register(Logging. ILogger logger)
+        public static void Register(Logging.ILogger logger)
         {
-            Logging. LoggingService.Instance.RegisterLogger(logger);
+            Logging.LoggingService.Instance.RegisterLogger(logger);
         }
         #endregion
 

@@ -14,7 +14,7 @@ namespace CyneZo.Framework.Data
         XmlSerializer xml;
         public XmlSerializableObject()
         {
-	        xml = new XmlSerializer(typeof(T));;
+	        xml = new XmlSerializer(typeof(T));
         }
         
         /// <summary>
