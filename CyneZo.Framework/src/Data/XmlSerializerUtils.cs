@@ -16,23 +16,23 @@ namespace CyneZo.Framework.Data
         /// <summary>
         /// The input must be Base64, as produced by ToXml.
         /// </summary>
-        public static S FromXml<S>(string fs) where S : XmlSerializableObject<S>
+        public static S FromXml<S>(string base64) where S : XmlSerializableObject<S>
         {
-            return FromXml<S>(new MemoryStream(Convert.FromBase64String(fs)));
+            return FromXml<S>(new MemoryStream(Convert.FromBase64String(base64)));
         }
 
         public static S FromXml<S>(Stream fs) where S : XmlSerializableObject<S>
         {
-            var st = typeof(S);
-            XmlSerializer ch;
-            if (!serializers.TryGetValue(st, out ch))
+            var type = typeof(S);
+            XmlSerializer serializer;
+            if (!serializers.TryGetValue(type, out serializer))
             {
-                ch = new XmlSerializer(typeof(S));
-                serializers.Add(st, ch);
+                serializer = new XmlSerializer(typeof(S));
+                serializers.Add(type, serializer);
             }
             // Prohibiting DTDs makes a document that declares one throw instead of expanding
             // entities.
-            S s = (S)ch.Deserialize(XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }));
+            S s = (S)serializer.Deserialize(XmlReader.Create(fs, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit }));
             s.Deserialized();
             return s;
         }

@@ -11,9 +11,9 @@ namespace CyneZo.Framework.Net
         /// <summary>
         /// Stores the session id and payload unchanged.
         /// </summary>
-        public SessionEventArgs(Guid seesionid, T data)
+        public SessionEventArgs(Guid sessionId, T data)
         {
-            SessionId = seesionid;
+            SessionId = sessionId;
             this.Data = data;
         }
     }

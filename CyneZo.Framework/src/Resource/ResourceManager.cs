@@ -76,19 +76,19 @@ namespace CyneZo.Framework.Resource
 
             for (int i = 2; i < langTable.Columns.Count; i++)
             {
-                var ss = langTable.Columns[i].Name.Split(new[] { '-', '_' });
-                LanguageString l = new LanguageString()
+                var nameParts = langTable.Columns[i].Name.Split(new[] { '-', '_' });
+                LanguageString lang = new LanguageString()
                 {
-                    CultureInfo = new System.Globalization.CultureInfo(ss[0])
+                    CultureInfo = new System.Globalization.CultureInfo(nameParts[0])
                 };
 
                 // A duplicate key in a column makes Add throw, ending Init partway.
                 langTable.Rows.ForEach(x =>
                 {
-                    l.dict.Add(x.Items[0].ToString(), x.Items[i].ToString());
+                    lang.dict.Add(x.Items[0].ToString(), x.Items[i].ToString());
                 });
 
-                languages.Add(l);
+                languages.Add(lang);
             }
         }
     }
