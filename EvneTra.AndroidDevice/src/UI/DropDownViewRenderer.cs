@@ -47,7 +47,7 @@ namespace EvneTra.AndroidDevice.UI
                     oldIndex = ddv.SelectedIndex;
                     Control.SetTextColor(Colors.Light.ToAndroid());
                     Control.Gravity = GravityFlags.Center;
-                    Control.TextSize = (float)EvneTra.UI.Services.LayoutService.DROPDOWN_FONT_SIZE;
+                    Control.TextSize = EvneTra.UI.Services.LayoutService.DROPDOWN_FONT_SIZE;
                     Control.SetBackgroundColor(Android.Graphics.Color.Transparent);
                     Control.Click += OnClicked;
                     ddv.Clicked += OnDDVClicked;
