@@ -81,8 +81,7 @@ namespace EvneTra.AndroidDevice.Services
             var options = new BitmapFactory.Options();
             options.InPurgeable = true;
             options.InMutable = true;
-            Android.Graphics.Bitmap bmp = BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length, options);
-            return bmp;
+            return BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length, options);
 
         }
         static byte[] BitmapToBuffer(Android.Graphics.Bitmap src, int quality = 100) {
@@ -121,8 +120,7 @@ namespace EvneTra.AndroidDevice.Services
                     paint);
 
                 paint.Color = EvneTra.UI.Colors.Light.ToAndroid();
-                var fs = count >= 10 ? LayoutService.OUTBOXICON_FONTSIZE_99 : LayoutService.OUTBOXICON_FONTSIZE_9;
-                paint.TextSize = DeviceLayout.ConvertDpToPixel(fs);
+                paint.TextSize = DeviceLayout.ConvertDpToPixel(count >= 10 ? LayoutService.OUTBOXICON_FONTSIZE_99 : LayoutService.OUTBOXICON_FONTSIZE_9);
                 var txt = count.ToString();
                 Rect rect = new Rect();
                 paint.GetTextBounds(txt, 0, txt.Length, rect);

@@ -19,8 +19,7 @@ namespace EvneTra.AndroidDevice.UI {
 				if (Control == null) {
 					if (view == null) {
 						view = new View(Context);
-						var g = new GradientDrawable(GradientDrawable.Orientation.BlTr, new int[] { Colors.Gray.ToAndroid().ToArgb(), Colors.Light.ToAndroid().ToArgb() });
-						view.SetBackground(g);
+						view.SetBackground(new GradientDrawable(GradientDrawable.Orientation.BlTr, new int[] { Colors.Gray.ToAndroid().ToArgb(), Colors.Light.ToAndroid().ToArgb() }));
 					}
 					SetNativeControl(view);
 				}
