@@ -30,7 +30,7 @@ using EvneTra.UI.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-using AIO = Android.OS.Build;
+using ABuild = Android.OS.Build;
 using Enum = System.Enum;
 using ABitmap = Android.Graphics.Bitmap;
 using Rect = Android.Graphics.Rect;
@@ -197,18 +197,18 @@ namespace EvneTra.AndroidDevice.Services
         {
             get
             {
-                return AIO.VERSION.Sdk;
+                return ABuild.VERSION.Sdk;
             }
         }
 
         void TrySend(string msg) {
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("AppVersion: {0}", AppVersion).AppendLine();
-            sb.AppendFormat("AndroidVersion: {0}", AIO.VERSION.Release).AppendLine();
-            sb.AppendFormat("AndroidAPI: {0}", AIO.VERSION.Sdk).AppendLine();
-            sb.AppendFormat("ManuFacturer: {0}", AIO.Manufacturer).AppendLine();
-            sb.AppendFormat("Board: {0}", AIO.Board).AppendLine();
-            sb.AppendFormat("Display: {0}", AIO.Display).AppendLine();
+            sb.AppendFormat("AndroidVersion: {0}", ABuild.VERSION.Release).AppendLine();
+            sb.AppendFormat("AndroidAPI: {0}", ABuild.VERSION.Sdk).AppendLine();
+            sb.AppendFormat("ManuFacturer: {0}", ABuild.Manufacturer).AppendLine();
+            sb.AppendFormat("Board: {0}", ABuild.Board).AppendLine();
+            sb.AppendFormat("Display: {0}", ABuild.Display).AppendLine();
             sb.AppendFormat("LogTime: {0}", DateTime.Now).AppendLine();
             sb.AppendFormat("Error: \r\n{0}", msg).AppendLine();
         }
