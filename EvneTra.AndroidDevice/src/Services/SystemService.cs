@@ -104,8 +104,8 @@ namespace EvneTra.AndroidDevice.Services
         public override Task<byte[]> CreateOutboxIcon(int count) {
             return Task.Run(() => {
                 var icon = BitmapFactory.DecodeResource(UIUtils.MainActivity.Resources, Resource.Drawable.iconToolInbox);
-                var icon1 = ABitmap.CreateBitmap(icon.Width, icon.Height, icon.GetConfig());
-                var can = new Canvas(icon1);
+                var outboxIcon = ABitmap.CreateBitmap(icon.Width, icon.Height, icon.GetConfig());
+                var can = new Canvas(outboxIcon);
                 can.DrawColor(EvneTra.UI.Colors.Blue.ToAndroid());
                 can.DrawBitmap(icon, 0, 0, null);
 
@@ -127,8 +127,8 @@ namespace EvneTra.AndroidDevice.Services
                 var x = LayoutService.OutBoxIcon_C_X - rect.Width() / 2.0f - DeviceLayout.ConvertDpToPixel(3);
                 var y = LayoutService.OutBoxIcon_C_Y + rect.Height() / 2.0f;
                 can.DrawText(txt, x, y, paint);
-                var result = ImageProcessingService.BitmapToBuffer(icon1, ABitmap.CompressFormat.Jpeg, 100);
-                ImageProcessingService.DisposeImage(icon1);
+                var result = ImageProcessingService.BitmapToBuffer(outboxIcon, ABitmap.CompressFormat.Jpeg, 100);
+                ImageProcessingService.DisposeImage(outboxIcon);
                 ImageProcessingService.DisposeImage(icon);
                 return result;
             });

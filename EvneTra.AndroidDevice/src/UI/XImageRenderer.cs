@@ -58,10 +58,10 @@ namespace EvneTra.AndroidDevice.UI
 						BitmapFactory.DecodeStream(new MemoryStream(ximg.SourceData));
 			} else {
 
-				var finf = ImgType.GetField(PureName(ximg.Source));
-				if (finf != null)
+				var field = ImgType.GetField(PureName(ximg.Source));
+				if (field != null)
 				{
-					var resId = (int)finf.GetValue(null);
+					var resId = (int)field.GetValue(null);
 
 					img = BitmapFactory.DecodeResource(UIUtils.MainActivity.Resources, resId);
 				}
