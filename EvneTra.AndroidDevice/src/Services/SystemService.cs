@@ -30,7 +30,7 @@ using EvneTra.UI.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-using AIO = Android.OS.Build;
+using ABuild = Android.OS.Build;
 using Enum = System.Enum;
 using ABitmap = Android.Graphics.Bitmap;
 using Rect = Android.Graphics.Rect;
@@ -81,8 +81,7 @@ namespace EvneTra.AndroidDevice.Services
             var options = new BitmapFactory.Options();
             options.InPurgeable = true;
             options.InMutable = true;
-            Android.Graphics.Bitmap bmp = BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length, options);
-            return bmp;
+            return BitmapFactory.DecodeByteArray(buffer, 0, buffer.Length, options);
 
         }
         static byte[] BitmapToBuffer(Android.Graphics.Bitmap src, int quality = 100) {
@@ -105,8 +104,8 @@ namespace EvneTra.AndroidDevice.Services
         public override Task<byte[]> CreateOutboxIcon(int count) {
             return Task.Run(() => {
                 var icon = BitmapFactory.DecodeResource(UIUtils.MainActivity.Resources, Resource.Drawable.iconToolInbox);
-                var icon1 = ABitmap.CreateBitmap(icon.Width, icon.Height, icon.GetConfig());
-                var can = new Canvas(icon1);
+                var outboxIcon = ABitmap.CreateBitmap(icon.Width, icon.Height, icon.GetConfig());
+                var can = new Canvas(outboxIcon);
                 can.DrawColor(EvneTra.UI.Colors.Blue.ToAndroid());
                 can.DrawBitmap(icon, 0, 0, null);
 
@@ -121,16 +120,15 @@ namespace EvneTra.AndroidDevice.Services
                     paint);
 
                 paint.Color = EvneTra.UI.Colors.Light.ToAndroid();
-                var fs = count >= 10 ? LayoutService.OUTBOXICON_FONTSIZE_99 : LayoutService.OUTBOXICON_FONTSIZE_9;
-                paint.TextSize = DeviceLayout.ConvertDpToPixel(fs);
+                paint.TextSize = DeviceLayout.ConvertDpToPixel(count >= 10 ? LayoutService.OUTBOXICON_FONTSIZE_99 : LayoutService.OUTBOXICON_FONTSIZE_9);
                 var txt = count.ToString();
                 Rect rect = new Rect();
                 paint.GetTextBounds(txt, 0, txt.Length, rect);
                 var x = LayoutService.OutBoxIcon_C_X - rect.Width() / 2.0f - DeviceLayout.ConvertDpToPixel(3);
                 var y = LayoutService.OutBoxIcon_C_Y + rect.Height() / 2.0f;
                 can.DrawText(txt, x, y, paint);
-                var result = ImageProcessingService.BitmapToBuffer(icon1, ABitmap.CompressFormat.Jpeg, 100);
-                ImageProcessingService.DisposeImage(icon1);
+                var result = ImageProcessingService.BitmapToBuffer(outboxIcon, ABitmap.CompressFormat.Jpeg, 100);
+                ImageProcessingService.DisposeImage(outboxIcon);
                 ImageProcessingService.DisposeImage(icon);
                 return result;
             });
@@ -199,18 +197,18 @@ namespace EvneTra.AndroidDevice.Services
         {
             get
             {
-                return AIO.VERSION.Sdk;
+                return ABuild.VERSION.Sdk;
             }
         }
 
         void TrySend(string msg) {
             StringBuilder sb = new StringBuilder();
             sb.AppendFormat("AppVersion: {0}", AppVersion).AppendLine();
-            sb.AppendFormat("AndroidVersion: {0}", AIO.VERSION.Release).AppendLine();
-            sb.AppendFormat("AndroidAPI: {0}", AIO.VERSION.Sdk).AppendLine();
-            sb.AppendFormat("ManuFacturer: {0}", AIO.Manufacturer).AppendLine();
-            sb.AppendFormat("Board: {0}", AIO.Board).AppendLine();
-            sb.AppendFormat("Display: {0}", AIO.Display).AppendLine();
+            sb.AppendFormat("AndroidVersion: {0}", ABuild.VERSION.Release).AppendLine();
+            sb.AppendFormat("AndroidAPI: {0}", ABuild.VERSION.Sdk).AppendLine();
+            sb.AppendFormat("ManuFacturer: {0}", ABuild.Manufacturer).AppendLine();
+            sb.AppendFormat("Board: {0}", ABuild.Board).AppendLine();
+            sb.AppendFormat("Display: {0}", ABuild.Display).AppendLine();
             sb.AppendFormat("LogTime: {0}", DateTime.Now).AppendLine();
             sb.AppendFormat("Error: \r\n{0}", msg).AppendLine();
         }
