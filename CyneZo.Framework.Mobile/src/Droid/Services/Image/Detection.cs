@@ -83,19 +83,19 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             try
             {
                 int block = 1;
-                PointF left = FindPoint(matDsc.Submat(0, height, 0, width), block, 0, gMean, colors[0]);
+                PointF topLeft = FindPoint(matDsc.Submat(0, height, 0, width), block, 0, gMean, colors[0]);
 
-                PointF right = FindPoint(matDsc.Submat(0, height, width2, matDsc.Cols()), block, 1, gMean, colors[1]);
-                PointF topLeft = FindPoint(matDsc.Submat(heigth2, matDsc.Rows(), 0, width), block, 2, gMean, colors[2]);
-                PointF topRight = FindPoint(matDsc.Submat(heigth2, matDsc.Rows(), width2, matDsc.Cols()), block, 3, gMean, colors[3]);
+                PointF topRight = FindPoint(matDsc.Submat(0, height, width2, matDsc.Cols()), block, 1, gMean, colors[1]);
+                PointF bottomLeft = FindPoint(matDsc.Submat(heigth2, matDsc.Rows(), 0, width), block, 2, gMean, colors[2]);
+                PointF bottomRight = FindPoint(matDsc.Submat(heigth2, matDsc.Rows(), width2, matDsc.Cols()), block, 3, gMean, colors[3]);
 
                 // FindPoint returns coordinates local to its sub-matrix. Right-hand and bottom
                 // regions need their offsets added back before rescaling.
-                right.X = right.X + width2;
                 topRight.X = topRight.X + width2;
-                topLeft.Y = topLeft.Y + heigth2;
-                topRight.Y = topRight.Y + heigth2;
-                var points = new List<PointF>() { left, right, topRight, topLeft }.Select(pt =>
+                bottomRight.X = bottomRight.X + width2;
+                bottomLeft.Y = bottomLeft.Y + heigth2;
+                bottomRight.Y = bottomRight.Y + heigth2;
+                var points = new List<PointF>() { topLeft, topRight, bottomRight, bottomLeft }.Select(pt =>
                 {
                     // Dividing by scale maps points from the reduced image back to the original
                     // size.
