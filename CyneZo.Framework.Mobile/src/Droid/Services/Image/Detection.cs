@@ -50,14 +50,14 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
                 ScaleFactor = srcWidth <= 512 ? 4 : 10;
                 scale = 1f / ScaleFactor;
             }
-            Mat matGray = new Mat(new Size(srcHeight, srcWidth), CvType.Cv8uc3);
+            Mat matHsv = new Mat(new Size(srcHeight, srcWidth), CvType.Cv8uc3);
             // With the full HSV conversion, channel 0 is hue spread over 0-255 and channel 2 is
             // value (brightness).
-            Imgproc.CvtColor(matSrc, matGray, Imgproc.ColorRgb2hsvFull);
+            Imgproc.CvtColor(matSrc, matHsv, Imgproc.ColorRgb2hsvFull);
 
 
             Mat matDsc = new Mat(new Size(srcWidth * scale, srcHeight * scale), CvType.Cv8uc3);
-            Imgproc.Resize(matGray, matDsc, matDsc.Size());
+            Imgproc.Resize(matHsv, matDsc, matDsc.Size());
 
 
 
@@ -66,11 +66,11 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             //求图像中心点坐标
             int cX = (int)(srcWidth >> 1);
             int cY = (int)(srcHeight >> 1);
-            Scalar gMean = Core.Mean(matGray.Submat(cY - sampleWidth, cY + sampleWidth, cX - sampleWidth, cX + sampleWidth));
-            colors[0] = Core.Mean(matGray.Submat(0, sampleWidth, 0, sampleWidth));
-            colors[1] = Core.Mean(matGray.Submat(0, sampleWidth, srcWidth - sampleWidth, srcWidth - 1));
-            colors[2] = Core.Mean(matGray.Submat(srcHeight - sampleWidth, srcHeight - 1, 0, sampleWidth));
-            colors[3] = Core.Mean(matGray.Submat(srcHeight - sampleWidth, srcHeight - 1, srcWidth - sampleWidth, srcWidth - 1));
+            Scalar gMean = Core.Mean(matHsv.Submat(cY - sampleWidth, cY + sampleWidth, cX - sampleWidth, cX + sampleWidth));
+            colors[0] = Core.Mean(matHsv.Submat(0, sampleWidth, 0, sampleWidth));
+            colors[1] = Core.Mean(matHsv.Submat(0, sampleWidth, srcWidth - sampleWidth, srcWidth - 1));
+            colors[2] = Core.Mean(matHsv.Submat(srcHeight - sampleWidth, srcHeight - 1, 0, sampleWidth));
+            colors[3] = Core.Mean(matHsv.Submat(srcHeight - sampleWidth, srcHeight - 1, srcWidth - sampleWidth, srcWidth - 1));
 
 
             // Each corner search covers a quarter of the rows and a quarter of the columns of the
@@ -112,7 +112,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
 
                 matDsc.Release();
                 matSrc.Release();
-                matGray.Release();
+                matHsv.Release();
             }
             return null;
         }
@@ -122,20 +122,20 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             // Sharpens with an unsharp mask, then raises contrast. Example: a pixel of 100 with a
             // blurred value of 80 becomes 1.5*100-0.5*80=110, then 110*1.2+5=137. Results saturate
             // at 255.
-            Mat Five = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
+            Mat image = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
             // A new bitmap receives the result, so src's pixels are not written (CreateBitmap(src)
             // may hand back src itself).
-            Android.Graphics.Bitmap inSrc = Android.Graphics.Bitmap.CreateBitmap(src.Width, src.Height, Android.Graphics.Bitmap.Config.Argb8888);
-            OpencvUtils.BitmapToMat(src, Five);
-            Mat gaussFive = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
-            Imgproc.GaussianBlur(Five, gaussFive, new Size(0, 0), 3);
-            Core.AddWeighted(Five, 1.5, gaussFive, -0.5, 0, gaussFive);
-            gaussFive.ConvertTo(Five, -1, 1.2, 5);
-            OpencvUtils.MatToBitmap(Five, inSrc);
-            Five.Release();
-            gaussFive.Release();
+            Android.Graphics.Bitmap result = Android.Graphics.Bitmap.CreateBitmap(src.Width, src.Height, Android.Graphics.Bitmap.Config.Argb8888);
+            OpencvUtils.BitmapToMat(src, image);
+            Mat blurred = new Mat(new Size(src.Height, src.Width), CvType.Cv8uc4);
+            Imgproc.GaussianBlur(image, blurred, new Size(0, 0), 3);
+            Core.AddWeighted(image, 1.5, blurred, -0.5, 0, blurred);
+            blurred.ConvertTo(image, -1, 1.2, 5);
+            OpencvUtils.MatToBitmap(image, result);
+            image.Release();
+            blurred.Release();
 
-            return inSrc;
+            return result;
         }
         /// <summary>
         /// direction selects the corner: 0 top-left, 1 top-right, 2 bottom-left, 3 bottom-right.
@@ -149,19 +149,19 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             int scansCols = cols;
             int[] blackCols = new int[scansCols];
             int[] blackRows = new int[scansRows];
-            var useRgb = 0;
+            var channel = 0;
             // A dark corner (value below 50) makes hue unreliable, so brightness is compared
             // instead.
             if (tmean.Val[2] < 50)
             {
-                useRgb = 2;
+                channel = 2;
             }
-            var thresold = (gmean.Val[useRgb] + tmean.Val[useRgb]) / 2;
+            var threshold = (gmean.Val[channel] + tmean.Val[channel]) / 2;
             // The counts then tally the pixels that fall on the centre's side of the threshold,
             // treating the centre as the document.
-            int ture = gmean.Val[useRgb] > thresold ? 0 : 1;
+            int belowValue = gmean.Val[channel] > threshold ? 0 : 1;
 
-            int f = (ture == 1) ? 0 : 1;
+            int aboveValue = (belowValue == 1) ? 0 : 1;
 
             int val = 0;
             int u;
@@ -177,7 +177,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
                 {
                     try
                     {
-                        val = (int)img.Get(i, j)[useRgb] < thresold ? ture : f;
+                        val = (int)img.Get(i, j)[channel] < threshold ? belowValue : aboveValue;
                         blackCols[j] += val;
                         blackRows[i] += val;
                     }
