@@ -15,7 +15,7 @@ namespace CyneZo.Framework.Mobile.SharedCode
         /// </summary>
         internal static double ComputeScore(List<PointF> list, List<PointF> lastDetected, int width, int height)
         {
-            var maxDowls = .0d;
+            var maxDistance = .0d;
             var vscore = 0d;
             // The factor is cached from the first call's size and is not recomputed if width or
             // height change later.
@@ -23,16 +23,16 @@ namespace CyneZo.Framework.Mobile.SharedCode
                 maxDistanceFactor = 4 / (0.053 * Distance(new PointF(), new PointF(width, height)));
             for (int i = Math.Min(list.Count(), lastDetected.Count()), k = 0; k < i; k++)
             {
-                maxDowls = Math.Max(maxDowls, Distance(list[k], lastDetected[k]));
+                maxDistance = Math.Max(maxDistance, Distance(list[k], lastDetected[k]));
             }
             // Guards against non-finite coordinates producing a NaN score.
-            if (double.IsNaN(maxDowls) || double.IsInfinity(maxDowls))
+            if (double.IsNaN(maxDistance) || double.IsInfinity(maxDistance))
             {
                 vscore = 0;
             }
             else
             {
-                vscore = Math.Max(0, 1d - maxDowls * maxDistanceFactor);
+                vscore = Math.Max(0, 1d - maxDistance * maxDistanceFactor);
             }
             return vscore;
         }
