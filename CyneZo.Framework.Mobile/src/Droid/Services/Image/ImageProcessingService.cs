@@ -195,13 +195,13 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             Point p1 = ConvertToOpencvPoint(pts[1]);
             Point p2 = ConvertToOpencvPoint(pts[2]);
             Point p3 = ConvertToOpencvPoint(pts[3]);
-            double h01 = Distance(p2, p3);
-            double h23 = Distance(p1, p0);
-            double w12 = Distance(p1, p2);
-            double w03 = Distance(p0, p3);
+            double bottomWidth = Distance(p2, p3);
+            double topWidth = Distance(p1, p0);
+            double rightHeight = Distance(p1, p2);
+            double leftHeight = Distance(p0, p3);
 
-            double w0 = h01 < h23 ? h01 : h23;
-            double h0 = w12 < w03 ? w12 : w03;
+            double w0 = bottomWidth < topWidth ? bottomWidth : topWidth;
+            double h0 = rightHeight < leftHeight ? rightHeight : leftHeight;
             Mat srcPt = new Mat(4, 1, CvType.Cv32fc2);
             Mat destPt = new Mat(4, 1, CvType.Cv32fc2);
             srcPt.Put(0, 0, new double[] { p0.X, p0.Y, p1.X, p1.Y, p2.X, p2.Y, p3.X, p3.Y });
