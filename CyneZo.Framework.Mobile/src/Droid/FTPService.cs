@@ -261,12 +261,12 @@ namespace CyneZo.Framework.Mobile.Droid
                     logger.I(this.GetType().ToString(), "Begin download");
                     await Task.Delay(10);
                     var remoteFile = $"{url}/{directory}/{filename}";
-                    FtpWebRequest response = (FtpWebRequest)WebRequest.Create(remoteFile);
-                    response.Timeout = Timeout;
-                    response.Method = WebRequestMethods.Ftp.DownloadFile;
-                    response.Credentials = credential as ICredentials;
+                    FtpWebRequest request = (FtpWebRequest)WebRequest.Create(remoteFile);
+                    request.Timeout = Timeout;
+                    request.Method = WebRequestMethods.Ftp.DownloadFile;
+                    request.Credentials = credential as ICredentials;
                     var outputStream = new FileStream(output_filename, FileMode.Create);
-                    var fileStream = response.GetResponse().GetResponseStream();
+                    var fileStream = request.GetResponse().GetResponseStream();
                     fileStream.CopyTo(outputStream);
                     fileStreamLength = outputStream.Length;
 
