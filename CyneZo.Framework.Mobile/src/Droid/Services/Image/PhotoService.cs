@@ -81,12 +81,12 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             if ((int)Build.VERSION.SdkInt >= 23)
             {
                 //check if we have permission to use the camera and to read and write the external storage
-                Android.Content.PM.Permission media = UIUtils.MainActivity.CheckSelfPermission(global::Android.Manifest.Permission.Camera);
+                Android.Content.PM.Permission cameraPermissionCheck = UIUtils.MainActivity.CheckSelfPermission(global::Android.Manifest.Permission.Camera);
                 Android.Content.PM.Permission readPermissionCheck = UIUtils.MainActivity.CheckSelfPermission(global::Android.Manifest.Permission.ReadExternalStorage);
                 Android.Content.PM.Permission writePermissionCheck = UIUtils.MainActivity.CheckSelfPermission(global::Android.Manifest.Permission.WriteExternalStorage);
                 /*to do the check if we have the permission we need to use the native check method from the main activity
                  * beause it needs a context to check the permission and the callback has to be in the main activity aswell*/
-                if (media == Permission.Denied || readPermissionCheck == Permission.Denied || writePermissionCheck == Permission.Denied)
+                if (cameraPermissionCheck == Permission.Denied || readPermissionCheck == Permission.Denied || writePermissionCheck == Permission.Denied)
                 {
                     waitForPermission = true;
                     //the request code is used to identify the request when it returns in the callback
