@@ -38,7 +38,7 @@ namespace CyneZo.Framework.Mobile.Droid
             #region Hardware
             Dictionary<string, string> InternalDictionary = new Dictionary<string, string>();
             HardwareName = Build.Model;
-            var eversion = new Tuple<int, int>((int)Build.VERSION.SdkInt, 0);
+            var version = new Tuple<int, int>((int)Build.VERSION.SdkInt, 0);
             var properties = typeof(Build).GetProperties(BindingFlags.Static | BindingFlags.Public).Where(x => x.PropertyType == typeof(string) || x.PropertyType == typeof(bool));
             foreach (PropertyInfo f in properties)
             {
@@ -46,7 +46,7 @@ namespace CyneZo.Framework.Mobile.Droid
                 if (val != null)
                     InternalDictionary.Add(f.Name, val.ToString());
             }
-            this.Hardware = CyneZo.Framework.Mobile.Devices.DeviceHardware.CreateDevice(HardwareName, eversion, InternalDictionary);
+            this.Hardware = CyneZo.Framework.Mobile.Devices.DeviceHardware.CreateDevice(HardwareName, version, InternalDictionary);
             #endregion
         }
 
