@@ -15,12 +15,12 @@ namespace CyneZo.Framework.Mobile.Droid.Services.PDF
     {
         LoggingService logger;
         char[] PRE;
-        char[] POX;
+        char[] POST;
         PDFService()
         {
             logger = LoggingService.Instance;
             PRE = "<x:xmpmeta ".ToCharArray();
-            POX = "</x:xmpmeta>".ToCharArray();
+            POST = "</x:xmpmeta>".ToCharArray();
         }
 
         public PDFMetaData GetMetadata(string pdffile)
@@ -28,7 +28,7 @@ namespace CyneZo.Framework.Mobile.Droid.Services.PDF
             PDFMetaData data = new PDFMetaData();
             int i = 0;
             var preque = new Queue<char>(PRE.Length);
-            var poxque = new Queue<char>(POX.Length);
+            var postque = new Queue<char>(POST.Length);
             var findPre = false;
             var sb = new StringBuilder();
             using (var sr = new StreamReader(pdffile))
@@ -73,8 +73,8 @@ namespace CyneZo.Framework.Mobile.Droid.Services.PDF
                     else
                     {
                         sb.Append((char)val);
-                        poxque.Enqueue((char)val);
-                        if (VerifyQueue(poxque, POX))
+                        postque.Enqueue((char)val);
+                        if (VerifyQueue(postque, POST))
                             break;
                     }
                 }
