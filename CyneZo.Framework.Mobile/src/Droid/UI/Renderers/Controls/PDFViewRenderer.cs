@@ -160,7 +160,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
             }
         }
 
-        private class PScaleGestureDetector : ScaleGestureDetector.SimpleOnScaleGestureListener
+        private class PScaleGestureListener : ScaleGestureDetector.SimpleOnScaleGestureListener
         {
             private ScrollView layout;
 
@@ -168,7 +168,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Controls
             internal float MaxScale = 3.0f;
             private float mScale = 1f;
 
-            public PScaleGestureDetector(ScrollView layout)
+            public PScaleGestureListener(ScrollView layout)
             {
                 this.layout = layout;
             }
