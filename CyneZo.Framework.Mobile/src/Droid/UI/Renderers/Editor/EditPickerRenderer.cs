@@ -255,18 +255,18 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
         {
             for (int i = 0; i < nPicker.ChildCount; i++)
             {
-                Android.Views.View items = nPicker.GetChildAt(i) as Android.Views.View;
-                if (items is EditText)
+                Android.Views.View child = nPicker.GetChildAt(i) as Android.Views.View;
+                if (child is EditText)
                 {
                     try
                     {
-                        (items as EditText).SetTextColor(color);
+                        (child as EditText).SetTextColor(color);
                         var field = nPicker.GetType().GetField("mSelectorWheelPaint", System.Reflection.BindingFlags.NonPublic);
                         if (field != null)
                         {
                             (field.GetValue(nPicker) as Android.Graphics.Paint).Color = color;
                         }
-                        (items as EditText).Invalidate();
+                        (child as EditText).Invalidate();
                     }
                     catch (System.Exception)
                     { }
