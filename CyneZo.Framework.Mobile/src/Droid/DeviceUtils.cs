@@ -159,7 +159,7 @@ namespace CyneZo.Framework.Mobile.Droid
 
             if (render != null)
             {
-                var droidView = render.ViewGroup as Android.Views.View;
+                var droidView = render.ViewGroup;
                 if (droidView != null)
                 {
                     if (droidView.LongClickable == true)

@@ -37,7 +37,7 @@ namespace CyneZo.Framework.Mobile.Droid
                         FtpWebRequest list_ftprequest = (FtpWebRequest)WebRequest.Create(remoteUrl);
                         list_ftprequest.Timeout = Timeout;
                         list_ftprequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        list_ftprequest.Credentials = credential as ICredentials;
+                        list_ftprequest.Credentials = credential;
 
                         try
                         {
@@ -50,7 +50,7 @@ namespace CyneZo.Framework.Mobile.Droid
                             FtpWebRequest createRequest = (FtpWebRequest)WebRequest.Create(remoteUrl.Substring(0, remoteUrl.Length - 1));
                             createRequest.Timeout = Timeout;
                             createRequest.Method = WebRequestMethods.Ftp.MakeDirectory;
-                            createRequest.Credentials = credential as ICredentials;
+                            createRequest.Credentials = credential;
 
                             logger.E(this.GetType().ToString(), ex);
                             using (var response = (FtpWebResponse)createRequest.GetResponse())
@@ -66,7 +66,7 @@ namespace CyneZo.Framework.Mobile.Droid
                 upload_ftprequest.Timeout = Timeout;
                 upload_ftprequest.Method = WebRequestMethods.Ftp.UploadFile;
 
-                upload_ftprequest.Credentials = credential as ICredentials;
+                upload_ftprequest.Credentials = credential;
 
                 upload_ftprequest.ContentLength = content.Length;
 
@@ -119,7 +119,7 @@ namespace CyneZo.Framework.Mobile.Droid
                         FtpWebRequest list_ftprequest = (FtpWebRequest)WebRequest.Create(remoteUrl);
                         list_ftprequest.Timeout = Timeout;
                         list_ftprequest.Method = WebRequestMethods.Ftp.ListDirectory;
-                        list_ftprequest.Credentials = credential as ICredentials;
+                        list_ftprequest.Credentials = credential;
 
                         try
                         {
@@ -132,7 +132,7 @@ namespace CyneZo.Framework.Mobile.Droid
                             FtpWebRequest createRequest = (FtpWebRequest)WebRequest.Create(remoteUrl.Substring(0, remoteUrl.Length - 1));
                             createRequest.Timeout = Timeout;
                             createRequest.Method = WebRequestMethods.Ftp.MakeDirectory;
-                            createRequest.Credentials = credential as ICredentials;
+                            createRequest.Credentials = credential;
 
                             logger.E(this.GetType().ToString(), ex);
                             using (var response = (FtpWebResponse)createRequest.GetResponse())
@@ -149,7 +149,7 @@ namespace CyneZo.Framework.Mobile.Droid
                     upload_ftprequest.Timeout = Timeout;
                     upload_ftprequest.Method = WebRequestMethods.Ftp.UploadFile;
 
-                    upload_ftprequest.Credentials = credential as ICredentials;
+                    upload_ftprequest.Credentials = credential;
 
                     upload_ftprequest.ContentLength = filetuple.Item2.Length;
 
@@ -192,7 +192,7 @@ namespace CyneZo.Framework.Mobile.Droid
                     FtpWebRequest ftp = (FtpWebRequest)WebRequest.Create(remoteFile);
                     ftp.Timeout = Timeout;
                     ftp.Method = WebRequestMethods.Ftp.DeleteFile;
-                    ftp.Credentials = credential as ICredentials;
+                    ftp.Credentials = credential;
                     ftp.GetResponse().Close();
                     ok = true;
                 }
@@ -233,7 +233,7 @@ namespace CyneZo.Framework.Mobile.Droid
                     try
                     {
                         urequest.Method = WebRequestMethods.Ftp.GetFileSize;
-                        urequest.Credentials = credential as ICredentials;
+                        urequest.Credentials = credential;
                         var fileStream = urequest.GetResponse().GetResponseStream();
                         exists = true;
                         fileStream.Close();
@@ -264,7 +264,7 @@ namespace CyneZo.Framework.Mobile.Droid
                     FtpWebRequest request = (FtpWebRequest)WebRequest.Create(remoteFile);
                     request.Timeout = Timeout;
                     request.Method = WebRequestMethods.Ftp.DownloadFile;
-                    request.Credentials = credential as ICredentials;
+                    request.Credentials = credential;
                     var outputStream = new FileStream(output_filename, FileMode.Create);
                     var fileStream = request.GetResponse().GetResponseStream();
                     fileStream.CopyTo(outputStream);

@@ -64,8 +64,8 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
 
             Scalar[] colors = new Scalar[4];
             //求图像中心点坐标
-            int cX = (int)(srcWidth >> 1);
-            int cY = (int)(srcHeight >> 1);
+            int cX = srcWidth >> 1;
+            int cY = srcHeight >> 1;
             Scalar gMean = Core.Mean(matHsv.Submat(cY - sampleWidth, cY + sampleWidth, cX - sampleWidth, cX + sampleWidth));
             colors[0] = Core.Mean(matHsv.Submat(0, sampleWidth, 0, sampleWidth));
             colors[1] = Core.Mean(matHsv.Submat(0, sampleWidth, srcWidth - sampleWidth, srcWidth - 1));

@@ -125,7 +125,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
 
         protected override void Dispose(bool disposing)
         {
-            ((Java.Lang.Object)loupe).Dispose();
+            loupe.Dispose();
             if (views != null)
             {
                 foreach (var view in views)

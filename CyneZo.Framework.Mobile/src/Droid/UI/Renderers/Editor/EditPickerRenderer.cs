@@ -255,7 +255,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Editor
         {
             for (int i = 0; i < nPicker.ChildCount; i++)
             {
-                Android.Views.View child = nPicker.GetChildAt(i) as Android.Views.View;
+                Android.Views.View child = nPicker.GetChildAt(i);
                 if (child is EditText)
                 {
                     try
