@@ -521,7 +521,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture
                     {
                         Android.Hardware.Camera.GetCameraInfo( cID, info );
 
-                        if(( (int)info.Facing == (dcView.UseFrontCamera ? 1 : 0)  )    )
+                        if(( info.Facing == (dcView.UseFrontCamera ? CameraFacing.Front : CameraFacing.Back)  )    )
                         {
                             cameraId    = cID;
                             break;
