@@ -95,14 +95,12 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
                 bottomRight.X = bottomRight.X + width2;
                 bottomLeft.Y = bottomLeft.Y + heigth2;
                 bottomRight.Y = bottomRight.Y + heigth2;
-                var points = new List<PointF>() { topLeft, topRight, bottomRight, bottomLeft }.Select(pt =>
+                return new List<PointF>() { topLeft, topRight, bottomRight, bottomLeft }.Select(pt =>
                 {
                     // Dividing by scale maps points from the reduced image back to the original
                     // size.
                     return new PointF(pt.X / scale, pt.Y / scale);
-                });
-
-                return points.ToList();
+                }).ToList();
             }
             catch (Exception)
             {

@@ -121,7 +121,6 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
                         deviceUtils.ShowError("Camera returns no image.");
                         var fi = new System.IO.FileInfo(filename);
                         logger.D(this.GetType().Name, "Exists: {0} :{1}", fi.Exists, filename);
-                        var act = data.Action;
                     }
                     else
                     {
