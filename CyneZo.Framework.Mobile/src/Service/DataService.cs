@@ -35,17 +35,17 @@ namespace CyneZo.Framework.Mobile.Service {
         /// are only logged.
         /// </summary>
         public T LoadObject<T>(System.Guid id) where T : IDataObject {
-            string s = typeof(T).Name;
+            string table = typeof(T).Name;
             T obj = default(T);
 
             using (SQLiteConnection conn = new SQLiteConnection(DataFilePath, false)) {
                 this.CheckTable<T>(conn);
 
-                var ret = conn.Query(conn.GetMapping<DataEntry>(), string.Format("SELECT * from {0} WHERE Id=?", s), id).Cast<DataEntry>().ToArray();
+                var ret = conn.Query(conn.GetMapping<DataEntry>(), string.Format("SELECT * from {0} WHERE Id=?", table), id).Cast<DataEntry>().ToArray();
 
                 if (ret != null && ret.Count() > 0) {
                     // Each type's table uses its own key, derived from the type name.
-                    dnf.Password = GetKey(s);
+                    dnf.Password = GetKey(table);
 
                     try {
                         obj = Data.Serializer.Xml.Deserialize<T>(ret.First().Data, dnf);
@@ -64,14 +64,14 @@ namespace CyneZo.Framework.Mobile.Service {
         /// </summary>
         public List<T> LoadObjects<T>(Boolean resave = false) where T : IDataObject {
             var ret = new List<T>();
-            string s = typeof(T).Name;
+            string table = typeof(T).Name;
 
             using (SQLiteConnection conn = new SQLiteConnection(DataFilePath, false)) {
                 this.CheckTable<T>(conn);
 
-                var objs = conn.Query<DataEntry>("select * from  " + s);
+                var objs = conn.Query<DataEntry>("select * from  " + table);
                 if (objs != null) {
-                    dnf.Password = GetKey(s);
+                    dnf.Password = GetKey(table);
 
                     foreach (var be in objs) {
                         try {
@@ -87,7 +87,7 @@ namespace CyneZo.Framework.Mobile.Service {
                             }
                         } catch (Exception ex) {
                             logger.E(this.GetType().ToString(), ex);
-                            conn.Execute(string.Format("delete from {0} where  Id=?", s), be.Id);
+                            conn.Execute(string.Format("delete from {0} where  Id=?", table), be.Id);
                         }
                     }
                 }
@@ -97,12 +97,12 @@ namespace CyneZo.Framework.Mobile.Service {
         }
 
         public void Remove<T>(Guid id) where T : IDataObject {
-            string s = typeof(T).Name;
+            string table = typeof(T).Name;
             using (SQLiteConnection cn = new SQLiteConnection(DataFilePath, false)) {
                 try {
                     this.CheckTable<T>(cn);
 
-                    cn.Execute(string.Format("delete from {0} where  Id=?", s), id);
+                    cn.Execute(string.Format("delete from {0} where  Id=?", table), id);
                 } catch (Exception ex) {
                     logger.E("Remove", ex);
                 }
@@ -112,13 +112,13 @@ namespace CyneZo.Framework.Mobile.Service {
         public void SaveObject<T>(T obj) where T : IDataObject {
             using (SQLiteConnection conn = new SQLiteConnection(DataFilePath, false)) {
                 try {
-                    string s = typeof(T).Name;
+                    string table = typeof(T).Name;
 
                     this.CheckTable<T>(conn);
 
-                    dnf.Password = GetKey(s);
+                    dnf.Password = GetKey(table);
 
-                    var objs = conn.Query<DataEntry>(string.Format("select Id from {0} where  Id=? ", s), obj.Id.ToString());
+                    var objs = conn.Query<DataEntry>(string.Format("select Id from {0} where  Id=? ", table), obj.Id.ToString());
                     DataEntry en = null;
 
                     // A new row is built only when the Id is absent; otherwise the existing row is
@@ -126,12 +126,12 @@ namespace CyneZo.Framework.Mobile.Service {
                     if (objs == null || objs.Count == 0) {
                         en = new DataEntry { Id = obj.Id.ToString() };
                     } else {
-                        en = conn.Get<DataEntry>(s, objs[0].Id);
+                        en = conn.Get<DataEntry>(table, objs[0].Id);
                     }
 
                     en.Data = Data.Serializer.Xml.Serialize(obj, dnf);
 
-                    conn.InsertOrReplace(s, en);
+                    conn.InsertOrReplace(table, en);
                 } catch (Exception ex) {
                     logger.E("SaveObject", ex);
                     throw ex;
@@ -144,11 +144,11 @@ namespace CyneZo.Framework.Mobile.Service {
         /// created on first use.
         /// </summary>
         private void CheckTable<T>(SQLiteConnection conn) {
-            string s = typeof(T).Name;
-            var tbi = conn.GetTableInfo(s);
+            string table = typeof(T).Name;
+            var tbi = conn.GetTableInfo(table);
 
             if (tbi == null || tbi.Count == 0) {
-                conn.CreateTable<DataEntry>(s);
+                conn.CreateTable<DataEntry>(table);
             }
         }
 
