@@ -300,15 +300,15 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
         static bool CheckValid(PointF[] arr)
         {
             var ret = false;
-            var HH = Distance(arr[0], arr[3]);
-            var HW = Distance(arr[1], arr[2]);
-            var WH = Distance(arr[0], arr[1]);
-            var WW = Distance(arr[2], arr[3]);
-            if(WH<=0.1 || WW <=0.1 || HH <=0.1 || HW <= 0.1)
+            var leftHeight = Distance(arr[0], arr[3]);
+            var rightHeight = Distance(arr[1], arr[2]);
+            var topWidth = Distance(arr[0], arr[1]);
+            var bottomWidth = Distance(arr[2], arr[3]);
+            if(topWidth<=0.1 || bottomWidth <=0.1 || leftHeight <=0.1 || rightHeight <= 0.1)
             {
                 return false;
             }
-            ret = (WH/HH-HWR <eps && WW/HW-HWR <eps);
+            ret = (topWidth/leftHeight-HWR <eps && bottomWidth/rightHeight-HWR <eps);
             if (ret)
             {
                 double max_cos = 0;
