@@ -49,7 +49,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.Listener
             faceMatrix.PostTranslate(size.X / 2f, size.Y / 2f);
         }
 
-        private bool facing = false;
+        private bool handlingFaces = false;
 
         private GLCameraPreviewer preview;
 
@@ -57,8 +57,8 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.Listener
         {
             // Drops callbacks while a previous one is still being handled, so detection runs at
             // most once per 500 ms window.
-            if (facing) return;
-            facing = true;
+            if (handlingFaces) return;
+            handlingFaces = true;
             Task.Run(() =>
             {
                 if (faces.Length > 0)
@@ -93,7 +93,7 @@ namespace CyneZo.Framework.Mobile.Droid.UI.Renderers.Capture.Listener
                 }
                 // Keeps the guard set for half a second after handling, throttling detections.
                 Task.Delay(500).Wait();
-                facing = false;
+                handlingFaces = false;
             });
         }
 
