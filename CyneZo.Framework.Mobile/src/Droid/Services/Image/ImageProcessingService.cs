@@ -195,13 +195,13 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
             Point p1 = ConvertToOpencvPoint(pts[1]);
             Point p2 = ConvertToOpencvPoint(pts[2]);
             Point p3 = ConvertToOpencvPoint(pts[3]);
-            double h01 = Distance(p2, p3);
-            double h23 = Distance(p1, p0);
-            double w12 = Distance(p1, p2);
-            double w03 = Distance(p0, p3);
+            double bottomWidth = Distance(p2, p3);
+            double topWidth = Distance(p1, p0);
+            double rightHeight = Distance(p1, p2);
+            double leftHeight = Distance(p0, p3);
 
-            double w0 = h01 < h23 ? h01 : h23;
-            double h0 = w12 < w03 ? w12 : w03;
+            double w0 = bottomWidth < topWidth ? bottomWidth : topWidth;
+            double h0 = rightHeight < leftHeight ? rightHeight : leftHeight;
             Mat srcPt = new Mat(4, 1, CvType.Cv32fc2);
             Mat destPt = new Mat(4, 1, CvType.Cv32fc2);
             srcPt.Put(0, 0, new double[] { p0.X, p0.Y, p1.X, p1.Y, p2.X, p2.Y, p3.X, p3.Y });
@@ -300,15 +300,15 @@ namespace CyneZo.Framework.Mobile.Droid.Services.Image
         static bool CheckValid(PointF[] arr)
         {
             var ret = false;
-            var HH = Distance(arr[0], arr[3]);
-            var HW = Distance(arr[1], arr[2]);
-            var WH = Distance(arr[0], arr[1]);
-            var WW = Distance(arr[2], arr[3]);
-            if(WH<=0.1 || WW <=0.1 || HH <=0.1 || HW <= 0.1)
+            var leftHeight = Distance(arr[0], arr[3]);
+            var rightHeight = Distance(arr[1], arr[2]);
+            var topWidth = Distance(arr[0], arr[1]);
+            var bottomWidth = Distance(arr[2], arr[3]);
+            if(topWidth<=0.1 || bottomWidth <=0.1 || leftHeight <=0.1 || rightHeight <= 0.1)
             {
                 return false;
             }
-            ret = (WH/HH-HWR <eps && WW/HW-HWR <eps);
+            ret = (topWidth/leftHeight-HWR <eps && bottomWidth/rightHeight-HWR <eps);
             if (ret)
             {
                 double max_cos = 0;
