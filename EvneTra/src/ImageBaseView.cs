@@ -129,7 +129,7 @@ namespace EvneTra
                 IsVisible = isEditView,};
             Grid.SetColumn(btSend, 1);
 
-            var view = new StackLayout {
+            return new StackLayout {
                 BackgroundColor = Colors.Blue,
                 Padding = new Thickness(LayoutService.IMAGEEDITVIEW_BTSEND_GRID_PADDING),
                 Children = {
@@ -151,7 +151,6 @@ namespace EvneTra
                         }
                     }
                 }};
-            return view;
         }
 
         /// <summary>

@@ -250,14 +250,12 @@ namespace EvneTra
     /// </summary>
     private static View CreateEmptyTitle()
     {
-      var emptyStack = new ContentView()
+      return new ContentView()
       {
         BackgroundColor = Color.Transparent,
         Padding = new Thickness(LayoutService.CREATEEMPTYTITLE_PADDING),
         WidthRequest = LayoutService.CREATEEMPTYTITLE_WIDTHREQUEST
       };
-
-      return emptyStack;
     }
 
     private static View CreateInfoTitle()
@@ -359,7 +357,7 @@ namespace EvneTra
     /// </summary>
     private static View CreateProgressTitle(string src)
     {
-      var emptyStack = new ContentView
+      return new ContentView
       {
         HorizontalOptions = LayoutOptions.EndAndExpand,
         Padding = new Thickness(LayoutService.TITLEVIEWS_CREATEPROGRESSTITLE_STACKLAYOUT_PADDING_1,
@@ -375,8 +373,6 @@ namespace EvneTra
                                - LayoutService.SACONTENTPAGE_VIEWHEADER_HEADER_COLUMNDEFINITION_WIDTH_1
                                - LayoutService.SACONTENTPAGE_VIEWHEADER_HEADER_COLUMNDEFINITION_WIDTH_3,
       };
-
-      return emptyStack;
     }
 
     private static View CreateSentTitle()

@@ -98,8 +98,7 @@ namespace EvneTra.Archive
         {
             if (doc.Image == null)
             {
-                var img = ds.LoadObject<ImageDataObject>(doc.Id);
-                doc.Image = img;
+                doc.Image = ds.LoadObject<ImageDataObject>(doc.Id);
             }
         }
 

@@ -151,7 +151,7 @@ namespace EvneTra.UI.Views
 
             // Tapping the status overlay toggles auto capture, stores the new value and broadcasts
             // it so listeners stay in step.
-            var g = new Grid()
+            Content = new Grid()
             {
                 Children =
                 {
@@ -161,10 +161,6 @@ namespace EvneTra.UI.Views
                     Margin = new Thickness(0, 0, 0, LayoutService.BottomBarHeight)}
                 }
             };
-
-
-
-            Content = g;
             camera.PropertyChanged += Camera_PropertyChanged;
         }
 

@@ -47,8 +47,6 @@ namespace EvneTra.UI.Views.Capture
 
             baseView = new ImageBaseView(true);
 
-            var contentRoot = baseView;
-
             docEdit = new ImageDocumentEditView()
             {
                 TouchPointStrokeColor = Colors.Light,

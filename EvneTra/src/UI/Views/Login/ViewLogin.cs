@@ -308,8 +308,7 @@ namespace EvneTra.UI.Views.Login
             }
 
             // Check mobile phone number
-            bool vv = ValidationService.VerifyHandyNummer(edVW, edPhone, lbErr, lbFormat) && ValidationService.VerifyVersicherungsNummer(edVnr, lbErr, lbFormat);
-            if (vv)
+            if (ValidationService.VerifyHandyNummer(edVW, edPhone, lbErr, lbFormat) && ValidationService.VerifyVersicherungsNummer(edVnr, lbErr, lbFormat))
             {
                 // Save current input
                 us.CurrentUser.MobileNrVW = edVW.Text.Trim();

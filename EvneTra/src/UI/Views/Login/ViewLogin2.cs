@@ -27,7 +27,7 @@ namespace EvneTra.UI.Views.Login
                 /**
                  *  Zweite Ansicht Login-Dialog
                  */
-            var xxButtonVerify = new Label
+            btnext = new Label
             { 
                 Style = Styles.LabelButtonGreen,
                 Text = LanguageDefinitions.StartLogin.ToUpper(),
@@ -39,8 +39,6 @@ namespace EvneTra.UI.Views.Login
                 
             };
      
-
-            btnext = xxButtonVerify;
 
             var cmd = new Command(Verify);
 
@@ -84,23 +82,21 @@ namespace EvneTra.UI.Views.Login
             // the back button instead of its own requests.
             AbsoluteLayout.SetLayoutBounds(btnext, new Rectangle(1, 0.5, back.MinimumWidthRequest, back.HeightRequest));
 
-            var al = new AbsoluteLayout
+            var backandbutton = new AbsoluteLayout
             {
                 VerticalOptions = LayoutOptions.Center,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
             };
 
-            al.Children.Add(back);
-            al.Children.Add(btnext);
-            al.Padding = new Thickness(0, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_CONTENTVIEW_THICKNESS_TOP, 0, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_CONTENTVIEW_THICKNESS_BOTTOM);
-            View backandbutton = al;
+            backandbutton.Children.Add(back);
+            backandbutton.Children.Add(btnext);
+            backandbutton.Padding = new Thickness(0, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_CONTENTVIEW_THICKNESS_TOP, 0, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_CONTENTVIEW_THICKNESS_BOTTOM);
 
             /**
              * Login-Content
              */
-            var st = new ScrollView();
-            ScrollView inner = st;
-            var sa = new StackLayout
+            var inner = new ScrollView();
+            var stack = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 HorizontalOptions = LayoutOptions.Center,
@@ -108,18 +104,15 @@ namespace EvneTra.UI.Views.Login
                             Spacing = LayoutService.VIEWLOGIN2_STACKLAYOUT_SPACING_HEIGTH
             };
 
-            StackLayout stack = sa;
-            var lTitle2 = new ContentView() { HorizontalOptions = LayoutOptions.Center, Content = new Label { Style = Styles.LabelContent, Text = LanguageDefinitions.Login2Titel, VerticalOptions = LayoutOptions.Center, FontSize = LayoutService.FONT_SIZE_24 } };
-            stack.Children.Add(lTitle2);
+            stack.Children.Add(new ContentView() { HorizontalOptions = LayoutOptions.Center, Content = new Label { Style = Styles.LabelContent, Text = LanguageDefinitions.Login2Titel, VerticalOptions = LayoutOptions.Center, FontSize = LayoutService.FONT_SIZE_24 } });
 
-               var sa1 = new StackLayout
+               var innerstack = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     HorizontalOptions = LayoutOptions.Fill,
                     Padding = new Thickness(LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_1_PADDING),
                     Spacing = LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_1_SPACING_HEIGTH,
                 };
-                StackLayout innerstack = sa1;
 
                 innerstack.Children.Add(new Label { Style = Styles.LabelAppTitleSubTitle, Text = LanguageDefinitions.Login2Optional.ToUpper(), HorizontalOptions = LayoutOptions.Start, FontSize = LayoutService.FONT_SIZE_10 });
 
@@ -133,14 +126,13 @@ namespace EvneTra.UI.Views.Login
             
             stack.Children.Add(lbErr);
 
-                var sa0 = new StackLayout
+                var innerstack3 = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     HorizontalOptions = LayoutOptions.Fill,
                     Padding = new Thickness(LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_THICKNESS_LEFT, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_THICKNESS_TOP, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_THICKNESS_RIGHT, LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_THICKNESS_BOTTOM),
                     Spacing = LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_SPACING,
                 };
-                StackLayout innerstack3 = sa0;
 
                 innerstack3.Children.Add(btnDRAVATRO);
                 innerstack3.Children.Add(btnDatenschutz);
@@ -149,7 +141,6 @@ namespace EvneTra.UI.Views.Login
             
             stack.Children.Add(backandbutton);
             inner.Content = stack;
-            ScrollView s = st;
 
             var grid = new Grid
             {
@@ -185,7 +176,7 @@ namespace EvneTra.UI.Views.Login
               grid.AddControl(cv6, 0, 2, 1, 1);
             // The scroll view goes in row 1 across all three columns, below the help and progress
             // cells in row 0.
-            grid.AddControl(s, 1, 0, 1, 3);
+            grid.AddControl(inner, 1, 0, 1, 3);
 
             Content = grid;
 

@@ -151,8 +151,7 @@ namespace EvneTra.UI.Views.System
         /// </summary>
         void Navigate(object trg)
         {
-            var html = trg.ToString();
-            SAContentPage.Instance.ShowView<InfoViewBack<AboutMenu>>(html);
+            SAContentPage.Instance.ShowView<InfoViewBack<AboutMenu>>(trg.ToString());
         }
 
         /// <summary>

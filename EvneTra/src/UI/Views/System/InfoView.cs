@@ -24,7 +24,7 @@ namespace EvneTra.UI.Views.System
             // Row 0 holds the back bar and row 1 the web view, which fills the star-sized row.
             Grid.SetRow(wv, 1);
 
-            var bar = new Grid
+            Content = new Grid
             {
                 RowDefinitions =
                 {
@@ -78,7 +78,6 @@ namespace EvneTra.UI.Views.System
                 }
             };
 
-            Content = bar;
             // Read once at construction, so the title and home icon follow the ParentView instance
             // registered at that time; when none is found, InfoTitle and a home icon are used.
             parentView = SAContentPage.Instance.GetView<ParentView>();
@@ -116,7 +115,7 @@ namespace EvneTra.UI.Views.System
             wv = new WebView();
             BackgroundColor = Colors.Light;
             sys = ServiceRepository.GetService<ISBKSystemService>();
-            var grid = new Grid
+            Content = new Grid
             {
                 Padding = new Thickness(0),
                 RowSpacing = LayoutService.INFOVIEWCLOSE_CONTENT_ROWSPACING,
@@ -148,8 +147,6 @@ namespace EvneTra.UI.Views.System
                     }
                 }
             };
-
-            Content = grid;
 
             parentView = SAContentPage.Instance.GetView<ParentView>();
             // This one checks "mailto" where InfoViewBack checks "mail", so the two views forward

@@ -186,7 +186,7 @@ namespace EvneTra.UI.Views.System
             Grid.SetRow(editToolbar, 1);
             Grid.SetRow(readonlyToolbar, 1);
 
-            var grid = new Grid
+            Content = new Grid
             {
                 RowDefinitions =
                 {
@@ -197,8 +197,6 @@ namespace EvneTra.UI.Views.System
                 Padding = new Thickness(LayoutService.PROFILEVIEW_GRID_2_PADDING),
                 BackgroundColor = Colors.Gray
             };
-
-            Content = grid;
 
             // Return on the e-mail field, the last in the NextEditor chain, runs the same save
             // command as the Save button.
