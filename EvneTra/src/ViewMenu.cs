@@ -97,7 +97,7 @@ namespace EvneTra
                 new ImageButton(Styles.Icon_About_White, LanguageDefinitions.ButtonAbout.ToUpper(), cmdNav, typeof(AboutMenu), LayoutService.IMAGEBUTTON_PAD) { IconSize = LayoutService.VIEWMENU_VIEW_IMAGEBTN_4_ICONSIZE},
             };
 
-            btOutbox = bts[1] as ImageButton;
+            btOutbox = bts[1];
 
             // The header spans both tile columns of the outer grid.
             Grid.SetColumnSpan(b, 2);

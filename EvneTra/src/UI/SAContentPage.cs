@@ -651,7 +651,7 @@ namespace  EvneTra.UI
 
                 // A blue header gets the light home icon so it stays visible against the
                 // background.
-                string homeImg = ((Color)header.BackgroundColor) == Colors.Blue ? Styles.Icon_Home_Light : Styles.Icon_Home;
+                string homeImg = header.BackgroundColor == Colors.Blue ? Styles.Icon_Home_Light : Styles.Icon_Home;
 
                 // The cast assumes a file-based image source. The source is only reassigned when
                 // the file name differs, ignoring case.

@@ -54,7 +54,7 @@ namespace EvneTra.UI.Controls
             set
             {
                 labels.ForEach(x => x.FontSize = value);
-                fontSize = (double)value;
+                fontSize = value;
             }
         }
         string[] text;
