@@ -131,10 +131,10 @@ namespace EvneTra.User
         {
             Task.Run(() =>
             {
-                var succ = (int)sender;
-                if (succ == 0x10 || succ == 0x20) //valid or vip
+                var result = (int)sender;
+                if (result == 0x10 || result == 0x20) //valid or vip
                 {
-                    user.IsVIP = succ == 0x20;
+                    user.IsVIP = result == 0x20;
                     ds.SaveObject(user);
                     userState = UserLoginState.Registered;
                     tryCount = 0;
@@ -150,7 +150,7 @@ namespace EvneTra.User
                         });
                     });
                 }
-                else if (succ < 0)
+                else if (result < 0)
                     OnNoNetwork();
                 else
                 {

@@ -221,8 +221,8 @@ namespace EvneTra.Tests.Device
         {
             Click(Current, LanguageDefinitions.ButtonCrop);
             Assert.True(Shown("ImageCaptureResultView"));
-            Assert.True(AppHarness.Pump(() => ((Image)F(Current, "zv")).Source != null));
-            Assert.Equal((byte[])sheet.CroptedImage, Bytes(((Image)F(Current, "zv")).Source));
+            Assert.True(AppHarness.Pump(() => ((Image)F(Current, "previewImage")).Source != null));
+            Assert.Equal((byte[])sheet.CroptedImage, Bytes(((Image)F(Current, "previewImage")).Source));
             Assert.Equal(1168, BitmapFactory.DecodeByteArray((byte[])sheet.CroptedImage, 0, ((byte[])sheet.CroptedImage).Length).Width);
         }
 

@@ -27,9 +27,9 @@ namespace EvneTra.UI.Controls
 
 			verified = true;
 
-			LabelCheck = new XImage { VerticalOptions = LayoutOptions.Center };
+			checkIcon = new XImage { VerticalOptions = LayoutOptions.Center };
 
-			wv = new CodeLabel
+			codeLabel = new CodeLabel
 			{
 				FontSize = LayoutService.CHECKBUTTON_FONT_SIZE,
 				Spacing = 2.0, 
@@ -39,14 +39,14 @@ namespace EvneTra.UI.Controls
 			};
 
 			// action may be null, as on the welcome screen; the event is then ignored.
-			wv.SourceClicked += (sender, e) => { if (action !=null) action(sender.ToString()); };
-			Grid.SetColumn(wv, 1);
+			codeLabel.SourceClicked += (sender, e) => { if (action !=null) action(sender.ToString()); };
+			Grid.SetColumn(codeLabel, 1);
 
 			var grid = new Grid();
 			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = LayoutService.CHECKBUTTON_COLUMNDEF_1 });
 			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-			grid.Children.Add(LabelCheck);
-			grid.Children.Add(wv);
+			grid.Children.Add(checkIcon);
+			grid.Children.Add(codeLabel);
 			grid.Padding = new Thickness(0);
 			grid.ColumnSpacing = LayoutService.CHECKBUTTON_COLUMN;
 			grid.RowSpacing =  LayoutService.CHECKBUTTON_ROW;
@@ -77,21 +77,21 @@ namespace EvneTra.UI.Controls
 
 		internal  void Update() 
 		{
-			wv.Text = html.StartsWith("<") ? new string [] {html} : html.Split(' ');
+			codeLabel.Text = html.StartsWith("<") ? new string [] {html} : html.Split(' ');
 
-			wv.FontColor = verified ? Colors.Light : Colors.ErrorColor;
+			codeLabel.FontColor = verified ? Colors.Light : Colors.ErrorColor;
 
 			// Icon index: checked and verified 0, checked and unverified 1, unchecked and verified
 			// 2, unchecked and unverified 3; the order of icons must follow this.
 			int offset =  state ? 0 : 2;
 			offset +=  verified ? 0 : 1;
 
-			LabelCheck.Source = icons[offset];
+			checkIcon.Source = icons[offset];
 		}
 
 		static string[] icons = new string[] {Styles.Icon_Check, Styles.Icon_Check_Black , Styles.Icon_Uncheck, Styles.Icon_Uncheck_Black};
-		private CodeLabel wv;
-		private XImage LabelCheck;
+		private CodeLabel codeLabel;
+		private XImage checkIcon;
 		private string html;
 		private bool state;
 		private bool verified;

@@ -78,9 +78,9 @@ namespace EvneTra.UI.Views
 
             // The cast assumes the title view is a ContentView that wraps an XImage. Its tap
             // handler is replaced so that tapping the title goes Back.
-            XImage s = (this.TitleView as ContentView).Content as XImage;
-            s.GestureRecognizers.Clear();
-            s.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(Back) });
+            XImage icon = (this.TitleView as ContentView).Content as XImage;
+            icon.GestureRecognizers.Clear();
+            icon.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(Back) });
 
             // The stored user choice overrides the default of true.
             autotake = setting.GetSetting(AutotakeKey, autotake);
@@ -127,7 +127,7 @@ namespace EvneTra.UI.Views
                     deviceUtils.Hardware.CameraAspectRatio = 16.0 / 9.0;
                 }
 
-                var navigationBarHeight = LayoutService.ContentHeight;
+                var contentHeight = LayoutService.ContentHeight;
 
 
                 // Fits the preview to screen width first. If it would be too tall, the height is
@@ -135,9 +135,9 @@ namespace EvneTra.UI.Views
                 // gives height 640, and if only 600 is available the size becomes 600 × 337.5.
                 camera.WidthRequest = LayoutService.ScreenWidth;
                 camera.HeightRequest = camera.WidthRequest * deviceUtils.Hardware.CameraAspectRatio;
-                if (camera.HeightRequest > navigationBarHeight)
+                if (camera.HeightRequest > contentHeight)
                 {
-                    camera.HeightRequest = navigationBarHeight;
+                    camera.HeightRequest = contentHeight;
                     camera.WidthRequest = camera.HeightRequest / deviceUtils.Hardware.CameraAspectRatio;
                 }
 

@@ -172,8 +172,8 @@ public class ImageCaptureResultView : SAContentViewBase
 
         private ImageBaseView baseView = null;
         private CyneZo.Framework.Mobile.UI.ImageProcessing.ImageSheet doc = null;
-        Xamarin.Forms.Image zv;
-        View ct;
+        Xamarin.Forms.Image previewImage;
+        View preview;
 
         private void InitContent()
         {
@@ -184,14 +184,14 @@ public class ImageCaptureResultView : SAContentViewBase
             double imh = LayoutService.ScreenWidth * 1.4;
 
             // The first action builds the iOS zoom container inside a ScrollView; the second uses
-            // ZoomImage. Both assign zv, which UpdateUI later fills.
+            // ZoomImage. Both assign previewImage, which UpdateUI later fills.
             DeviceHardware.OnPlatform(() =>
             {
-                ct = new ScrollView()
+                preview = new ScrollView()
                 {
                     Content = new CyneZo.Framework.Mobile.iOS.UI.Controls.ZoomContainer()
                     {
-                        Content = zv = new Image()
+                        Content = previewImage = new Image()
                         {
                             BackgroundColor = Color.Gray.MultiplyAlpha(0.3),
                         },
@@ -202,7 +202,7 @@ public class ImageCaptureResultView : SAContentViewBase
                 };
             }, () =>
             {
-                ct = zv = new XFExtensions.Controls.Abstractions.ZoomImage()
+                preview = previewImage = new XFExtensions.Controls.Abstractions.ZoomImage()
                 {
                     ZoomEnabled = true,
                     ScrollEnabled = true,
@@ -214,7 +214,7 @@ public class ImageCaptureResultView : SAContentViewBase
             baseView = new ImageBaseView(true);
             baseView.SetText(false);
 
-            baseView.Setcontent(ct);
+            baseView.Setcontent(preview);
 
             baseView.Apply = OnApply;
             baseView.Cancel = Back;
@@ -272,12 +272,12 @@ public class ImageCaptureResultView : SAContentViewBase
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            zv.Source = ImageSource.FromStream(() => new global::System.IO.MemoryStream((byte[])doc.CroptedImage));
+                            previewImage.Source = ImageSource.FromStream(() => new global::System.IO.MemoryStream((byte[])doc.CroptedImage));
 
-                            // Only on iOS is ct a ScrollView, so the cast holds on that platform
+                            // Only on iOS is preview a ScrollView, so the cast holds on that platform
                             // alone.
                             if (Device.RuntimePlatform == "iOS")
-                                (ct as ScrollView).ScrollToAsync(0, 50, true);
+                                (preview as ScrollView).ScrollToAsync(0, 50, true);
                         });
                     });
                 }
@@ -287,7 +287,7 @@ public class ImageCaptureResultView : SAContentViewBase
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            zv.Source = ImageSource.FromStream(() => new global::System.IO.MemoryStream((byte[])doc.ResultImage));
+                            previewImage.Source = ImageSource.FromStream(() => new global::System.IO.MemoryStream((byte[])doc.ResultImage));
                         });
                     });
                 }

@@ -28,9 +28,9 @@ namespace EvneTra.UI.Views.Capture
             StatusBarStyle = StatusBarStyle.Default;
             BackgroundColor = Color.Transparent;
 
-            var btnCapture = new Command(StartCapture);
+            var captureCommand = new Command(StartCapture);
 
-            var topLabelsg = new StackLayout
+            var topLabels = new StackLayout
             {
                 VerticalOptions = LayoutOptions.EndAndExpand,
                 HorizontalOptions = LayoutOptions.Center,
@@ -43,19 +43,19 @@ namespace EvneTra.UI.Views.Capture
 
             var btnAU = new ImageButton(Styles.IconDoc,
                 LanguageDefinitions.DocTypeAU.ToUpper(),
-                btnCapture,
+                captureCommand,
                 DocumentType.Krankmeldung, 0)
             { TextColor = Colors.Blue, IconSize = LayoutService.VIEWDOCTYP_BTAU_ICONSIZE, VerticalOptions = LayoutOptions.Start
             };
             
             var btnIM = new ImageButton(Styles.IconDoc,
                 LanguageDefinitions.DocTypeIM.ToUpper(),
-                btnCapture,
+                captureCommand,
                 DocumentType.Studienbescheinigung, 0
                 )
             { TextColor = Colors.Blue, IconSize = LayoutService.VIEWDOCTYP_BTIM_ICONSIZE, VerticalOptions = LayoutOptions.Start };
 
-            Grid.SetColumnSpan(topLabelsg, 2);
+            Grid.SetColumnSpan(topLabels, 2);
             Grid.SetRow(btnAU, 1);
             Grid.SetRow(btnIM, 1);
             Grid.SetColumn(btnIM, 1);
@@ -74,7 +74,7 @@ namespace EvneTra.UI.Views.Capture
                 },
                 Children =
                 {
-                    topLabelsg,
+                    topLabels,
                     btnAU,
                     btnIM
                 },
@@ -106,13 +106,13 @@ namespace EvneTra.UI.Views.Capture
                     await Task.Delay(200);
             }
 
-            var action = doctype.ToString();
+            var typeName = doctype.ToString();
             foreach (var s in spChar)
-                action = action.Replace(s, string.Empty);
+                typeName = typeName.Replace(s, string.Empty);
 
             // Enum.Parse throws when the cleaned text is not a DocumentType name. Because the
             // method is async void, that exception is not seen by the caller.
-            CaptureProcess.Instance.StartCapture((DocumentType)Enum.Parse(typeof(DocumentType), action));
+            CaptureProcess.Instance.StartCapture((DocumentType)Enum.Parse(typeof(DocumentType), typeName));
 
         }
 

@@ -158,22 +158,22 @@ namespace EvneTra.UI.Views.Login
             grid.RowDefinitions.Add(new RowDefinition
                 { Height = new GridLength(LayoutService.TITLEVIEWS_CREATEPROGRESSTITLE_STACKLAYOUT_IMAGE_HEIGHT + LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_V * 2, GridUnitType.Absolute) });
             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
-              var cv5 = new ContentView()
+              var cvHlp = new ContentView()
               {
                   Content = new Label { Text = LanguageDefinitions.ButtonHelp.ToUpper(), FontFamily = Styles.TextFontFamily, TextColor = Colors.Blue, VerticalTextAlignment = TextAlignment.Center, FontSize = LayoutService.CHECKBUTTON_FONT_SIZE }
               };
-              cv5.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnHelp) });
-              cv5.Padding = new Thickness(LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_H, LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_V);
-              grid.AddControl(cv5, 0, 0, 1, 1);
+              cvHlp.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnHelp) });
+              cvHlp.Padding = new Thickness(LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_H, LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_V);
+              grid.AddControl(cvHlp, 0, 0, 1, 1);
 
-              var cv6 = new ContentView()
+              var cvInfo = new ContentView()
               {
                   Content = new XImage { Source =Styles.Icon_Progress_2_2, HeightRequest = LayoutService.TITLEVIEWS_CREATEPROGRESSTITLE_STACKLAYOUT_IMAGE_HEIGHT, HorizontalOptions = LayoutOptions.EndAndExpand }
               };
               // Tapping the progress icon goes back, the same as the back button.
-              cv6.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(this.Back) });
-              cv6.Padding = new Thickness(LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_H, LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_V);
-              grid.AddControl(cv6, 0, 2, 1, 1);
+              cvInfo.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(this.Back) });
+              cvInfo.Padding = new Thickness(LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_H, LayoutService.VIEWLOGIN_STACKLAYOUT_THICKNESS_V);
+              grid.AddControl(cvInfo, 0, 2, 1, 1);
             // The scroll view goes in row 1 across all three columns, below the help and progress
             // cells in row 0.
             grid.AddControl(inner, 1, 0, 1, 3);

@@ -351,7 +351,7 @@ namespace EvneTra.UI.Views.System
             // Single | is used, not ||, so every IsChanged call runs and copies each edited field
             // into CurrentUser. With || the first change would skip the rest and they would be
             // lost.
-            bool cued = (
+            bool changed = (
                             this.IsChanged(ref us.CurrentUser.MobileNrVW, edVW.Text) |
                             this.IsChanged(ref us.CurrentUser.MobileNr, edPhone.Text) |
                             this.IsChanged(ref us.CurrentUser.FirstName, edFirstname.Text) |
@@ -367,7 +367,7 @@ namespace EvneTra.UI.Views.System
 
             // The profile is sent only when at least one field differs. Pressing Save with no
             // changes just leaves edit mode.
-            if (cued)
+            if (changed)
             {
                 this.us.UpdateProfile(true);
             }
