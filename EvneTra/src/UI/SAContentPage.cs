@@ -475,8 +475,7 @@ namespace  EvneTra.UI
             // appear.
             Task.Run(() =>
             {
-                var type = typeof(T);
-                ShowView(type, obj);
+                ShowView(typeof(T), obj);
 
             });
 

@@ -30,8 +30,7 @@ namespace EvneTra.UI.Views.Capture
 
             // Two fixed 80-unit columns in one row: the caption sits in column 0 and the mode text
             // in column 1.
-            Grid grd;
-            Children.Add(grd = new Grid()
+            Children.Add(new Grid()
             {
                 ColumnDefinitions =
                 {

@@ -60,7 +60,7 @@ namespace EvneTra.UI.Views.Capture
             Grid.SetRow(btnIM, 1);
             Grid.SetColumn(btnIM, 1);
 
-            var grid = new Grid
+            Content = new Grid
             {
                 ColumnDefinitions =
                 {
@@ -83,7 +83,6 @@ namespace EvneTra.UI.Views.Capture
                     LayoutService.VIEWDOCTYP_CONTENT_PADDING_H,
                     LayoutService.VIEWDOCTYP_CONTENT_PADDING_V)
             };
-            Content = grid;
             // A static event subscription. Every instance created stays subscribed and is kept
             // alive by CaptureView.
             CaptureView.Cancelled += (s, e) => { cancapture = true; };
