@@ -126,7 +126,7 @@ namespace EvneTra.UI.Views.Login
             
             stack.Children.Add(lbErr);
 
-                var innerstack3 = new StackLayout
+                var consentStack = new StackLayout
                 {
                     Orientation = StackOrientation.Vertical,
                     HorizontalOptions = LayoutOptions.Fill,
@@ -134,10 +134,10 @@ namespace EvneTra.UI.Views.Login
                     Spacing = LayoutService.VIEWLOGIN2_STACKLAYOUT_STACKLAYOUT_2_SPACING,
                 };
 
-                innerstack3.Children.Add(btnDRAVATRO);
-                innerstack3.Children.Add(btnDatenschutz);
+                consentStack.Children.Add(btnDRAVATRO);
+                consentStack.Children.Add(btnDatenschutz);
 
-                stack.Children.Add(innerstack3);
+                stack.Children.Add(consentStack);
             
             stack.Children.Add(backandbutton);
             inner.Content = stack;
