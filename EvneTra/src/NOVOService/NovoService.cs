@@ -51,12 +51,12 @@ namespace EvneTra.NOVOService
             if (e.Result == null) succ = false;
             else
             {
-                var d = e.Result;
-                if (d != null)
+                var reply = e.Result;
+                if (reply != null)
                 {
                     try
                     {
-                        var list = Serializer.Json.Deserialize<byte[][]>(d);
+                        var list = Serializer.Json.Deserialize<byte[][]>(reply);
                         var aeskey = Cryptor.RSA_PKCS1.Decrypt(list[0], myprv, 1024);
                         var data = Cryptor.AES.Decrypt(list[1], Convert.ToBase64String(aeskey), IVMode.Begin);
                         if (data.Length > 1)
@@ -107,12 +107,12 @@ namespace EvneTra.NOVOService
             try
             {
                 var table = GetUserTable();
-                var pp = await SerializeAndEncrypt(table);
-                var ret = await client.Execute(FIDRegister, pp);
+                var paras = await SerializeAndEncrypt(table);
+                var ret = await client.Execute(FIDRegister, paras);
                 var list = Serializer.Json.Deserialize<byte[][]>(ret);
                 var aeskey = Cryptor.RSA_PKCS1.Decrypt(list[0], myprv, 1024);
-                var fd = Cryptor.AES.Decrypt(list[1], Convert.ToBase64String(aeskey), IVMode.Begin);
-                r = Convert.ToInt32(fd[0]);
+                var data = Cryptor.AES.Decrypt(list[1], Convert.ToBase64String(aeskey), IVMode.Begin);
+                r = Convert.ToInt32(data[0]);
             }
             catch (Exception e)
             {
@@ -129,8 +129,8 @@ namespace EvneTra.NOVOService
             try
             {
                 NDataTable table = GetUserTable();
-                byte[] pp = await SerializeAndEncrypt(table);
-                client.ExecuteAsync(FIDUpdateProfile, pp, new Guid[] { UploadProfileId });
+                byte[] paras = await SerializeAndEncrypt(table);
+                client.ExecuteAsync(FIDUpdateProfile, paras, new Guid[] { UploadProfileId });
             }
             catch (Exception e)
             {
@@ -165,9 +165,9 @@ namespace EvneTra.NOVOService
                     userService.CurrentUser.FirstName, userService.CurrentUser.LastName,
                     userService.CurrentUser.MobileNrVW + userService.CurrentUser.MobileNr,
                     userService.CurrentUser.Email, userService.CurrentUser.IsVIP, sys.SystemInfo, doc.Image.ImageData };
-                byte[] pp = await SerializeAndEncrypt(table);
-                logger.I("Upload", "Upload document int {0} bytes, include {1} image.", pp.Length, doc.Image.ImageData.Length);
-                client.ExecuteAsync(FIDUpload, pp, new Guid[] { UploadId, doc.Id });
+                byte[] paras = await SerializeAndEncrypt(table);
+                logger.I("Upload", "Upload document int {0} bytes, include {1} image.", paras.Length, doc.Image.ImageData.Length);
+                client.ExecuteAsync(FIDUpload, paras, new Guid[] { UploadId, doc.Id });
             }
             catch (Exception e)
             {

@@ -76,17 +76,17 @@ namespace EvneTra.UI.Controls
                 if (!child.IsVisible)
                     continue;
                 var size = child.Measure(width, height).Request;
-                double a = row ? size.Width : size.Height, c = row ? size.Height : size.Width;
-                if (along > 0 && along + a > limit)
+                double alongSize = row ? size.Width : size.Height, acrossSize = row ? size.Height : size.Width;
+                if (along > 0 && along + alongSize > limit)
                 {
                     across += line + Spacing;
                     along = line = 0;
                 }
                 if (layout)
-                    LayoutChildIntoBoundingRegion(child, row ? new Rectangle(x + along, y + across, a, c) : new Rectangle(x + across, y + along, c, a));
-                used = Math.Max(used, along + a);
-                along += a + Spacing;
-                line = Math.Max(line, c);
+                    LayoutChildIntoBoundingRegion(child, row ? new Rectangle(x + along, y + across, alongSize, acrossSize) : new Rectangle(x + across, y + along, acrossSize, alongSize));
+                used = Math.Max(used, along + alongSize);
+                along += alongSize + Spacing;
+                line = Math.Max(line, acrossSize);
             }
             across += line;
             return row ? new Size(used, across) : new Size(across, used);

@@ -120,12 +120,12 @@ namespace EvneTra.UI.Views.Archive
 			SAContentPage.Instance.ShowView<ViewMenu>();
 		}
 
-		internal virtual void UpdateList(string obj)
+		internal virtual void UpdateList(string typeName)
 		{
-			if (obj != null && SAContentPage.Instance.CurrentView == this)
+			if (typeName != null && SAContentPage.Instance.CurrentView == this)
 			{
-				currentType = obj;
-				DocumentType type = DocTypeMap.GetKey(obj.ToString());
+				currentType = typeName;
+				DocumentType type = DocTypeMap.GetKey(typeName.ToString());
 				// DocumentType.Alle bypasses the filter and shows every document.
 				var list = type == DocumentType.Alle ? ars.DocumentList : ars.DocumentList.Where(x => x.DocType == type);
 				// ItemsSource is cleared first so the ListView rebuilds even if the new sequence

@@ -25,12 +25,12 @@ namespace EvneTra.UI.Views.Archive
 			}
 		}
 
-		internal override void UpdateList(string obj)
+		internal override void UpdateList(string typeName)
 		{
-			if (obj != null && SAContentPage.Instance.CurrentView == this)
+			if (typeName != null && SAContentPage.Instance.CurrentView == this)
 			{
-				currentType = obj;
-				var type = DocTypeMap.GetKey(obj.ToString());
+				currentType = typeName;
+				var type = DocTypeMap.GetKey(typeName.ToString());
                 var list = type == EvneTra.Capture.DocumentType.Alle ? ars.OutboxList : ars.OutboxList.Where(x => x.DocType == type);
 				this.list.ItemsSource = null;
 				// Outbox items are sorted by CapturedAt, not SentAt, newest first.
